@@ -1,0 +1,285 @@
+using BRANELOR.Dashboard.WebApp.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.JSInterop;
+using BRANELOR.Dashboard.WebApp.Client.Services;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents
+{
+    /// <summary>
+    /// Loads monthly installation records for the current filters and hands them to the JavaScript
+    /// chart function. It also offers image and zipped CSV downloads of the chart.
+    /// </summary>
+    public class InstallationsTimelineChart : ComponentBase, IDisposable
+    {
+        private string fileName = "BRANELOR_installation_timeline_chart";
+        private string visualisationID = "installation_timeline_chart_area";
+        private string titleID = "installation_timeline_chart_area_title_holder";
+        private string filterListID = "installation_timeline_chart_area_filter_list_holder";
+        /// <summary>
+        /// This list is never filled here, so the export functions receive an empty list of
+        /// decoration element ids.
+        /// </summary>
+        private List<string> decorationIDs = new List<string>();
+
+        private Action<ComponentBase, string>? stateChangedHandler;
+
+        [Inject]
+        private IDataExportService DataExportService { get; set; } = default!;
+
+        [Inject]
+        private IInstallationStatisticsService InstallationStatisticsService { get; set; } = default!;
+
+        [Inject]
+        private IJSRuntime? iJSRuntime { get; set; }
+
+        [Inject]
+        private AppState AppState { get; set; } = default!;
+
+        private InstallationTimelineRecords? installationTimelineRecords;
+        /// <summary>
+        /// This is never assigned here, so exports are always called with false.
+        /// </summary>
+        private bool isLightTheme;
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.OpenElement(0, "div");
+            __builder.AddAttribute(1, "id", visualisationID);
+            __builder.OpenElement(2, "div");
+            __builder.AddAttribute(3, "id", titleID);
+            __builder.AddMarkupContent(4, "<div Class=\"installations-timeline-title\"><h4>Installations Over Time</h4></div>\r\n        ");
+            __builder.AddMarkupContent(5, "<div Class=\"installations-timeline-tagline\"><h2></h2></div>");
+            __builder.CloseElement();
+            __builder.AddMarkupContent(6, "\r\n    <br>\r\n    <br>");
+            // The chart container div only exists once renderChart is true. Drawing has to wait
+            // until after the render that adds it.
+            if (!renderChart)
+            {
+                __builder.OpenComponent<AntDesign.Row>(7);
+                __builder.AddAttribute(8, "ChildContent", (RenderFragment)(__builder2 =>
+                {
+                    __builder2.OpenComponent<AntDesign.Card>(9);
+                    __builder2.AddAttribute(10, "Bordered", false);
+                    __builder2.AddAttribute(11, "Class", "installation-statistics-card-clear data-load");
+                    __builder2.AddAttribute(12, "ChildContent", (RenderFragment)(__builder3 =>
+                    {
+                        __builder3.AddMarkupContent(13, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
+                    }
+                    ));
+                    __builder2.CloseComponent();
+                }
+                ));
+                __builder.CloseComponent();
+                __builder.AddMarkupContent(14, "\r\n        ");
+                __builder.OpenComponent<AntDesign.Row>(15);
+                __builder.AddAttribute(16, "ChildContent", (RenderFragment)(__builder2 =>
+                {
+                    __builder2.OpenComponent<AntDesign.Card>(17);
+                    __builder2.AddAttribute(18, "Bordered", false);
+                    __builder2.AddAttribute(19, "Class", "installation-statistics-card-clear data-load");
+                    __builder2.AddAttribute(20, "ChildContent", (RenderFragment)(__builder3 =>
+                    {
+                        __builder3.AddMarkupContent(21, "<p>Loading Data...</p>");
+                    }
+                    ));
+                    __builder2.CloseComponent();
+                }
+                ));
+                __builder.CloseComponent();
+            }
+            else
+            {
+                // The JavaScript chart code draws into this id, which is fixed here and not tied
+                // to the visualisationID field.
+                __builder.AddMarkupContent(22, "<div id=\"installation_timeline_chart_dataviz\" width=\"100%\" style=\"height:280px\"></div>         \r\n        ");
+                __builder.OpenElement(23, "div");
+                __builder.AddAttribute(24, "id", filterListID);
+                __builder.CloseElement();
+            }
+            __builder.CloseElement();
+            __builder.AddMarkupContent(25, "\r\n<br>\r\n<br>\r\n");
+            __builder.OpenComponent<AntDesign.Row>(26);
+            __builder.AddAttribute(27, "Class", "download-interaction-buttons no-background-download-buttons");
+            __builder.AddAttribute(28, "ChildContent", (RenderFragment)(__builder2 =>
+            {
+                __builder2.OpenComponent<AntDesign.Col>(29);
+                __builder2.AddAttribute(30, "Span", (OneOf.OneOf<string, int>)12);
+                __builder2.AddAttribute(31, "ChildContent", (RenderFragment)(__builder3 =>
+                {
+                    __builder3.OpenElement(32, "div");
+                    __builder3.AddAttribute(33, "class", "popover-dark popover-information-dark");
+                    __builder3.OpenComponent<AntDesign.Button>(34);
+                    __builder3.AddAttribute(35, "Class", "information-button-dark");
+                    __builder3.AddAttribute(36, "ChildContent", (RenderFragment)(__builder4 =>
+                    {
+                        __builder4.AddMarkupContent(37, "<h1>i</h1>");
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                    __builder3.AddMarkupContent(38, "\r\n            ");
+                    __builder3.AddMarkupContent(39, "<ul><li>\r\n                Hover over the installation timeline to view BRANELOR certified installations by month and year.\r\n            </li></ul>");
+                    __builder3.CloseElement();
+                }
+                ));
+                __builder2.CloseComponent();
+                __builder2.AddMarkupContent(40, "\r\n    ");
+                __builder2.OpenComponent<AntDesign.Col>(41);
+                __builder2.AddAttribute(42, "Span", (OneOf.OneOf<string, int>)12);
+                __builder2.AddAttribute(43, "ChildContent", (RenderFragment)(__builder3 =>
+                {
+                    __builder3.OpenElement(44, "div");
+                    __builder3.AddAttribute(45, "class", "popover-dark popover-download-dark");
+                    __builder3.OpenComponent<AntDesign.Button>(46);
+                    __builder3.AddAttribute(47, "Class", "download-button-dark");
+                    __builder3.AddAttribute(48, "ChildContent", (RenderFragment)(__builder4 =>
+                    {
+                        __builder4.AddMarkupContent(49, "<img width=\"30\" src=\"images/download-icon.png\">");
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                    __builder3.AddMarkupContent(50, "\r\n            ");
+                    __builder3.OpenElement(51, "ul");
+                    __builder3.OpenElement(52, "li");
+                    __builder3.OpenElement(53, "a");
+                    __builder3.AddAttribute(54, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, installationTimelineChartDownloadImageButtonOnClick));
+                    __builder3.AddContent(55, "Download Image");
+                    __builder3.CloseElement();
+                    __builder3.CloseElement();
+                    __builder3.AddMarkupContent(56, "\r\n                ");
+                    __builder3.OpenElement(57, "li");
+                    __builder3.OpenElement(58, "a");
+                    __builder3.AddAttribute(59, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, installationTimelineChartDownloadCSVButtonOnClick));
+                    __builder3.AddContent(60, "Download Data");
+                    __builder3.CloseElement();
+                    __builder3.CloseElement();
+                    __builder3.CloseElement();
+                    __builder3.CloseElement();
+                }
+                ));
+                __builder2.CloseComponent();
+            }
+            ));
+            __builder.CloseComponent();
+        }
+
+        private bool renderChart { get; set; } = false;
+
+        /// <summary>
+        /// Records are fetched on the first render. When they are non-empty, the first pass flips
+        /// renderChart and re-renders so the container appears. The chart is drawn on every later
+        /// render, including the one after this StateHasChanged.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+
+            if (firstRender)
+            {
+                installationTimelineRecords = await InstallationStatisticsService.GetInstallationTimelineRecords(AppState.GetFilterSettings());
+            }
+
+            // An empty month list leaves the loading spinner up indefinitely, because renderChart
+            // never becomes true on this path.
+            if (installationTimelineRecords != null && installationTimelineRecords.MonthlyInstallationTimelineRecords.Count > 0)
+            {
+                if (renderChart == false)
+                {
+                    renderChart = true;
+
+                    StateHasChanged();
+                }
+                // The whole record set and the browser size go to the script on every after-render
+                // pass, so each re-render redraws the chart.
+                await iJSRuntime!.InvokeVoidAsync("GenerateInstallationTimelineChart", installationTimelineRecords, AppState.BrowserDimension);
+            }
+        }
+
+        /// <summary>
+        /// No markup references this handler; only the image and data links are wired.
+        /// </summary>
+        private async Task installationTimelineChartDownloadPDFButtonOnClick(MouseEventArgs args)
+        {
+            await iJSRuntime!.InvokeVoidAsync("DownloadPDFFile", fileName + "_pdf", visualisationID, decorationIDs, isLightTheme);
+        }
+
+        private async Task installationTimelineChartDownloadCSVButtonOnClick(MouseEventArgs args)
+        {
+            // The CSV data is fetched again with the current filters instead of reusing the loaded
+            // records, so it matches the filters at click time.
+            List<CSVFile> csvFiles = await InstallationStatisticsService.GetInstallationTimelineCSVs(AppState.GetFilterSettings());
+
+            string contentType = "application/zip";
+
+            await iJSRuntime!.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(csvFiles));
+        }
+
+        private async Task installationTimelineChartDownloadImageButtonOnClick(MouseEventArgs args)
+        {
+            // The filter settings are passed along so the exported image can show which filters
+            // were applied.
+            await iJSRuntime!.InvokeVoidAsync("ConvertVisualisation", fileName + "_image", visualisationID, decorationIDs, isLightTheme, AppState.GetFilterSettings());
+        }
+
+        /// <summary>
+        /// Handles filter changes with a debounce: only the last change inside the throttle window
+        /// acts.
+        /// </summary>
+        private async Task AppState_StateChanged(ComponentBase Source, string Property)
+        {
+            if (Source != this)
+            {
+                var filterChangeCount = AppState.FilterChangeCount;
+
+                await Task.Delay(AppState.FilterThrottleTime);
+
+                if (filterChangeCount == AppState.FilterChangeCount)
+                {
+                    // A resize only redraws the chart with the existing data. It does not refetch.
+                    if (Property == "BrowserDimension")
+                    {
+                        if (installationTimelineRecords != null)
+                            await iJSRuntime!.InvokeVoidAsync("GenerateInstallationTimelineChart", installationTimelineRecords, AppState.BrowserDimension);
+                    }
+                    else
+                    {
+                        // The records are cleared and the spinner is rendered before refetching,
+                        // so a stale chart is never shown for new filters.
+                        renderChart = false;
+
+                        installationTimelineRecords = null;
+
+                        await InvokeAsync(StateHasChanged);
+
+                        installationTimelineRecords = await InstallationStatisticsService.GetInstallationTimelineRecords(AppState.GetFilterSettings());
+
+                        // renderChart is set true even when the result is empty, but no render is
+                        // requested then. In that case the spinner stays until some other render
+                        // happens, and after that render the empty chart branch shows.
+                        renderChart = true;
+
+                        if (installationTimelineRecords != null && installationTimelineRecords.MonthlyInstallationTimelineRecords.Count > 0)
+                        {
+                            // The render this requests runs OnAfterRenderAsync, which is what
+                            // actually redraws the chart.
+                            await InvokeAsync(StateHasChanged);
+                        }
+                    }
+                }
+            }
+        }
+
+        protected override void OnInitialized()
+        {
+            // The delegate is kept in a field so that Dispose removes the exact instance that was
+            // added.
+            stateChangedHandler = async (Source, Property) => await AppState_StateChanged(Source, Property);
+            AppState.StateChanged += stateChangedHandler;
+        }
+
+        void IDisposable.Dispose()
+        {
+            AppState.StateChanged -= stateChangedHandler;
+        }
+    }
+}

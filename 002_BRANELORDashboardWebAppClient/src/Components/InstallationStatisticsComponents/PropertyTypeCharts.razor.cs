@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.JSInterop;
+
+using BRANELOR.Dashboard.WebApp.Client.Services;
+using BRANELOR.Dashboard.WebApp.Shared;
+
+namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents
+{
+    /// <summary>
+    /// Property type chart. It shows a loading placeholder until records arrive, then a container
+    /// the script draws into, or a no-records message when the list is empty.
+    /// </summary>
+    public class PropertyTypeCharts : ComponentBase, IDisposable
+    {
+        [Inject]
+        IDataExportService DataExportService { get; set; } = default!;
+
+        [Inject]
+        IInstallationStatisticsService InstallationStatisticsService { get; set; } = default!;
+
+        [Inject]
+        private IJSRuntime iJSRuntime { get; set; } = default!;
+
+        [Inject]
+        private AppState AppState { get; set; } = default!;
+
+        /// <summary>
+        /// Null until the first load completes. The service may also return null, and the chart is
+        /// then never drawn.
+        /// </summary>
+        private List<InstallationPropertyTypeRecord> installationPropertyTypeRecords;
+        private bool renderChart { get; set; } = false;
+
+        private Action<ComponentBase, string> stateChangedHandler;
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.AddMarkupContent(0, "<br>\n<br>");
+            // Count is only read when renderChart is true. Every path that sets it true has
+            // already assigned the list, which is replaced with an empty list before a reload.
+            if (!renderChart)
+            {
+                builder.OpenComponent<AntDesign.Row>(1);
+                builder.AddAttribute(2, "ChildContent", (RenderFragment)(rowBuilder =>
+                {
+                    rowBuilder.OpenComponent<AntDesign.Card>(3);
+                    rowBuilder.AddAttribute(4, "Bordered", false);
+                    rowBuilder.AddAttribute(5, "Class", "installation-statistics-card-clear data-load");
+                    rowBuilder.AddAttribute(6, "ChildContent", (RenderFragment)(cardBuilder =>
+                        cardBuilder.AddMarkupContent(7, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>")));
+                    rowBuilder.CloseComponent();
+                }));
+                builder.CloseComponent();
+                builder.AddMarkupContent(8, "\n");
+                builder.OpenComponent<AntDesign.Row>(9);
+                builder.AddAttribute(10, "ChildContent", (RenderFragment)(rowBuilder =>
+                {
+                    rowBuilder.OpenComponent<AntDesign.Card>(11);
+                    rowBuilder.AddAttribute(12, "Bordered", false);
+                    rowBuilder.AddAttribute(13, "Class", "installation-statistics-card-clear data-load");
+                    rowBuilder.AddAttribute(14, "ChildContent", (RenderFragment)(cardBuilder =>
+                        cardBuilder.AddMarkupContent(15, "<p>Loading Data...</p>")));
+                    rowBuilder.CloseComponent();
+                }));
+                builder.CloseComponent();
+            }
+            else if (installationPropertyTypeRecords.Count > 0)
+            {
+                // The script draws into this id. It must match what
+                // GenerateInstallationPropertyTypesChart looks for.
+                builder.AddMarkupContent(16, "<div id=\"installation_property_type_chart_dataviz\" width=\"100%\"></div>");
+            }
+            else
+            {
+                builder.OpenComponent<AntDesign.Row>(17);
+                builder.AddAttribute(18, "ChildContent", (RenderFragment)(rowBuilder =>
+                {
+                    rowBuilder.OpenComponent<AntDesign.Card>(19);
+                    rowBuilder.AddAttribute(20, "Bordered", false);
+                    rowBuilder.AddAttribute(21, "Class", "installation-statistics-card-clear data-load");
+                    rowBuilder.AddAttribute(22, "ChildContent", (RenderFragment)(cardBuilder =>
+                        cardBuilder.AddMarkupContent(23, "<p style=\"font-size: 22px; font-weight:900;\">There are no records to show for the filters selected.</p>")));
+                    rowBuilder.CloseComponent();
+                }));
+                builder.CloseComponent();
+            }
+        }
+
+        /// <summary>
+        /// Loads data only on the first render. Every later render with data redraws through the
+        /// script, because the placeholder swap replaces the chart div.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if(firstRender)
+            {
+                installationPropertyTypeRecords = await InstallationStatisticsService.GetInstallationPropertyTypeCountRecords(AppState.GetFilterSettings());
+            }
+
+            if (installationPropertyTypeRecords != null)
+            {
+                // The first pass still shows the placeholder. This re-render creates the chart
+                // div, and the script call then runs again in the render that follows.
+                if(!renderChart)
+                {
+                    renderChart = true;
+                    StateHasChanged();
+                }
+                await iJSRuntime.InvokeVoidAsync("GenerateInstallationPropertyTypesChart", installationPropertyTypeRecords, AppState.BrowserDimension);
+            }
+        }
+
+        private async Task AppState_StateChanged(ComponentBase Source, string Property)
+        {
+            if (Source != this)
+            {
+                // A resize only redraws the data already held. Any other property is treated as a
+                // filter change.
+                if (Property == "BrowserDimension")
+                {
+                    if(installationPropertyTypeRecords != null)
+                    {
+                        await iJSRuntime.InvokeVoidAsync("GenerateInstallationPropertyTypesChart", installationPropertyTypeRecords, AppState.BrowserDimension);
+                    }
+                }
+                else
+                {
+                    // Throttle: a filter change is captured, then the code waits. It reloads only
+                    // if no newer change arrived, e.g. three quick changes lead to a single fetch.
+                    var existingFilterChangeCount = AppState.FilterChangeCount;
+                    await Task.Delay(AppState.FilterThrottleTime);
+                    if (existingFilterChangeCount == AppState.FilterChangeCount)
+                    {
+                        renderChart = false;
+                        // An empty list is set rather than null, so the Count check in
+                        // BuildRenderTree cannot fail during the reload.
+                        installationPropertyTypeRecords = new List<InstallationPropertyTypeRecord>();
+                        await InvokeAsync(StateHasChanged);
+                        installationPropertyTypeRecords = await InstallationStatisticsService.GetInstallationPropertyTypeCountRecords(AppState.GetFilterSettings());
+                        
+                        renderChart = true;
+
+                        // With a null result the placeholder is not replaced until some other
+                        // render happens.
+                        if (installationPropertyTypeRecords != null)
+                        {
+                            await InvokeAsync(StateHasChanged);
+                        }
+                    }
+                }
+            }
+        }
+
+        protected override void OnInitialized()
+        {
+            stateChangedHandler = async (Source, Property) => await AppState_StateChanged(Source, Property);
+            AppState.StateChanged += stateChangedHandler;
+        }
+
+        void IDisposable.Dispose()
+        {
+            AppState.StateChanged -= stateChangedHandler;
+        }
+    }
+}

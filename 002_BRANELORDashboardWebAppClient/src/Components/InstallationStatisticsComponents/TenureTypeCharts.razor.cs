@@ -1,0 +1,169 @@
+using Microsoft.AspNetCore.Components;
+using System.Text.Json;
+using Microsoft.JSInterop;
+using BRANELOR.Dashboard.WebApp.Client.Services;
+using BRANELOR.Dashboard.WebApp.Shared;
+using Radzen;
+using Radzen.Blazor;
+using System.Linq.Expressions;
+using CsvHelper;
+using CsvHelper.Configuration;
+using System.Collections.Concurrent;
+using Blazored.LocalStorage;
+using System.Threading.Tasks;
+using System;
+using System.Collections.Generic;
+
+namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents
+{
+    public partial class TenureTypeCharts : IDisposable
+    {
+        [Inject]
+        private IDataExportService DataExportService { get; set; } = default!;
+        [Inject]
+        private IInstallationStatisticsService InstallationStatisticsService { get; set; } = default!;
+        [Inject]
+        private IJSRuntime iJSRuntime { get; set; } = default!;
+        [Inject]
+        private AppState AppState { get; set; } = default!;
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.AddMarkupContent(0, "<br>\r\n<br>");
+
+// While renderChart is false, the spinner card and the loading note are shown.
+if (!renderChart)
+    {
+        __builder.OpenComponent<global::AntDesign.Row>(1);
+        __builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<global::AntDesign.Card>(3);
+            __builder2.AddAttribute(4, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+            __builder2.AddAttribute(5, "Class", (object)"installation-statistics-card-clear data-load");
+            __builder2.AddAttribute(6, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddMarkupContent(7, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
+            }
+            ));
+            __builder2.CloseComponent();
+        }
+        ));
+        __builder.CloseComponent();
+        __builder.AddMarkupContent(8, "\r\n    ");
+        __builder.OpenComponent<global::AntDesign.Row>(9);
+        __builder.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<global::AntDesign.Card>(11);
+            __builder2.AddAttribute(12, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+            __builder2.AddAttribute(13, "Class", (object)"installation-statistics-card-clear data-load");
+            __builder2.AddAttribute(14, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddMarkupContent(15, "<p>Loading Data...</p>");
+            }
+            ));
+            __builder2.CloseComponent();
+        }
+        ));
+        __builder.CloseComponent();
+    }
+    else
+    {
+
+            // An empty result shows the notice instead of an empty chart container.
+            if (installationTenureTypeRecords.Count > 0)
+            {
+
+            // The chart script draws into the element with this id, so the id must match what the
+            // script looks up.
+            __builder.AddMarkupContent(16, "<div id=\"installation_tenure_type_chart_dataviz\" width=\"100%\"></div>");
+        }
+            else
+            {
+        __builder.OpenComponent<global::AntDesign.Row>(17);
+        __builder.AddAttribute(18, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+            __builder2.OpenComponent<global::AntDesign.Card>(19);
+            __builder2.AddAttribute(20, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+            __builder2.AddAttribute(21, "Class", (object)"installation-statistics-card-clear data-load");
+            __builder2.AddAttribute(22, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                __builder3.AddMarkupContent(23, "<p style=\"font-size: 22px; font-weight:900;\">There are no records to show for the filters selected.</p>");
+            }
+            ));
+            __builder2.CloseComponent();
+        }
+        ));
+        __builder.CloseComponent();
+        }
+    }
+    }
+        protected async override Task OnAfterRenderAsync(bool firstRender)
+        {
+            // Data is fetched only after the first render, so the spinner appears before the
+            // request completes.
+            if (firstRender) { installationTenureTypeRecords = await InstallationStatisticsService.GetInstallationTenureTypeCountRecords(AppState.GetFilterSettings()); }
+            if (installationTenureTypeRecords is not null)
+            {
+                // Flipping renderChart once forces one more render that swaps the spinner for the
+                // chart container. Later passes leave it set.
+                if (!renderChart)
+                {
+                    renderChart = true;
+                    StateHasChanged();
+                }
+                // Runs after every render that has data, so the chart is redrawn at the current
+                // browser size each time the component renders.
+                await iJSRuntime.InvokeVoidAsync("GenerateInstallationTenureTypesChart", installationTenureTypeRecords, AppState.BrowserDimension);
+            }
+        }
+
+        private async Task AppState_StateChanged(ComponentBase Source, string Property)
+        {
+            // Changes raised by this component itself are ignored.
+            if (Source != this)
+            {
+                if (Property == nameof(AppState.BrowserDimension))
+                {
+                    // A resize only redraws the existing data. Nothing is fetched again.
+                    if (installationTenureTypeRecords is not null) { await iJSRuntime.InvokeVoidAsync("GenerateInstallationTenureTypesChart", installationTenureTypeRecords, AppState.BrowserDimension); }
+                }
+                else
+                {
+                    // Debounce: remember the change count, wait the throttle time, and reload only
+                    // if no newer filter change arrived meanwhile. With a 500 ms throttle, three
+                    // quick changes lead to a single fetch after the last one.
+                    int filterChangeCount = AppState.FilterChangeCount;
+                    await Task.Delay(AppState.FilterThrottleTime);
+                    if (filterChangeCount == AppState.FilterChangeCount)
+                    {
+                        // Clear state first so the spinner and loading note show while the new
+                        // data is fetched.
+                        renderChart = false;
+                        installationTenureTypeRecords = null;
+                        // The handler is raised from AppState rather than from this component's
+                        // render flow, so re-rendering goes through InvokeAsync.
+                        await InvokeAsync(StateHasChanged);
+                        installationTenureTypeRecords = await InstallationStatisticsService.GetInstallationTenureTypeCountRecords(AppState.GetFilterSettings());
+                        renderChart = true;
+                        // Re-rendering lets OnAfterRenderAsync pass the new records to the chart
+                        // script.
+                        if (installationTenureTypeRecords is not null) { await InvokeAsync(StateHasChanged); }
+                    }
+                }
+            }
+        }
+
+        List<InstallationTenureTypeRecord> installationTenureTypeRecords;
+        bool renderChart { get; set; } = false;
+        Action<ComponentBase, string> stateChangedHandler;
+        #region Property and StateChanged Handling
+        protected override void OnInitialized()
+        {
+            // The delegate is kept in a field so that Dispose removes the same instance it added.
+            // A new lambda there would not unsubscribe.
+            stateChangedHandler = async (Source, Property) => await AppState_StateChanged(Source, Property);
+            AppState.StateChanged += stateChangedHandler;
+        }
+
+        void IDisposable.Dispose()
+        {
+            // Without this, AppState keeps a reference to the component and keeps calling the
+            // handler after the component is removed.
+            AppState.StateChanged -= stateChangedHandler;
+        }
+        #endregion
+    }
+}
