@@ -16,7 +16,7 @@ using System.Collections.Generic;
 
 namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents
 {
-    public partial class TenureTypeCharts : IDisposable
+    public partial class TenureTypeCharts : ComponentBase, IDisposable
     {
         [Inject]
         private IDataExportService DataExportService { get; set; } = default!;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.AspNetCore.Components.Routing;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Shared;
-using BRANELOR.Dashboard.WebApp.Client.Misc;
 
 namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
 {
