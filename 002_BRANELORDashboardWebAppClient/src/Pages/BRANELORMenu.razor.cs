@@ -9,8 +9,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
     {
         /// <summary>
         /// Supplied by an ancestor CascadingValue named "PreviousPage"; the markup marks
-        /// Installation Insights active for "installationstatistics" and Scheme Insights for
-        /// "mcsmetrics", neither otherwise.
+        /// Installation Insights active for "InstallationInsights" and Scheme Insights for
+        /// "SchemeInsights", the last segments of their addresses, neither otherwise.
         /// </summary>
         [CascadingParameter(Name = "PreviousPage")] public string PreviousPage { get; set; }
         /// <summary>

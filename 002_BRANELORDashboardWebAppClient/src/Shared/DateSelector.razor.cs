@@ -265,7 +265,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
                 EndMonths.RemoveAll(x => x.ID > DateTime.Now.Month);
             }
 
-            ShowFullDateSelector = AppState.ShouldFullDateSelectorShow;
+            ShowFullDateSelector = AppState.ShouldFilterBarShow;
 
             await Task.CompletedTask;
         }

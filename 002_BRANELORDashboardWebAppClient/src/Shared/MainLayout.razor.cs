@@ -88,9 +88,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
 
         private void RenderMain(RenderTreeBuilder builder)
         {
-            // The side panel is hidden on the mobile menu page and whenever the app state says the
+            // The side panel is hidden on the mobile menu and filters pages and whenever the app state says the
             // filter bar should not show.
-            if (!_navManager.Uri.Contains("mcsmenu") && ShowFilterBar)
+            if (!_navManager.Uri.Contains("mcsmenu") && !_navManager.Uri.Contains("mcsfilters") && ShowFilterBar)
             {
                 builder.OpenComponent<Sider>(0);
                 builder.AddAttribute(1, "Width", 270);
