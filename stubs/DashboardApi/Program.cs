@@ -1,13 +1,18 @@
 // Stand-in for the dashboard's web API server: serves the built client and answers its api/...
 // routes from Data/dashboard-data.json. It is not the real server.
 
+using DashboardApi;
+
 var builder = WebApplication.CreateBuilder(args);
 
 var app = builder.Build();
+var data = StubData.Load(app.Environment.ContentRootPath);
 
 app.UseBlazorFrameworkFiles();
 app.UseStaticFiles();
 app.UseRouting();
+
+app.MapReferenceRoutes(data);
 
 app.MapFallbackToFile("index.html");
 
