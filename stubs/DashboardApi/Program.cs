@@ -13,6 +13,7 @@ app.UseStaticFiles();
 app.UseRouting();
 
 app.MapReferenceRoutes(data);
+app.MapStatisticsRoutes(data);
 
 app.MapFallbackToFile("index.html");
 

@@ -1,7 +1,6 @@
 // Stand-in for the dashboard's web API server: the data model read from Data/dashboard-data.json,
 // the one filter helper every stand-in route uses, and the CSV export helper. Not the real server.
 
-using System.Collections;
 using System.Globalization;
 using System.Text.Json;
 using BRANELOR.Dashboard.WebApp.Shared;
@@ -120,11 +119,12 @@ namespace DashboardApi
     public static class StubCsv
     {
         /// <summary>One .csv file (header line first) for a list of records.</summary>
-        public static CSVFile File(string fileName, IEnumerable records)
+        public static CSVFile File<T>(string fileName, IEnumerable<T> records)
         {
             using var writer = new StringWriter();
             using (var csv = new CsvWriter(writer, CultureInfo.InvariantCulture))
             {
+                csv.Context.TypeConverterOptionsCache.GetOptions<DateTime>().Formats = new[] { "yyyy-MM-dd" };
                 csv.WriteRecords(records);
             }
             return new CSVFile { FileName = fileName, FileContent = System.Text.Encoding.UTF8.GetBytes(writer.ToString()) };
