@@ -4,6 +4,8 @@
 using DashboardApi;
 
 var builder = WebApplication.CreateBuilder(args);
+// Serves the client's files from the build output in every environment, not only Development.
+builder.WebHost.UseStaticWebAssets();
 
 var app = builder.Build();
 var data = StubData.Load(app.Environment.ContentRootPath);
