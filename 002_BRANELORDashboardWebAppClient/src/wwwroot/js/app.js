@@ -11,14 +11,14 @@
     var COLOURS = ["#0b6e4f", "#f2a541", "#3a86c8", "#c8553d", "#8a6fb3", "#5fad56"];
     var resizeListening = false, resizeTimer = null, styleAdded = false;
 
-    // ---- Window size ----------------------------------------------------------------------------
+    // Window size
 
     function reportDimensions()
     {
         if (window.DotNet && DotNet.invokeMethodAsync)
         {
             DotNet.invokeMethodAsync(ASSEMBLY, "UpdateBrowserDimensions", window.innerWidth, window.innerHeight)
-                .catch(function (e) { console.warn("UpdateBrowserDimensions failed", e); });
+                .catch(e => { console.warn("UpdateBrowserDimensions failed", e); });
         }
     }
 
@@ -35,7 +35,7 @@
         });
     };
 
-    // ---- Shared drawing helpers -----------------------------------------------------------------
+    // Shared drawing helpers
 
     function svgEl(tag, attrs, parent, text)
     {
@@ -53,12 +53,13 @@
         return money ? "£" + s : s;
     }
 
-    function list(x) { return Array.isArray(x) ? x.filter(function (r) { return r; }) : []; }
+    function list(x) { return Array.isArray(x) ? x.filter(r => r) : []; }
 
     function pct(v) { return (Number(v) || 0).toFixed(2) + "%"; }
 
-    // Clears the div and returns its drawing size, or null when the div is absent.
-    function prepare(divId, dim, fallbackHeight)
+    // Clears the div and returns it with its drawing width (the div's, within the window width) and
+    // height (the div's own or the given one), or null when the div is absent.
+    function prepare(divId, dim, height)
     {
         var div = document.getElementById(divId);
         if (!div) { return null; }
@@ -73,15 +74,12 @@
             document.head.appendChild(st);
         }
         var winW = (dim && dim.width) || window.innerWidth;
-        var winH = (dim && dim.height) || window.innerHeight;
-        var width = Math.max(280, Math.min(div.clientWidth || winW * 0.8, winW));
-        var height = parseInt(div.style.height, 10) || fallbackHeight || Math.max(300, Math.min(500, Math.round(winH * 0.6)));
-        return { div: div, width: width, height: height };
+        return { div: div, width: Math.max(280, Math.min(div.clientWidth || winW * 0.8, winW)), height: parseInt(div.style.height, 10) || height };
     }
 
-    function newSvg(c, w, h)
+    function newSvg(parent, w, h)
     {
-        return svgEl("svg", { xmlns: NS, width: w, height: h, viewBox: "0 0 " + w + " " + h, "font-family": "sans-serif", "font-size": 12, fill: "currentColor" }, c.div);
+        return svgEl("svg", { width: w, height: h, viewBox: "0 0 " + w + " " + h, "font-family": "sans-serif", "font-size": 12, fill: "currentColor" }, parent);
     }
 
     function noData(c)
@@ -109,15 +107,15 @@
     {
         var c = prepare(divId, dim, o.height);
         if (!c) { return; }
-        var pts = list(monthly).map(function (p) { return { d: toDate(p && p.date), v: Number(o.value(p)) || 0 }; })
-            .filter(function (p) { return p.d; }).sort(function (a, b) { return a.d - b.d; });
+        var pts = list(monthly).map(p => ({ d: toDate(p && p.date), v: Number(p && p[o.field]) || 0 }))
+            .filter(p => p.d).sort((a, b) => a.d - b.d);
         if (!pts.length) { return noData(c); }
-        var m = { l: o.money ? 70 : 60, r: 20, t: 14, b: 34 }, w = c.width - m.l - m.r, h = c.height - m.t - m.b;
-        var svg = newSvg(c, c.width, c.height);
+        var m = { l: o.money ? 70 : 60, r: 32, t: 14, b: 34 }, w = c.width - m.l - m.r, h = c.height - m.t - m.b;
+        var svg = newSvg(c.div, c.width, c.height);
         var t0 = pts[0].d, t1 = pts[pts.length - 1].d, span = (t1 - t0) || 1;
-        var x = function (d) { return m.l + (pts.length > 1 ? (d - t0) / span * w : w / 2); };
-        var max = niceMax(Math.max.apply(null, pts.map(function (p) { return p.v; })));
-        var y = function (v) { return m.t + h - v / max * h; };
+        var x = d => m.l + (pts.length > 1 ? (d - t0) / span * w : w / 2);
+        var max = niceMax(Math.max(...pts.map(p => p.v)));
+        var y = v => m.t + h - v / max * h;
         for (var i = 0; i <= 4; i++)
         {
             var yv = y(max * i / 4);
@@ -125,19 +123,13 @@
             svgEl("text", { x: m.l - 6, y: yv + 4, "text-anchor": "end" }, svg, fmt(max * i / 4, o.money));
         }
         var months = (t1.getFullYear() - t0.getFullYear()) * 12 + t1.getMonth() - t0.getMonth();
-        var room = Math.max(1, Math.floor(w / 70)), ticks = [];
-        if (months > 24)
+        // Month ticks, or January ticks labelled by year over more than two years.
+        var byYear = months > 24, step = Math.ceil((months + 1) / Math.max(1, Math.floor(w / 70))), ticks = [];
+        step = byYear ? Math.ceil(step / 12) * 12 : step;
+        for (var k = byYear ? (12 - t0.getMonth()) % 12 : 0; k <= months; k += step)
         {
-            var y0 = t0.getFullYear() + (t0.getMonth() ? 1 : 0), ys = Math.ceil((t1.getFullYear() - y0 + 1) / room);
-            for (var yr = y0; yr <= t1.getFullYear(); yr += ys) { ticks.push([new Date(yr, 0, 1), String(yr)]); }
-        }
-        else
-        {
-            for (var k = 0; k <= months; k += Math.ceil((months + 1) / room))
-            {
-                var d = new Date(t0.getFullYear(), t0.getMonth() + k, 1);
-                ticks.push([d, MONTHS[d.getMonth()] + " " + d.getFullYear()]);
-            }
+            var d = new Date(t0.getFullYear(), t0.getMonth() + k, 1);
+            ticks.push([d, (byYear ? "" : MONTHS[d.getMonth()] + " ") + d.getFullYear()]);
         }
         svgEl("line", { x1: m.l, x2: m.l + w, y1: m.t + h, y2: m.t + h, stroke: "currentColor" }, svg);
         ticks.forEach(function (t)
@@ -145,17 +137,17 @@
             svgEl("line", { x1: x(t[0]), x2: x(t[0]), y1: m.t + h, y2: m.t + h + 5, stroke: "currentColor" }, svg);
             svgEl("text", { x: x(t[0]), y: m.t + h + 18, "text-anchor": "middle" }, svg, t[1]);
         });
-        var path = pts.map(function (p, j) { return (j ? "L" : "M") + x(p.d).toFixed(1) + "," + y(p.v).toFixed(1); }).join("");
+        var path = pts.map((p, j) => (j ? "L" : "M") + x(p.d).toFixed(1) + "," + y(p.v).toFixed(1)).join("");
         svgEl("path", { d: path + "L" + x(t1) + "," + y(0) + "L" + x(t0) + "," + y(0) + "Z", fill: o.colour, "fill-opacity": 0.12, stroke: "none" }, svg);
         svgEl("path", { d: path, fill: "none", stroke: o.colour, "stroke-width": 2 }, svg);
         var step = pts.length > 1 ? w / (pts.length - 1) : w;
         pts.forEach(function (p)
         {
-            var g = svgEl("g", { "class": "bdv-pt" }, svg), yearValue = yearly ? yearly[p.d.getFullYear()] : null;
+            var g = svgEl("g", { "class": "bdv-pt" }, svg), yv = yearly ? yearly[p.d.getFullYear()] : null;
             svgEl("rect", { x: x(p.d) - step / 2, y: m.t, width: step, height: h, fill: "transparent" }, g);
             svgEl("circle", { cx: x(p.d), cy: y(p.v), r: 3, fill: o.colour, opacity: pts.length > 40 ? 0 : 1 }, g);
             svgEl("title", {}, g, MONTHS[p.d.getMonth()] + " " + p.d.getFullYear() + ": " + fmt(p.v, o.money) + " " + o.label +
-                (yearValue != null ? "\n" + p.d.getFullYear() + " " + o.yearLabel + ": " + fmt(o.yearValue ? o.yearValue(yearValue) : yearValue, o.money) : ""));
+                (yv != null ? "\n" + p.d.getFullYear() + " " + o.yearLabel + ": " + fmt(typeof yv === "object" ? yv[o.field] : yv, o.money) : ""));
         });
     }
 
@@ -168,9 +160,9 @@
         if (!rows.length) { return noData(c); }
         var legend = keys.length > 1 ? 26 : 0, m = { l: 170, r: o.shares ? 20 : 120, t: 10 + legend, b: 26 };
         var w = c.width - m.l - m.r, h = o.height ? c.height - m.t - m.b : rows.length * 44, band = h / rows.length;
-        var svg = newSvg(c, c.width, h + m.t + m.b);
-        var totals = rows.map(function (r) { return r.parts.reduce(function (s, p) { return s + (Number(p) || 0); }, 0); });
-        var max = o.shares ? 100 : niceMax(Math.max.apply(null, totals));
+        var svg = newSvg(c.div, c.width, h + m.t + m.b);
+        var totals = rows.map(r => r.parts.reduce((s, p) => s + (Number(p) || 0), 0));
+        var max = o.shares ? 100 : niceMax(Math.max(...totals));
         var lx = m.l;
         keys.forEach(function (k, i)
         {
@@ -207,36 +199,24 @@
     {
         var c = prepare(divId, dim);
         if (!c) { return; }
-        var areas = Object.keys(dict || {}).map(function (k) { var r = dict[k]; return r && { code: r.areaONSCode || k, rec: r, v: Number(o.value(r)) || 0 }; })
-            .filter(function (a) { return a; }).sort(function (a, b) { return String(a.rec.areaName).localeCompare(String(b.rec.areaName)); });
+        var areas = Object.keys(dict || {}).filter(k => dict[k]).map(k => ({ code: String(dict[k].areaONSCode || k), rec: dict[k], v: Number(dict[k][o.field]) || 0 }))
+            .sort((a, b) => String(a.rec.areaName).localeCompare(b.rec.areaName));
         if (!areas.length) { return noData(c); }
-        var groups = (countries || []).filter(function (ct) { return ct && ct.onsCode; }).map(function (ct)
+        var groups = list(countries).filter(ct => ct.onsCode).map(function (ct)
         {
-            var regs = (regions || []).filter(function (r) { return r && r.countryID === ct.id; }).map(function (r) { return r.name; });
-            return { name: ct.name + (regs.length ? " (" + regs.join(", ") + ")" : ""), letter: ct.onsCode.charAt(0), areas: [] };
+            var regs = list(regions).filter(r => r.countryID === ct.id).map(r => r.name);
+            return { name: ct.name + (regs.length ? " (" + regs.join(", ") + ")" : ""), areas: areas.filter(a => a.code[0] === ct.onsCode[0]) };
         });
-        var other = { name: groups.length ? "Other areas" : "", areas: [] };
-        areas.forEach(function (a)
-        {
-            var g = groups.filter(function (gr) { return gr.letter === a.code.charAt(0); })[0] || other;
-            g.areas.push(a);
-        });
-        groups = groups.concat([other]).filter(function (g) { return g.areas.length; });
-        var lo = Math.min.apply(null, areas.map(function (a) { return a.v; })), hi = Math.max.apply(null, areas.map(function (a) { return a.v; }));
+        var rest = areas.filter(a => !groups.some(g => g.areas.indexOf(a) >= 0));
+        groups = groups.concat([{ name: groups.length ? "Other areas" : "", areas: rest }]).filter(g => g.areas.length);
+        var lo = Math.min(...areas.map(a => a.v)), hi = Math.max(...areas.map(a => a.v));
         var pad = 8, gap = 4, cols = Math.max(1, Math.floor((c.width - 2 * pad + gap) / 124)), tw = (c.width - 2 * pad - (cols - 1) * gap) / cols, th = 44;
-        var yPos = 40, layout = [];
-        groups.forEach(function (g)
-        {
-            if (g.name) { layout.push({ head: g.name, y: yPos + 14 }); yPos += 22; }
-            g.areas.forEach(function (a, i) { layout.push({ a: a, x: pad + (i % cols) * (tw + gap), y: yPos + Math.floor(i / cols) * (th + gap) }); });
-            yPos += Math.ceil(g.areas.length / cols) * (th + gap) + 10;
-        });
-        var zoom = document.createElement("div"), box = document.createElement("div"), scale = 1;
+        var zoom = document.createElement("div"), box = document.createElement("div"), scale = 1, yPos = 40;
         zoom.className = "bdv-zoom";
         box.style.cssText = "overflow:auto;max-height:" + Math.max(300, Math.round(((dim && dim.height) || window.innerHeight) * 0.75)) + "px";
         c.div.appendChild(zoom);
         c.div.appendChild(box);
-        var svg = newSvg({ div: box }, c.width, yPos);
+        var svg = newSvg(box, c.width, 0);
         [["zoom-in-btn", "+", 1.25, "Zoom in"], ["zoom-out-btn", "\u2212", 0.8, "Zoom out"]].forEach(function (b)
         {
             var btn = document.createElement("button"), sym = document.createElement("span");
@@ -254,82 +234,69 @@
         var grad = svgEl("linearGradient", { id: divId + "_scale" }, svgEl("defs", {}, svg));
         svgEl("stop", { offset: 0, "stop-color": shade(0) }, grad);
         svgEl("stop", { offset: 1, "stop-color": shade(1) }, grad);
-        svgEl("text", { x: pad, y: 22 }, svg, o.legend + ": " + o.show(lo));
-        var gx = pad + 16 + (o.legend.length + o.show(lo).length) * 6.5;
-        svgEl("rect", { x: gx, y: 10, width: 120, height: 14, fill: "url(#" + divId + "_scale)" }, svg);
-        svgEl("text", { x: gx + 126, y: 22 }, svg, o.show(hi));
-        layout.forEach(function (t)
+        svgEl("text", { x: pad, y: 22 }, svg, o.show(lo));
+        svgEl("rect", { x: pad + 60, y: 10, width: 120, height: 14, fill: "url(#" + divId + "_scale)" }, svg);
+        svgEl("text", { x: pad + 186, y: 22 }, svg, o.show(hi) + "   " + o.legend);
+        groups.forEach(function (g)
         {
-            if (t.head) { return svgEl("text", { x: pad, y: t.y, "font-weight": "bold" }, svg, t.head); }
-            var f = hi > lo ? (t.a.v - lo) / (hi - lo) : 1, mark = o.mark ? o.mark(t.a.rec) : null;
-            var g = svgEl("g", { opacity: mark === false ? 0.3 : 1 }, svg);
-            svgEl("rect", { x: t.x, y: t.y, width: tw, height: th, rx: 3, fill: shade(f), stroke: mark ? "#f2a541" : "none", "stroke-width": 3, "class": "bdv-hover" }, g);
-            var name = String(t.a.rec.areaName || t.a.code), chars = Math.floor((tw - 8) / 6.2), fill = f > 0.5 ? "#fff" : "#1b1b1b";
-            svgEl("text", { x: t.x + 4, y: t.y + 17, fill: fill, "font-size": 11 }, g, name.length > chars ? name.slice(0, chars - 1) + "\u2026" : name);
-            svgEl("text", { x: t.x + 4, y: t.y + 34, fill: fill, "font-size": 11, "font-weight": "bold" }, g, o.show(t.a.v));
-            svgEl("title", {}, g, name + " (" + t.a.code + ")\n" + o.hover(t.a.rec));
+            if (g.name) { svgEl("text", { x: pad, y: yPos + 14, "font-weight": "bold" }, svg, g.name); yPos += 22; }
+            g.areas.forEach(function (a, i)
+            {
+                var x = pad + (i % cols) * (tw + gap), y = yPos + Math.floor(i / cols) * (th + gap);
+                var f = hi > lo ? (a.v - lo) / (hi - lo) : 1, mark = o.mark ? o.mark(a.rec) : null, fill = f > 0.5 ? "#fff" : "#1b1b1b";
+                var t = svgEl("g", { opacity: mark === false ? 0.3 : 1 }, svg), name = String(a.rec.areaName || a.code), chars = Math.floor((tw - 8) / 6.2);
+                svgEl("rect", { x: x, y: y, width: tw, height: th, rx: 3, fill: shade(f), stroke: mark ? "#f2a541" : "none", "stroke-width": 3, "class": "bdv-hover" }, t);
+                svgEl("text", { x: x + 4, y: y + 17, fill: fill, "font-size": 11 }, t, name.length > chars ? name.slice(0, chars - 1) + "\u2026" : name);
+                svgEl("text", { x: x + 4, y: y + 34, fill: fill, "font-size": 11, "font-weight": "bold" }, t, o.show(a.v));
+                svgEl("title", {}, t, name + " (" + a.code + ")\n" + o.hover(a.rec));
+            });
+            yPos += Math.ceil(g.areas.length / cols) * (th + gap) + 10;
         });
+        svg.setAttribute("height", yPos);
+        svg.setAttribute("viewBox", "0 0 " + c.width + " " + yPos);
     }
 
     function shade(f)
     {
         var a = [230, 242, 234], b = [11, 110, 79];
-        return "rgb(" + a.map(function (v, i) { return Math.round(v + (b[i] - v) * f); }).join(",") + ")";
+        return "rgb(" + a.map((v, i) => Math.round(v + (b[i] - v) * f)).join(",") + ")";
     }
 
-    // ---- Timelines ------------------------------------------------------------------------------
+    // Timelines
 
-    window.GenerateInstallationTimelineChart = function (records, dim)
+    // Function name, div id, monthly list, yearly dictionary, value field, height, colour, hover
+    // label, yearly label; a yearly entry that is a record is read by the same value field.
+    [
+        ["GenerateInstallationTimelineChart", "installation_timeline_chart_dataviz", "monthlyInstallationTimelineRecords", "yearlyInstallationTimelineRecords",
+            "installationCount", 280, 0, "installations", "total"],
+        ["GenerateActiveInstallersTimelineChart", "active_installers_timeline_chart_dataviz", "monthlyActiveInstallerRecords", "yearlyActiveInstallerRecords",
+            "installerCount", 500, 2, "active contractors", "active contractors"],
+        ["GenerateNewInstallersChart", "new_installers_timeline_chart_dataviz", "monthlyNewInstallerRecords", "yearlyNewInstallerRecords",
+            "installerCount", 500, 1, "new contractors", "total"],
+        ["GenerateAverageInstallationCostsChart", "average_installation_costs_chart_dataviz", "monthlyInstallationsInstallCostAverageRecords",
+            "yearlyInstallationsInstallCostAverageAndAverageCostPerKwRecords", "averageInstallationCost", 500, 0, "average installation cost", "average"],
+        ["GenerateAverageCostPerKWChart", "average_cost_per_kw_chart_dataviz", "monthlyAverageCostPerKwRecords",
+            "yearlyInstallationsInstallCostAverageAndAverageCostPerKwRecords", "averageCostPerKw", 500, 3, "average cost per kW", "average"]
+    ].forEach(function (t)
     {
-        records = records || {};
-        lineChart("installation_timeline_chart_dataviz", dim, records.monthlyInstallationTimelineRecords, records.yearlyInstallationTimelineRecords,
-            { height: 280, colour: COLOURS[0], label: "installations", yearLabel: "total", value: function (p) { return p.installationCount; } });
-    };
+        window[t[0]] = function (records, dim)
+        {
+            records = records || {};
+            lineChart(t[1], dim, records[t[2]], records[t[3]],
+                { field: t[4], height: t[5], colour: COLOURS[t[6]], label: t[7], yearLabel: t[8], money: t[7].indexOf("cost") >= 0 });
+        };
+    });
 
-    window.GenerateActiveInstallersTimelineChart = function (records, dim)
-    {
-        records = records || {};
-        lineChart("active_installers_timeline_chart_dataviz", dim, records.monthlyActiveInstallerRecords, records.yearlyActiveInstallerRecords,
-            { height: 500, colour: COLOURS[2], label: "active contractors", yearLabel: "figure", value: function (p) { return p.installerCount; } });
-    };
-
-    window.GenerateNewInstallersChart = function (records, dim)
-    {
-        records = records || {};
-        lineChart("new_installers_timeline_chart_dataviz", dim, records.monthlyNewInstallerRecords, records.yearlyNewInstallerRecords,
-            { height: 500, colour: COLOURS[1], label: "new contractors", yearLabel: "total", value: function (p) { return p.installerCount; } });
-    };
-
-    window.GenerateAverageInstallationCostsChart = function (records, dim)
-    {
-        records = records || {};
-        lineChart("average_installation_costs_chart_dataviz", dim, records.monthlyInstallationsInstallCostAverageRecords, records.yearlyInstallationsInstallCostAverageAndAverageCostPerKwRecords,
-            { height: 500, colour: COLOURS[0], money: true, label: "average installation cost", yearLabel: "average", value: function (p) { return p.averageInstallationCost; }, yearValue: function (r) { return r.averageInstallationCost; } });
-    };
-
-    window.GenerateAverageCostPerKWChart = function (records, dim)
-    {
-        records = records || {};
-        lineChart("average_cost_per_kw_chart_dataviz", dim, records.monthlyAverageCostPerKwRecords, records.yearlyInstallationsInstallCostAverageAndAverageCostPerKwRecords,
-            { height: 500, colour: COLOURS[3], money: true, label: "average cost per kW", yearLabel: "average", value: function (p) { return p.averageCostPerKw; }, yearValue: function (r) { return r.averageCostPerKw; } });
-    };
-
-    // ---- Bars -----------------------------------------------------------------------------------
+    // Bars
 
     window.GenerateTechnologyBreakdownChart = function (records, dim)
     {
-        barChart("technology_breakdown_chart_dataviz", dim, list(records).map(function (r)
-        {
-            return { label: r.technologyTypeName, parts: [r.installationCount], share: r.installationPercentage };
-        }), ["Installations"], { height: 500 });
+        barChart("technology_breakdown_chart_dataviz", dim, list(records).map(r => ({ label: r.technologyTypeName, parts: [r.installationCount], share: r.installationPercentage })), ["Installations"], { height: 500 });
     };
 
     function bucketChart(divId, records, dim, fields, keys)
     {
-        barChart(divId, dim, list(records).map(function (r)
-        {
-            return { label: r.technology, parts: fields.map(function (f) { return r[f]; }) };
-        }), keys, { shares: true });
+        barChart(divId, dim, list(records).map(r => ({ label: r.technology, parts: fields.map(f => r[f]) })), keys, { shares: true });
     }
 
     window.GenerateInstallationPropertyTypesChart = function (records, dim)
@@ -344,30 +311,34 @@
             ["Living rent free", "Owner occupier", "Private rented", "Social rented"]);
     };
 
-    // ---- Maps -----------------------------------------------------------------------------------
+    // Maps
 
-    // Uptake filter n: measure n-1 >> 1, odd n marks lower than the area type average, even higher.
-    var UPTAKE_MEASURES = [
-        ["GDHI", function (r) { return r.gdhi; }, function (r) { return r.areaTypeAverageGDHI; }],
-        ["Fuel poverty", function (r) { return r.fuelPovertyPercentage; }, function (r) { return r.areaTypeAverageFuelPovertyPercentage; }],
-        ["Off gas grid", function (r) { return r.offGasGridPercentage; }, function (r) { return r.areaTypeAverageOffGasGridPercentage; }],
-        ["Rural households", function (r) { return r.urbanPercentage == null ? null : 100 - r.urbanPercentage; },
-            function (r) { return r.areaTypeAverageUrbanPercentage == null ? null : 100 - r.areaTypeAverageUrbanPercentage; }]
-    ];
+    // Uptake filter n (1..8) compares measure (n - 1) >> 1 with its area type average: odd n marks
+    // lower, even n higher. Rural households are 100 - the urban percentage.
+    var UPTAKE_MEASURES = [["GDHI", "gdhi", "areaTypeAverageGDHI"],
+        ["Fuel poverty", "fuelPovertyPercentage", "areaTypeAverageFuelPovertyPercentage"],
+        ["Off gas grid", "offGasGridPercentage", "areaTypeAverageOffGasGridPercentage"],
+        ["Rural households", "urbanPercentage", "areaTypeAverageUrbanPercentage", true]];
+
+    function measureValue(r, m, i)
+    {
+        var v = r[m[i]];
+        return v == null ? null : m[3] ? 100 - v : v;
+    }
 
     window.GenerateInstallationUptakeMap = function (countries, regions, dict, uptakeFilter, dim)
     {
         var measure = uptakeFilter >= 1 && uptakeFilter <= 8 ? UPTAKE_MEASURES[(uptakeFilter - 1) >> 1] : null, higher = uptakeFilter % 2 === 0;
         tileMap("installation_uptake_map_dataviz", dim, countries, regions, dict, {
-            legend: "Share of households with an installation", value: function (r) { return r.installationPercentage; }, show: pct,
+            legend: "Share of households with an installation", field: "installationPercentage", show: pct,
             hover: function (r)
             {
                 return "Installations: " + fmt(r.installationCount) + "\nShare of households: " + pct(r.installationPercentage) +
-                    (measure ? "\n" + measure[0] + ": " + fmt(measure[1](r)) + " (area type average " + fmt(measure[2](r)) + ")" : "");
+                    (measure ? "\n" + measure[0] + ": " + fmt(measureValue(r, measure, 1)) + " (area type average " + fmt(measureValue(r, measure, 2)) + ")" : "");
             },
             mark: measure && function (r)
             {
-                var v = measure[1](r), avg = measure[2](r);
+                var v = measureValue(r, measure, 1), avg = measureValue(r, measure, 2);
                 return v != null && avg != null && (higher ? v > avg : v < avg);
             }
         });
@@ -376,15 +347,22 @@
     function installersMap(divId, countries, regions, dict, dim)
     {
         tileMap(divId, dim, countries, regions, dict, {
-            legend: "Contractors", value: function (r) { return r.installersCount; }, show: function (v) { return fmt(v); },
-            hover: function (r) { return "Contractors: " + fmt(r.installersCount); }
+            legend: "Contractors", field: "installersCount", show: v => fmt(v),
+            hover: r => "Contractors: " + fmt(r.installersCount)
         });
     }
 
-    window.GenerateNewInstallersDistributionMap = function (countries, regions, dict, dim) { installersMap("installers_map_dataviz", countries, regions, dict, dim); };
-    window.GenerateNewInstallersInstallationAreasMap = function (countries, regions, dict, dim) { installersMap("installers_installation_areas_map_dataviz", countries, regions, dict, dim); };
+    window.GenerateNewInstallersDistributionMap = function (countries, regions, dict, dim)
+    {
+        installersMap("installers_map_dataviz", countries, regions, dict, dim);
+    };
 
-    // ---- Downloads ------------------------------------------------------------------------------
+    window.GenerateNewInstallersInstallationAreasMap = function (countries, regions, dict, dim)
+    {
+        installersMap("installers_installation_areas_map_dataviz", countries, regions, dict, dim);
+    };
+
+    // Downloads
 
     function saveBlob(blob, fileName)
     {
@@ -395,13 +373,12 @@
         document.body.appendChild(a);
         a.click();
         a.remove();
-        setTimeout(function () { URL.revokeObjectURL(url); }, 1000);
+        setTimeout(() => { URL.revokeObjectURL(url); }, 1000);
     }
 
     // The type comes from the file name: some callers misspell the mime type.
     window.DownloadCSVFile = function (fileName, mimeType, bytes)
     {
-        if (typeof bytes === "string") { bytes = Uint8Array.from(atob(bytes), function (ch) { return ch.charCodeAt(0); }); }
         var name = String(fileName || "download"), ext = name.split(".").pop().toLowerCase();
         var type = ext === "zip" ? "application/zip" : ext === "csv" ? "text/csv;charset=utf-8" : "application/octet-stream";
         saveBlob(new Blob([bytes || new Uint8Array(0)], { type: type }), name);
@@ -409,16 +386,16 @@
 
     function listText(items, noun)
     {
-        items = (items || []).filter(function (i) { return i; });
-        return items.length > 4 ? items.length + " " + noun : items.map(function (i) { return i.name; }).join(", ");
+        items = list(items);
+        return items.length > 4 ? items.length + " " + noun : items.map(i => i.name).join(", ");
     }
 
     function filterLines(fs)
     {
         if (!fs) { return []; }
-        var month = function (m) { return m && m.name ? m.name + " " : ""; };
+        var month = m => m && m.name ? m.name + " " : "";
         var loc = [listText(fs.countries, "countries"), listText(fs.regions, "regions"), listText(fs.localAuthorities, "local authorities")]
-            .filter(function (s) { return s; }).join("; ");
+            .filter(s => s).join("; ");
         return [
             "Dates: " + month(fs.startMonth) + (fs.startYear || "") + " to " + month(fs.endMonth) + (fs.endYear || ""),
             "Technologies: " + (listText(fs.technologies, "technologies") || "All"),
@@ -431,7 +408,6 @@
     {
         var vb = (svg.getAttribute("viewBox") || "").split(" ").map(Number), rect = svg.getBoundingClientRect();
         var w = vb[2] || rect.width, h = vb[3] || rect.height, copy = svg.cloneNode(true);
-        copy.setAttribute("xmlns", NS);
         copy.setAttribute("width", w);
         copy.setAttribute("height", h);
         copy.style.color = colour;
@@ -439,7 +415,7 @@
         {
             var img = new Image();
             img.onload = function () { resolve({ img: img, w: w, h: h }); };
-            img.onerror = function () { resolve(null); };
+            img.onerror = () => { resolve(null); };
             img.src = "data:image/svg+xml;charset=utf-8," + encodeURIComponent(new XMLSerializer().serializeToString(copy));
         });
     }
@@ -452,44 +428,40 @@
         var hidden = [];
         (decorationIds || []).forEach(function (id)
         {
-            root.querySelectorAll('[id="' + id + '"]').forEach(function (e) { hidden.push([e, e.style.display]); e.style.display = "none"; });
+            root.querySelectorAll('[id="' + id + '"]').forEach(e => { hidden.push([e, e.style.display]); e.style.display = "none"; });
         });
         var fg = isLightTheme ? "#1b1b1b" : "#f2f2f2", bg = isLightTheme ? "#ffffff" : "#1f2a30";
         var holder = document.getElementById(elementId + "_title_holder");
-        var title = holder ? holder.innerText.split("\n").map(function (s) { return s.trim(); }).filter(function (s) { return s; }) : [];
-        var visible = function (e) { var r = e.getBoundingClientRect(); return r.width > 80 && r.height > 40 && !e.closest("button"); };
-        var svgs = Array.prototype.filter.call(root.querySelectorAll("svg"), visible);
-        var rows = svgs.length ? [] : Array.prototype.map.call(root.querySelectorAll("table tr"), function (tr)
-        {
-            return Array.prototype.map.call(tr.children, function (td) { return td.innerText.trim(); });
-        });
-        var pending = svgs.map(function (s) { return svgImage(s, fg); });
-        hidden.forEach(function (h) { h[0].style.display = h[1]; });
+        var title = holder ? holder.innerText.split("\n").map(s => s.trim()).filter(s => s) : [];
+        var visible = e => { var r = e.getBoundingClientRect(); return r.width > 80 && r.height > 40 && !e.closest("button"); };
+        var svgs = Array.from(root.querySelectorAll("svg")).filter(visible);
+        var rows = svgs.length ? [] : Array.from(root.querySelectorAll("table tr"), tr => Array.from(tr.children, td => td.innerText.trim()));
+        var pending = svgs.map(s => svgImage(s, fg));
+        hidden.forEach(h => { h[0].style.display = h[1]; });
         return Promise.all(pending).then(function (images)
         {
-            images = images.filter(function (i) { return i; });
+            images = images.filter(i => i);
             var lines = filterLines(filterSettings), pad = 20;
-            var width = Math.max(800, Math.max.apply(null, images.map(function (i) { return i.w + 2 * pad; }).concat([0])));
-            var height = pad + title.length * 28 + images.reduce(function (s, i) { return s + i.h + 10; }, 0) + rows.length * 22 + lines.length * 20 + 2 * pad;
+            var width = Math.max(800, ...images.map(i => i.w + 2 * pad));
+            var height = pad + title.length * 28 + images.reduce((s, i) => s + i.h + 10, 0) + rows.length * 22 + lines.length * 20 + 2 * pad;
             var canvas = document.createElement("canvas"), ctx = canvas.getContext("2d");
-            canvas.width = width * 2;
-            canvas.height = height * 2;
-            ctx.scale(2, 2);
+            canvas.width = width;
+            canvas.height = height;
             ctx.fillStyle = bg;
             ctx.fillRect(0, 0, width, height);
             ctx.fillStyle = fg;
             var y = pad;
-            title.forEach(function (t, i) { ctx.font = (i ? "" : "bold ") + (i ? 16 : 20) + "px sans-serif"; y += 28; ctx.fillText(t, pad, y - 8); });
-            images.forEach(function (i) { ctx.drawImage(i.img, pad, y, i.w, i.h); y += i.h + 10; });
+            title.forEach((t, i) => { ctx.font = (i ? "" : "bold ") + (i ? 16 : 20) + "px sans-serif"; y += 28; ctx.fillText(t, pad, y - 8); });
+            images.forEach(i => { ctx.drawImage(i.img, pad, y, i.w, i.h); y += i.h + 10; });
             ctx.font = "14px sans-serif";
-            var colW = rows.length ? (width - 2 * pad) / Math.max.apply(null, rows.map(function (r) { return r.length || 1; })) : 0;
-            rows.forEach(function (r) { y += 22; r.forEach(function (cell, ci) { ctx.fillText(cell.slice(0, Math.floor(colW / 8)), pad + ci * colW, y); }); });
+            var colW = rows.length ? (width - 2 * pad) / Math.max(...rows.map(r => r.length || 1)) : 0;
+            rows.forEach(function (r) { y += 22; r.forEach((cell, ci) => { ctx.fillText(cell.slice(0, Math.floor(colW / 8)), pad + ci * colW, y); }); });
             y += pad;
             ctx.font = "13px sans-serif";
-            lines.forEach(function (l) { y += 20; ctx.fillText(l, pad, y); });
+            lines.forEach(l => { y += 20; ctx.fillText(l, pad, y); });
             return new Promise(function (resolve)
             {
-                canvas.toBlob(function (blob) { saveBlob(blob, fileName + ".png"); resolve(); }, "image/png");
+                canvas.toBlob(blob => { saveBlob(blob, fileName + ".png"); resolve(); }, "image/png");
             });
         });
     };
