@@ -18,7 +18,7 @@
         if (window.DotNet && DotNet.invokeMethodAsync)
         {
             DotNet.invokeMethodAsync(ASSEMBLY, "UpdateBrowserDimensions", window.innerWidth, window.innerHeight)
-                .catch(e => { console.warn("UpdateBrowserDimensions failed", e); });
+                .catch(e => console.warn("UpdateBrowserDimensions failed", e));
         }
     }
 
@@ -82,12 +82,7 @@
         return svgEl("svg", { width: w, height: h, viewBox: "0 0 " + w + " " + h, "font-family": "sans-serif", "font-size": 12, fill: "currentColor" }, parent);
     }
 
-    function noData(c)
-    {
-        var p = document.createElement("p");
-        p.textContent = "There are no records to show for the filters selected.";
-        c.div.appendChild(p);
-    }
+    function noData(c) { c.div.textContent = "There are no records to show for the filters selected."; }
 
     function toDate(s)
     {
@@ -369,11 +364,10 @@
         var url = URL.createObjectURL(blob), a = document.createElement("a");
         a.href = url;
         a.download = fileName;
-        a.style.display = "none";
         document.body.appendChild(a);
         a.click();
         a.remove();
-        setTimeout(() => { URL.revokeObjectURL(url); }, 1000);
+        setTimeout(() => URL.revokeObjectURL(url), 1000);
     }
 
     // The type comes from the file name: some callers misspell the mime type.
@@ -414,8 +408,8 @@
         return new Promise(function (resolve)
         {
             var img = new Image();
-            img.onload = function () { resolve({ img: img, w: w, h: h }); };
-            img.onerror = () => { resolve(null); };
+            img.onload = () => resolve({ img: img, w: w, h: h });
+            img.onerror = () => resolve(null);
             img.src = "data:image/svg+xml;charset=utf-8," + encodeURIComponent(new XMLSerializer().serializeToString(copy));
         });
     }
@@ -455,14 +449,11 @@
             images.forEach(i => { ctx.drawImage(i.img, pad, y, i.w, i.h); y += i.h + 10; });
             ctx.font = "14px sans-serif";
             var colW = rows.length ? (width - 2 * pad) / Math.max(...rows.map(r => r.length || 1)) : 0;
-            rows.forEach(function (r) { y += 22; r.forEach((cell, ci) => { ctx.fillText(cell.slice(0, Math.floor(colW / 8)), pad + ci * colW, y); }); });
+            rows.forEach(r => { y += 22; r.forEach((cell, ci) => ctx.fillText(cell.slice(0, Math.floor(colW / 8)), pad + ci * colW, y)); });
             y += pad;
             ctx.font = "13px sans-serif";
             lines.forEach(l => { y += 20; ctx.fillText(l, pad, y); });
-            return new Promise(function (resolve)
-            {
-                canvas.toBlob(blob => { saveBlob(blob, fileName + ".png"); resolve(); }, "image/png");
-            });
+            canvas.toBlob(blob => saveBlob(blob, fileName + ".png"), "image/png");
         });
     };
 })();
