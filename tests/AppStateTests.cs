@@ -1,3 +1,4 @@
+using BRANELOR.Dashboard.WebApp.Client;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Shared;
 using Xunit;
@@ -35,6 +36,18 @@ namespace BRANELOR.Dashboard.Tests
             Assert.True(appState.ShowExpandedFooterComponent);
             Assert.False(appState.ShowNavBurgerMenuIcon);
             Assert.False(appState.ShowStackedLoginButtons);
+        }
+
+        [Fact]
+        public void BrowserBridge_PassesTheReportedWindowSizeToAppState()
+        {
+            var appState = new AppState();
+            BrowserBridge.AppState = appState;
+
+            BrowserBridge.UpdateBrowserDimensions(700, 600);
+
+            Assert.Equal(700, appState.BrowserDimension.Width);
+            Assert.False(appState.ShouldFilterBarShow);
         }
 
         [Fact]

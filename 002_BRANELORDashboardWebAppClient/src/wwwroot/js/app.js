@@ -17,22 +17,25 @@
     {
         if (window.DotNet && DotNet.invokeMethodAsync)
         {
-            DotNet.invokeMethodAsync(ASSEMBLY, "UpdateBrowserDimensions", window.innerWidth, window.innerHeight)
+            return DotNet.invokeMethodAsync(ASSEMBLY, "UpdateBrowserDimensions", window.innerWidth, window.innerHeight)
                 .catch(e => console.warn("UpdateBrowserDimensions failed", e));
         }
     }
 
     // Reports the window size now and after every resize (debounced); the listener is added once.
+    // The first report's promise is returned, so the caller reads the layout flags after it.
     window.BodyResized = function ()
     {
-        reportDimensions();
-        if (resizeListening) { return; }
-        resizeListening = true;
-        window.addEventListener("resize", function ()
+        if (!resizeListening)
         {
-            clearTimeout(resizeTimer);
-            resizeTimer = setTimeout(reportDimensions, 150);
-        });
+            resizeListening = true;
+            window.addEventListener("resize", function ()
+            {
+                clearTimeout(resizeTimer);
+                resizeTimer = setTimeout(reportDimensions, 150);
+            });
+        }
+        return reportDimensions();
     };
 
     // Shared drawing helpers
