@@ -28,7 +28,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages {
             builder.AddMarkupContent(2, "\r\n");
 
             builder.OpenComponent<Row>(3);
-            builder.AddAttribute(4, "ChildContent", CardColumn("branelor-metrics-column", "branelor-metrics-card", Chart<TechnologyBreakdownChart>()));
+            // Two half-width columns share the row; two full-width ones wrap one under the other.
+            int span = ShowCommonManufacturersTableAndTechnologyBreakdownChartOnSingleRow ? 12 : 24;
+            builder.AddAttribute(4, "ChildContent", CardColumn("branelor-metrics-column", "branelor-metrics-card", Chart<TechnologyBreakdownChart>(), span)
+                + CardColumn("branelor-metrics-column", "branelor-metrics-card", Chart<CommonManufacturersTable>(), span));
             builder.CloseComponent();
             builder.AddMarkupContent(5, "\r\n");
 
@@ -59,13 +62,13 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages {
         };
 
         /// <summary>
-        /// Wraps content in a full-width column (24 is the whole grid span) holding a borderless
-        /// card. Sequence numbers inside the fragment restart at 0 because each fragment has its
-        /// own sequence space.
+        /// Wraps content in a column (full width by default: 24 is the whole grid span) holding a
+        /// borderless card. Sequence numbers inside the fragment restart at 0 because each fragment
+        /// has its own sequence space.
         /// </summary>
-        static RenderFragment CardColumn(string columnClass, string cardClass, RenderFragment content) => row => {
+        static RenderFragment CardColumn(string columnClass, string cardClass, RenderFragment content, int span = 24) => row => {
             row.OpenComponent<Col>(0);
-            row.AddAttribute(1, "Span", (OneOf<string, int>)24);
+            row.AddAttribute(1, "Span", (OneOf<string, int>)span);
             row.AddAttribute(2, "Class", columnClass);
             row.AddAttribute(3, "ChildContent", (RenderFragment)(column => {
                 column.OpenComponent<Card>(4);
