@@ -13,6 +13,7 @@ app.UseStaticFiles();
 app.UseRouting();
 
 app.MapReferenceRoutes(data);
+app.MapMetricsRoutes(data);
 
 app.MapFallbackToFile("index.html");
 
