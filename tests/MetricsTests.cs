@@ -1,0 +1,103 @@
+using BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents;
+using BRANELOR.Dashboard.WebApp.Client.Services;
+using BRANELOR.Dashboard.WebApp.Shared;
+using AntDesign;
+using Bunit;
+using DashboardApi;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace BRANELOR.Dashboard.Tests
+{
+    public class MetricsTests : IClassFixture<WebApplicationFactory<Program>>
+    {
+        private readonly MCSMetricsService service;
+        private readonly StubData data;
+
+        public MetricsTests(WebApplicationFactory<Program> factory)
+        {
+            service = new MCSMetricsService(factory.CreateClient());
+            data = StubData.Load(factory.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath);
+        }
+
+        static FilterSettings Filter(int startYear, int endYear, params int[] technologyIDs) => new FilterSettings
+        {
+            StartYear = startYear,
+            StartMonth = new MonthModel { ID = 1 },
+            EndYear = endYear,
+            EndMonth = new MonthModel { ID = 12 },
+            Technologies = technologyIDs.Select(id => new Technology { ID = id }).ToList(),
+            InstallationTypes = new List<InstallationType> { new InstallationType { ID = 1 } },
+            LocalAuthorities = new List<LocalAuthority>(),
+            Countries = new List<Country>(),
+            Regions = new List<Region>()
+        };
+
+        [Fact]
+        public async Task TechnologyBreakdownAddsUpToTheFilteredInstallationsOfEveryType()
+        {
+            var breakdown = await service.GetTechnologyBreakdowns(Filter(2015, 2016, 1, 3));
+
+            Assert.Equal(data.Installations.Count(i => i.Date.Year is 2015 or 2016 && i.TechnologyID is 1 or 3),
+                breakdown.Sum(t => t.InstallationCount));
+            Assert.Equal(100, breakdown.Sum(t => t.InstallationPercentage), 6);
+        }
+
+        [Fact]
+        public async Task NewContractorMonthsFollowTheDateRange()
+        {
+            var records = await service.GetNewMonthlyInstallersTimeline(Filter(2012, 2013));
+
+            Assert.Equal(Enumerable.Range(0, 24).Select(m => new DateTime(2012, 1, 1).AddMonths(m)),
+                records.MonthlyNewInstallerRecords.Select(r => r.Date));
+            Assert.Equal(data.Contractors.Count(c => c.CertifiedFrom.Year == 2013), records.YearlyNewInstallerRecords[2013]);
+        }
+
+        [Fact]
+        public async Task DistributionIsKeyedByTheAreasONSCodes()
+        {
+            var filter = Filter(2009, 2026);
+            filter.Countries.Add(new Country { ID = 4 });
+
+            var distribution = await service.GetNewInstallerDistributionCountsDictionary(filter);
+
+            Assert.Equal(data.LocalAuthorities.Where(l => l.CountryID == 4).Select(l => l.ONSCode).Order(), distribution.Keys.Order());
+            Assert.All(distribution, d => Assert.Equal(d.Key, d.Value.AreaONSCode));
+        }
+
+        [Fact]
+        public async Task ManufacturersAreAtMostTenCommonestFirst()
+        {
+            var manufacturers = await service.GetTopTenCommonManufacturersRecords(Filter(2009, 2026));
+
+            Assert.InRange(manufacturers.Count, 1, 10);
+            Assert.Equal(manufacturers.OrderByDescending(m => m.InstallationCount), manufacturers);
+        }
+
+        [Fact]
+        public void ManufacturersTableShowsAManufacturer()
+        {
+            using var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.JSInterop.Setup<AntDesign.JsInterop.Window>("AntDesign.interop.domInfoHelper.getWindow").SetResult(new AntDesign.JsInterop.Window());
+            context.Services.AddAntDesign();
+            context.Services.AddSingleton(new AppState());
+            context.Services.AddSingleton<IMCSMetricsService>(service);
+            context.Services.AddSingleton<IDataExportService>(new NoExport());
+
+            var table = context.Render<CommonManufacturersTable>();
+
+            var top = data.Installations.GroupBy(i => i.Manufacturer).MaxBy(g => g.Count()).Key;
+            table.WaitForAssertion(() => Assert.Contains(top, table.Markup));
+        }
+
+        /// <summary>The table needs an export service only for its download link.</summary>
+        class NoExport : IDataExportService
+        {
+            public byte[] ConvertDataRecordsToByteStream<T>(T records) => throw new NotSupportedException();
+            public byte[] SaveZip(List<CSVFile> files) => throw new NotSupportedException();
+        }
+    }
+}
