@@ -16,6 +16,7 @@ app.UseRouting();
 
 app.MapReferenceRoutes(data);
 app.MapStatisticsRoutes(data);
+app.MapMetricsRoutes(data);
 
 app.MapFallbackToFile("index.html");
 
