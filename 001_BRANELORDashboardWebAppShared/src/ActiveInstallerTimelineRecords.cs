@@ -5,7 +5,7 @@ namespace BRANELOR.Dashboard.WebApp.Shared
         /// <summary>
         /// One entry per month, with Date marking the month it counts.
         /// </summary>
-        public List<ActiveInstallerTimelineRecord> MonthlyActiveInstallerRecords { get; set; }
+        public List<ActiveInstallerTimelineRecord> MonthlyActiveInstallerRecords { get; set; } = new List<ActiveInstallerTimelineRecord>();
 
         /// <summary>
         /// Keyed by year; the value is that year's active installer count.

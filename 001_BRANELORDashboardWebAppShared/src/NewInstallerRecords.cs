@@ -5,7 +5,7 @@ namespace BRANELOR.Dashboard.WebApp.Shared
     /// </summary>
     public class NewInstallerRecords
     {
-        public List<NewInstallersRecord> MonthlyNewInstallerRecords { get; set; }
+        public List<NewInstallersRecord> MonthlyNewInstallerRecords { get; set; } = new List<NewInstallersRecord>();
 
         /// <summary>
         /// Keyed by year; the value is that year's new installer count.
