@@ -14,6 +14,7 @@ builder.Services.AddSingleton<AppState>();
 builder.Services.AddScoped<IDataPopulatorService, DataPopulatorService>();
 builder.Services.AddScoped<ILocationFilterMenuService, LocationFilterMenuService>();
 builder.Services.AddScoped<IInstallationStatisticsService, InstallationStatisticsService>();
+builder.Services.AddScoped<IDataExportService, DataExportService>();
 builder.Services.AddAntDesign();
 builder.Services.AddBlazoredLocalStorage();
 builder.Services.AddAuthorizationCore();
