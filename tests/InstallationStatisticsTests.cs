@@ -1,0 +1,129 @@
+using System.IO.Compression;
+using AntDesign;
+using BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents;
+using BRANELOR.Dashboard.WebApp.Client.Services;
+using BRANELOR.Dashboard.WebApp.Shared;
+using Bunit;
+using DashboardApi;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace BRANELOR.Dashboard.Tests
+{
+    public class InstallationStatisticsTests : IClassFixture<WebApplicationFactory<Program>>
+    {
+        private readonly WebApplicationFactory<Program> factory;
+        private readonly StubData data;
+        private readonly InstallationStatisticsService service;
+
+        public InstallationStatisticsTests(WebApplicationFactory<Program> factory)
+        {
+            this.factory = factory;
+            service = new InstallationStatisticsService(factory.CreateClient());
+            data = StubData.Load(factory.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath);
+        }
+
+        private static FilterSettings Filter(int startYear = 2009, int startMonth = 1, int endYear = 2030, int endMonth = 12) => new FilterSettings
+        {
+            StartYear = startYear,
+            StartMonth = new MonthModel { ID = startMonth },
+            EndYear = endYear,
+            EndMonth = new MonthModel { ID = endMonth },
+            Technologies = new List<Technology>(),
+            InstallationTypes = new List<InstallationType>(),
+            LocalAuthorities = new List<LocalAuthority>(),
+            Countries = new List<Country>(),
+            Regions = new List<Region>()
+        };
+
+        [Fact]
+        public async Task TechnologyFilterAndDateRangeChangeTheTotal()
+        {
+            var technology = data.Technologies.First();
+            var technologyFilter = Filter();
+            technologyFilter.Technologies.Add(technology);
+            var from = new DateTime(2020, 3, 1);
+            var to = new DateTime(2022, 7, 1);
+
+            var all = await service.GetTotalInstallationsCountRecord(Filter());
+            var ofTechnology = await service.GetTotalInstallationsCountRecord(technologyFilter);
+            var inRange = await service.GetTotalInstallationsCountRecord(Filter(2020, 3, 2022, 6));
+
+            Assert.Equal(data.Installations.Count, all.Count);
+            Assert.Equal(data.Installations.Count(i => i.TechnologyID == technology.ID), ofTechnology.Count);
+            Assert.Equal(data.Installations.Count(i => i.Date >= from && i.Date < to), inRange.Count);
+            Assert.True(ofTechnology.Count < all.Count && inRange.Count < all.Count);
+        }
+
+        [Fact]
+        public async Task OneLocalAuthorityGivesThatAuthoritysFigures()
+        {
+            var authority = data.LocalAuthorities.First(l => data.Installations.Any(i => i.LocalAuthorityID == l.ID));
+            var filter = Filter();
+            filter.LocalAuthorities.Add(new LocalAuthority { ID = authority.ID, Name = authority.Name });
+            var count = data.Installations.Count(i => i.LocalAuthorityID == authority.ID);
+
+            var total = await service.GetTotalInstallationsCountRecord(filter);
+            var top = (await service.GetTopHomegrownEnergyAreasList(filter)).First();
+
+            Assert.Equal(count, total.Count);
+            Assert.Equal(authority.Name, top.LocalAuthorityName);
+            Assert.Equal(count, top.InstallationCount);
+            Assert.Equal(100.0 * count / authority.HouseholdCount, top.InstallationPercentage, 6);
+        }
+
+        [Theory]
+        [InlineData(nameof(FilterSettings.Technologies))]
+        [InlineData(nameof(FilterSettings.InstallationTypes))]
+        [InlineData(nameof(FilterSettings.LocalAuthorities))]
+        public async Task NullFilterListGivesNullWithoutARequest(string list)
+        {
+            var filter = Filter();
+            typeof(FilterSettings).GetProperty(list).SetValue(filter, null);
+            // No base address: any request would throw.
+            var offline = new InstallationStatisticsService(new HttpClient());
+
+            Assert.Null(await offline.GetTotalInstallationsCountRecord(filter));
+        }
+
+        [Fact]
+        public async Task TimelineHasOnePointPerMonthOfTheRange()
+        {
+            var timeline = await service.GetInstallationTimelineRecords(Filter(2019, 11, 2021, 2));
+
+            var months = timeline.MonthlyInstallationTimelineRecords;
+            Assert.Equal(16, months.Count);
+            Assert.Equal(Enumerable.Range(0, 16).Select(m => new DateTime(2019, 11, 1).AddMonths(m)), months.Select(m => new DateTime(m.Date.Year, m.Date.Month, 1)));
+            Assert.Equal(data.Installations.Count(i => i.Date >= new DateTime(2019, 11, 1) && i.Date < new DateTime(2021, 3, 1)), months.Sum(m => m.InstallationCount));
+        }
+
+        [Fact]
+        public async Task ZippedCsvAnswerHoldsTheNamedEntriesWithTheirHeader()
+        {
+            var files = await service.GetTopHomegrownEnergyAreasListCSV(Filter());
+
+            using var zip = new ZipArchive(new MemoryStream(new DataExportService().SaveZip(files)));
+
+            Assert.Equal(files.Select(f => f.FileName), zip.Entries.Select(e => e.FullName));
+            using var reader = new StreamReader(zip.Entries[0].Open());
+            Assert.Equal("LocalAuthorityName,InstallationCount,InstallationPercentage", reader.ReadLine());
+        }
+
+        [Fact]
+        public void InstallationsTotalCountShowsTheCount()
+        {
+            using var context = new BunitContext();
+            context.JSInterop.Mode = JSRuntimeMode.Loose;
+            context.Services.AddAntDesign();
+            context.Services.AddSingleton<AppState>();
+            context.Services.AddSingleton<IInstallationStatisticsService>(service);
+            var count = data.Installations.Count(i => i.Date < new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1));
+
+            var component = context.Render<InstallationsTotalCount>();
+
+            component.WaitForAssertion(() => Assert.Equal(count.ToString("N0"), component.Find(".total-installations-counter-v2").TextContent), TimeSpan.FromSeconds(10));
+        }
+    }
+}
