@@ -102,13 +102,17 @@ namespace BRANELOR.Dashboard.Tests
         [Fact]
         public async Task ZippedCsvAnswerHoldsTheNamedEntriesWithTheirHeader()
         {
+            var export = new DataExportService();
             var files = await service.GetTopHomegrownEnergyAreasListCSV(Filter());
+            var shown = await service.GetTopHomegrownEnergyAreasList(Filter());
 
-            using var zip = new ZipArchive(new MemoryStream(new DataExportService().SaveZip(files)));
+            using var zip = new ZipArchive(new MemoryStream(export.SaveZip(files)));
 
             Assert.Equal(files.Select(f => f.FileName), zip.Entries.Select(e => e.FullName));
-            using var reader = new StreamReader(zip.Entries[0].Open());
-            Assert.Equal("LocalAuthorityName,InstallationCount,InstallationPercentage", reader.ReadLine());
+            var text = new StreamReader(zip.Entries[0].Open()).ReadToEnd();
+            Assert.StartsWith("LocalAuthorityName,InstallationCount,InstallationPercentage\r\n", text);
+            // The shown rows written by the client's own CSV export read the same.
+            Assert.Equal(System.Text.Encoding.UTF8.GetString(export.ConvertDataRecordsToByteStream(shown)), text);
         }
 
         [Fact]
@@ -116,6 +120,8 @@ namespace BRANELOR.Dashboard.Tests
         {
             using var context = new BunitContext();
             context.JSInterop.Mode = JSRuntimeMode.Loose;
+            // AntDesign's Row reads the window size after its first render.
+            context.JSInterop.Setup<AntDesign.JsInterop.Window>("AntDesign.interop.domInfoHelper.getWindow").SetResult(new AntDesign.JsInterop.Window());
             context.Services.AddAntDesign();
             context.Services.AddSingleton<AppState>();
             context.Services.AddSingleton<IInstallationStatisticsService>(service);
