@@ -15,6 +15,7 @@ builder.Services.AddScoped<IDataPopulatorService, DataPopulatorService>();
 builder.Services.AddScoped<ILocationFilterMenuService, LocationFilterMenuService>();
 builder.Services.AddScoped<IInstallationStatisticsService, InstallationStatisticsService>();
 builder.Services.AddScoped<IMCSMetricsService, MCSMetricsService>();
+builder.Services.AddScoped<IDataExportService, DataExportService>();
 builder.Services.AddAntDesign();
 builder.Services.AddBlazoredLocalStorage();
 builder.Services.AddAuthorizationCore();
