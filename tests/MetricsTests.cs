@@ -85,19 +85,12 @@ namespace BRANELOR.Dashboard.Tests
             context.Services.AddAntDesign();
             context.Services.AddSingleton(new AppState());
             context.Services.AddSingleton<IMCSMetricsService>(service);
-            context.Services.AddSingleton<IDataExportService>(new NoExport());
+            context.Services.AddSingleton<IDataExportService, DataExportService>();
 
             var table = context.Render<CommonManufacturersTable>();
 
             var top = data.Installations.GroupBy(i => i.Manufacturer).MaxBy(g => g.Count()).Key;
             table.WaitForAssertion(() => Assert.Contains(top, table.Markup));
-        }
-
-        /// <summary>The table needs an export service only for its download link.</summary>
-        class NoExport : IDataExportService
-        {
-            public byte[] ConvertDataRecordsToByteStream<T>(T records) => throw new NotSupportedException();
-            public byte[] SaveZip(List<CSVFile> files) => throw new NotSupportedException();
         }
     }
 }
