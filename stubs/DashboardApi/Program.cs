@@ -9,6 +9,7 @@ app.UseBlazorFrameworkFiles();
 app.UseStaticFiles();
 app.UseRouting();
 
+app.MapAuthRoutes();
 app.MapFallbackToFile("index.html");
 
 app.Run();
