@@ -1,0 +1,275 @@
+using System.Linq.Expressions;
+using BRANELOR.Dashboard.WebApp.Client.Services;
+using BRANELOR.Dashboard.WebApp.Client.Services.Authentication;
+using BRANELOR.Dashboard.WebApp.Shared;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using OneOf;
+
+namespace BRANELOR.Dashboard.WebApp.Client.Pages;
+
+/// <summary>
+/// Creates an account in one of the user groups the service lists; the account is usable once the
+/// e-mailed verification link has been followed.
+/// </summary>
+[Route("/CreateAccount")]
+public class CreateAccount : ComponentBase, IDisposable
+{
+    [Inject]
+    private AppState AppState { get; set; }
+    [Inject]
+    private NavigationManager NavigationManager { get; set; }
+    [Inject]
+    private IAuthService AuthService { get; set; }
+    private bool ShowErrors;
+    private IEnumerable<string> Errors;
+    private RegisterModel registerModel = new RegisterModel();
+    private List<UserGroup> userGroups = new List<UserGroup>();
+    private Action<ComponentBase, string> stateChangedHandler;
+    /// <summary>
+    /// The narrow layout puts every field in one column and stacks the buttons.
+    /// </summary>
+    private bool ShowMobileCreateAccountView { get; set; }
+    private bool IsAccountCreated { get; set; }
+    private bool RequestBeingMade { get; set; }
+
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
+    {
+        if (RequestBeingMade)
+        {
+            builder.AddMarkupContent(0, "<div id=\"app\"><div class=\"loading-screen-centered \"><div style=\"padding-left:25px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n            <br>\r\n            <div class=\"lds-roller lds-roller-light\" style=\"padding-left:50px\"><div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div></div>\r\n            <div><br>\r\n                <p style=\"color: #FFFFFF; width: 200px\">Creating Account...</p></div></div></div>");
+            return;
+        }
+
+        builder.OpenElement(1, "div");
+        builder.AddAttribute(2, "class", "loading-screen-centered login-wrapper");
+        builder.AddMarkupContent(3, "<div style=\"padding-left:0px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img welcome-centered\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n        <br>\r\n        ");
+        builder.AddMarkupContent(4, "<h1 class=\"welcome-centered welcome-message-text\">Create Account</h1>");
+
+        if (IsAccountCreated)
+        {
+            builder.OpenElement(5, "div");
+            builder.AddAttribute(6, "class", "card");
+            builder.OpenElement(7, "div");
+            builder.AddAttribute(8, "class", "card-body");
+            builder.AddMarkupContent(9, "<p style=\"text-align: center\">Your account has been created. An email has been sent to the address provided; please follow the link in that email to verify your address before logging in.</p>\r\n                    <br>\r\n                    ");
+            builder.OpenElement(10, "div");
+            builder.AddAttribute(11, "class");
+            builder.OpenElement(12, "div");
+            builder.AddAttribute(13, "class", "login-button-group");
+            builder.OpenComponent<AntDesign.Button>(14);
+            builder.AddAttribute(15, "Class", (object)"login-button");
+            builder.AddAttribute(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
+            builder.AddAttribute(17, "ChildContent", (RenderFragment)(content => content.AddContent(18, "Okay")));
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
+        }
+        else
+        {
+            if (ShowErrors)
+            {
+                builder.OpenElement(19, "div");
+                builder.AddAttribute(20, "class", "alert alert-danger");
+                builder.AddAttribute(21, "role", "alert");
+                foreach (var error in Errors)
+                {
+                    builder.OpenElement(22, "p");
+                    builder.AddAttribute(23, "class", "login-error-text");
+                    builder.AddContent(24, error);
+                    builder.CloseElement();
+                }
+                builder.CloseElement();
+            }
+
+            builder.OpenElement(25, "div");
+            builder.AddAttribute(26, "class", "card");
+            builder.OpenElement(27, "div");
+            builder.AddAttribute(28, "class", "card-body");
+            builder.OpenComponent<EditForm>(29);
+            builder.AddAttribute(30, "Model", (object)registerModel);
+            builder.AddAttribute(31, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleSubmission));
+            builder.AddAttribute(32, "ChildContent", (RenderFragment<EditContext>)(context => form => BuildFormContent(form)));
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
+        }
+
+        builder.CloseElement();
+    }
+
+    /// <summary>
+    /// Sequence numbers continue from BuildRenderTree.
+    /// </summary>
+    private void BuildFormContent(RenderTreeBuilder form)
+    {
+        form.OpenComponent<DataAnnotationsValidator>(33);
+        form.CloseComponent();
+
+        if (ShowMobileCreateAccountView)
+        {
+            BuildEmailAndGroupFields(form);
+            BuildPasswordFields(form);
+            form.OpenElement(34, "div");
+            form.AddAttribute(35, "class");
+            form.AddMarkupContent(36, "<div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Create Account</button></div>\r\n                                <br>\r\n                                ");
+            form.OpenElement(37, "div");
+            form.AddAttribute(38, "class", "login-button-group");
+            form.OpenComponent<AntDesign.Button>(39);
+            form.AddAttribute(40, "Class", (object)"login-button");
+            form.AddAttribute(41, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
+            form.AddAttribute(42, "ChildContent", (RenderFragment)(content => content.AddContent(43, "Cancel")));
+            form.CloseComponent();
+            form.CloseElement();
+            form.CloseElement();
+        }
+        else
+        {
+            // Wide layout: e-mail and group on the left, the two passwords on the right.
+            form.OpenComponent<Row>(44);
+            form.AddAttribute(45, "ChildContent", (RenderFragment)(row =>
+            {
+                row.OpenComponent<Col>(46);
+                row.AddAttribute(47, "Span", (OneOf<string, int>)12);
+                row.AddAttribute(48, "ChildContent", (RenderFragment)BuildEmailAndGroupFields);
+                row.CloseComponent();
+                row.OpenComponent<Col>(49);
+                row.AddAttribute(50, "Span", (OneOf<string, int>)12);
+                row.AddAttribute(51, "ChildContent", (RenderFragment)BuildPasswordFields);
+                row.CloseComponent();
+            }));
+            form.CloseComponent();
+            form.OpenElement(52, "div");
+            form.AddAttribute(53, "class");
+            form.OpenElement(54, "div");
+            form.AddAttribute(55, "class", "login-button-group");
+            form.AddMarkupContent(56, "<button type=\"submit\" class=\"login-button\">Create Account</button>\r\n                                    ");
+            form.OpenComponent<AntDesign.Button>(57);
+            form.AddAttribute(58, "Class", (object)"login-button");
+            form.AddAttribute(59, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
+            form.AddAttribute(60, "ChildContent", (RenderFragment)(content => content.AddContent(61, "Cancel")));
+            form.CloseComponent();
+            form.CloseElement();
+            form.CloseElement();
+        }
+    }
+
+    private void BuildEmailAndGroupFields(RenderTreeBuilder fields)
+    {
+        AddTextInput(fields, 62, "email", "Email address", "text", registerModel.Email,
+            value => { registerModel.Email = value; }, () => registerModel.Email);
+
+        fields.OpenElement(75, "div");
+        fields.AddAttribute(76, "class", "form-group login-text-inputs");
+        fields.AddMarkupContent(77, "<label for=\"userGroup\">User group</label>\r\n                            <br>\r\n                            ");
+        fields.OpenComponent<InputSelect<string>>(78);
+        fields.AddAttribute(79, "Id", (object)"userGroup");
+        fields.AddAttribute(80, "class", (object)"form-control login-input-box");
+        fields.AddAttribute(81, "Value", (object)registerModel.UserGroup);
+        fields.AddAttribute(82, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { registerModel.UserGroup = value; }));
+        fields.AddAttribute(83, "ValueExpression", (object)(Expression<Func<string>>)(() => registerModel.UserGroup));
+        fields.AddAttribute(84, "ChildContent", (RenderFragment)(options =>
+        {
+            options.AddMarkupContent(85, "<option value=\"\">Select a user group</option>");
+            foreach (var userGroup in userGroups)
+            {
+                options.OpenElement(86, "option");
+                options.AddAttribute(87, "value", userGroup.Id);
+                options.AddContent(88, userGroup.Name);
+                options.CloseElement();
+            }
+        }));
+        fields.CloseComponent();
+        fields.OpenComponent<ValidationMessage<string>>(89);
+        fields.AddAttribute(90, "For", (object)(Expression<Func<string>>)(() => registerModel.UserGroup));
+        fields.CloseComponent();
+        fields.CloseElement();
+        fields.AddMarkupContent(91, "<br>");
+    }
+
+    private void BuildPasswordFields(RenderTreeBuilder fields)
+    {
+        AddTextInput(fields, 92, "password", "Password", "password", registerModel.Password,
+            value => { registerModel.Password = value; }, () => registerModel.Password);
+        AddTextInput(fields, 105, "confirmPassword", "Confirm Password", "password", registerModel.ConfirmPassword,
+            value => { registerModel.ConfirmPassword = value; }, () => registerModel.ConfirmPassword);
+    }
+
+    /// <summary>
+    /// Uses sequence to sequence + 12.
+    /// </summary>
+    private void AddTextInput(RenderTreeBuilder form, int sequence, string id, string label, string type, string value, Action<string> setValue, Expression<Func<string>> field)
+    {
+        form.OpenElement(sequence, "div");
+        form.AddAttribute(sequence + 1, "class", "form-group login-text-inputs");
+        form.AddMarkupContent(sequence + 2, $"<label for=\"{id}\">{label}</label>\r\n                            <br>\r\n                            ");
+        form.OpenComponent<InputText>(sequence + 3);
+        form.AddAttribute(sequence + 4, "Id", (object)id);
+        form.AddAttribute(sequence + 5, "type", (object)type);
+        form.AddAttribute(sequence + 6, "class", (object)"form-control login-input-box");
+        form.AddAttribute(sequence + 7, "Value", (object)value);
+        form.AddAttribute(sequence + 8, "ValueChanged", EventCallback.Factory.Create<string>(this, setValue));
+        form.AddAttribute(sequence + 9, "ValueExpression", (object)field);
+        form.CloseComponent();
+        form.OpenComponent<ValidationMessage<string>>(sequence + 10);
+        form.AddAttribute(sequence + 11, "For", (object)field);
+        form.CloseComponent();
+        form.CloseElement();
+        form.AddMarkupContent(sequence + 12, "<br>");
+    }
+
+    protected override async Task OnInitializedAsync()
+    {
+        ShowMobileCreateAccountView = AppState.ShowMobileCreateAccountView;
+        userGroups = await AuthService.GetUserGroups();
+    }
+
+    private async Task AppState_StateChanged(ComponentBase Source, string Property)
+    {
+        if (Source != this && Property == "BrowserDimension")
+        {
+            ShowMobileCreateAccountView = AppState.ShowMobileCreateAccountView;
+            await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    protected override void OnInitialized()
+    {
+        stateChangedHandler = async (Source, Property) => await AppState_StateChanged(Source, Property);
+        AppState.StateChanged += stateChangedHandler;
+    }
+
+    void IDisposable.Dispose()
+    {
+        AppState.StateChanged -= stateChangedHandler;
+    }
+
+    private async Task HandleSubmission()
+    {
+        ShowErrors = false;
+        RequestBeingMade = true;
+        StateHasChanged();
+        var result = await AuthService.RegisterUser(registerModel);
+        RequestBeingMade = false;
+        if (result.Successful)
+        {
+            IsAccountCreated = true;
+        }
+        else
+        {
+            Errors = result.Errors;
+            ShowErrors = true;
+        }
+        StateHasChanged();
+    }
+
+    public async Task OnCancelButtonClicked()
+    {
+        NavigationManager.NavigateTo("/Welcome", false, false);
+        await Task.CompletedTask;
+    }
+}
