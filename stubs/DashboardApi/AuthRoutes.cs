@@ -136,6 +136,8 @@ public static class AuthRoutes
             return Succeeded();
         });
 
+        // The token is kept after use, so confirming the same link again succeeds again: the
+        // ChangeEmail page sends it twice for a signed-in visitor, as its sign-out re-mounts it.
         app.MapPost("api/Accounts/ChangeEmail", (ChangeEmailModel model) =>
         {
             var account = ById(model.User);
@@ -144,8 +146,6 @@ public static class AuthRoutes
                 return Failed("The email change link is not valid.");
             }
             account.Email = account.NewEmail;
-            account.ChangeEmailToken = null;
-            account.NewEmail = null;
             return Succeeded();
         });
 
