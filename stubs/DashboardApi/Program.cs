@@ -17,6 +17,7 @@ app.UseRouting();
 app.MapReferenceRoutes(data);
 app.MapStatisticsRoutes(data);
 app.MapMetricsRoutes(data);
+app.MapAuthRoutes();
 
 app.MapFallbackToFile("index.html");
 
