@@ -3,6 +3,7 @@ using BRANELOR.Dashboard.WebApp.Client.Pages;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Client.Shared;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -26,6 +27,22 @@ namespace BRANELOR.Dashboard.Tests
 
             Assert.Contains("active", menu.Find("a[href=SchemeInsights]").ClassName);
             Assert.DoesNotContain("active", menu.Find("a[href=InstallationInsights]").ClassName);
+        }
+
+        [Fact]
+        public void NavMenu_ShowsTheCloseIconOnceTheMenuPageIsOpened()
+        {
+            var appState = new AppState();
+            appState.UpdateBrowserDimentions(null, 700, 800);
+            Services.AddSingleton(appState);
+            var navigationManager = Services.GetRequiredService<NavigationManager>();
+
+            var navMenu = Render<NavMenu>();
+            Assert.Single(navMenu.FindAll("a[href=mcsmenu]"));
+
+            navigationManager.NavigateTo("mcsmenu");
+            navMenu.WaitForAssertion(() => Assert.Empty(navMenu.FindAll("a[href=mcsmenu]")));
+            Assert.Empty(navMenu.FindAll("a[href=mcsfilters]"));
         }
 
         [Fact]

@@ -35,11 +35,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
             builder.OpenComponent<PageHeader>(2);
             builder.AddAttribute(3, "PageHeaderTitle", (RenderFragment)RenderTitle);
             builder.AddAttribute(4, "PageHeaderExtra", (RenderFragment)(extraBuilder => RenderExtra(extraBuilder, onMenuPage)));
-            // The date selector is left out while the mobile menu page is shown.
-            if (!onMenuPage)
-            {
-                builder.AddAttribute(5, "PageHeaderContent", (RenderFragment)RenderDateSelector);
-            }
+            // The date selector is left out while the mobile menu page is shown. The attribute is
+            // always given, as a left-out parameter would keep its earlier value.
+            builder.AddAttribute(5, "PageHeaderContent", onMenuPage ? null : (RenderFragment)RenderDateSelector);
             builder.CloseComponent();
             builder.CloseElement();
         }
@@ -184,10 +182,19 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
             // Paired with the removal in Dispose so AppState holds no handler after this menu is
             // gone.
             AppState.StateChanged += OnAppStateChanged;
+            // The header is redrawn on every page change, as it reads the address.
+            _navManager.LocationChanged += OnLocationChanged;
         }
+
+        private void OnLocationChanged(object sender, LocationChangedEventArgs e)
+        {
+            InvokeAsync(StateHasChanged);
+        }
+
         void IDisposable.Dispose()
         {
             AppState.StateChanged -= OnAppStateChanged;
+            _navManager.LocationChanged -= OnLocationChanged;
 
         }
     }
