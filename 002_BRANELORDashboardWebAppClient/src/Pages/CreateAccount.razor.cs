@@ -114,18 +114,7 @@ public class CreateAccount : ComponentBase, IDisposable
         {
             BuildEmailAndGroupFields(form);
             BuildPasswordFields(form);
-            form.OpenElement(34, "div");
-            form.AddAttribute(35, "class");
-            form.AddMarkupContent(36, "<div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Create Account</button></div>\r\n                                <br>\r\n                                ");
-            form.OpenElement(37, "div");
-            form.AddAttribute(38, "class", "login-button-group");
-            form.OpenComponent<AntDesign.Button>(39);
-            form.AddAttribute(40, "Class", (object)"login-button");
-            form.AddAttribute(41, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            form.AddAttribute(42, "ChildContent", (RenderFragment)(content => content.AddContent(43, "Cancel")));
-            form.CloseComponent();
-            form.CloseElement();
-            form.CloseElement();
+            AccountFormParts.AddSubmitAndCancelButtons(form, this, 34, "Create Account", true, OnCancelButtonClicked);
         }
         else
         {
@@ -143,24 +132,13 @@ public class CreateAccount : ComponentBase, IDisposable
                 row.CloseComponent();
             }));
             form.CloseComponent();
-            form.OpenElement(52, "div");
-            form.AddAttribute(53, "class");
-            form.OpenElement(54, "div");
-            form.AddAttribute(55, "class", "login-button-group");
-            form.AddMarkupContent(56, "<button type=\"submit\" class=\"login-button\">Create Account</button>\r\n                                    ");
-            form.OpenComponent<AntDesign.Button>(57);
-            form.AddAttribute(58, "Class", (object)"login-button");
-            form.AddAttribute(59, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            form.AddAttribute(60, "ChildContent", (RenderFragment)(content => content.AddContent(61, "Cancel")));
-            form.CloseComponent();
-            form.CloseElement();
-            form.CloseElement();
+            AccountFormParts.AddSubmitAndCancelButtons(form, this, 52, "Create Account", false, OnCancelButtonClicked);
         }
     }
 
     private void BuildEmailAndGroupFields(RenderTreeBuilder fields)
     {
-        AddTextInput(fields, 62, "email", "Email address", "text", registerModel.Email,
+        AccountFormParts.AddTextInput(fields, this, 62, "email", "Email address", "text", registerModel.Email,
             value => { registerModel.Email = value; }, () => registerModel.Email);
 
         fields.OpenElement(75, "div");
@@ -193,33 +171,10 @@ public class CreateAccount : ComponentBase, IDisposable
 
     private void BuildPasswordFields(RenderTreeBuilder fields)
     {
-        AddTextInput(fields, 92, "password", "Password", "password", registerModel.Password,
+        AccountFormParts.AddTextInput(fields, this, 92, "password", "Password", "password", registerModel.Password,
             value => { registerModel.Password = value; }, () => registerModel.Password);
-        AddTextInput(fields, 105, "confirmPassword", "Confirm Password", "password", registerModel.ConfirmPassword,
+        AccountFormParts.AddTextInput(fields, this, 105, "confirmPassword", "Confirm Password", "password", registerModel.ConfirmPassword,
             value => { registerModel.ConfirmPassword = value; }, () => registerModel.ConfirmPassword);
-    }
-
-    /// <summary>
-    /// Uses sequence to sequence + 12.
-    /// </summary>
-    private void AddTextInput(RenderTreeBuilder form, int sequence, string id, string label, string type, string value, Action<string> setValue, Expression<Func<string>> field)
-    {
-        form.OpenElement(sequence, "div");
-        form.AddAttribute(sequence + 1, "class", "form-group login-text-inputs");
-        form.AddMarkupContent(sequence + 2, $"<label for=\"{id}\">{label}</label>\r\n                            <br>\r\n                            ");
-        form.OpenComponent<InputText>(sequence + 3);
-        form.AddAttribute(sequence + 4, "Id", (object)id);
-        form.AddAttribute(sequence + 5, "type", (object)type);
-        form.AddAttribute(sequence + 6, "class", (object)"form-control login-input-box");
-        form.AddAttribute(sequence + 7, "Value", (object)value);
-        form.AddAttribute(sequence + 8, "ValueChanged", EventCallback.Factory.Create<string>(this, setValue));
-        form.AddAttribute(sequence + 9, "ValueExpression", (object)field);
-        form.CloseComponent();
-        form.OpenComponent<ValidationMessage<string>>(sequence + 10);
-        form.AddAttribute(sequence + 11, "For", (object)field);
-        form.CloseComponent();
-        form.CloseElement();
-        form.AddMarkupContent(sequence + 12, "<br>");
     }
 
     protected override async Task OnInitializedAsync()

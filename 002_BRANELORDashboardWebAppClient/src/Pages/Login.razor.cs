@@ -1,11 +1,9 @@
-using System.Linq.Expressions;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Client.Services.Authentication;
 using BRANELOR.Dashboard.WebApp.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.AspNetCore.Components.Web;
 
 namespace BRANELOR.Dashboard.WebApp.Client.Pages;
 
@@ -77,70 +75,14 @@ public class Login : ComponentBase, IDisposable
         form.OpenComponent<DataAnnotationsValidator>(19);
         form.CloseComponent();
 
-        form.OpenElement(20, "div");
-        form.AddAttribute(21, "class", "form-group login-text-inputs");
-        form.AddMarkupContent(22, "<label for=\"email\">Email address</label>\r\n                            <br>\r\n                            ");
-        form.OpenComponent<InputText>(23);
-        form.AddAttribute(24, "Id", (object)"email");
-        form.AddAttribute(25, "class", (object)"form-control login-input-box");
-        form.AddAttribute(26, "Value", (object)loginModel.Email);
-        form.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { loginModel.Email = value; }));
-        form.AddAttribute(28, "ValueExpression", (object)(Expression<Func<string>>)(() => loginModel.Email));
-        form.CloseComponent();
-        form.OpenComponent<ValidationMessage<string>>(29);
-        form.AddAttribute(30, "For", (object)(Expression<Func<string>>)(() => loginModel.Email));
-        form.CloseComponent();
-        form.CloseElement();
-        form.AddMarkupContent(31, "<br>");
+        AccountFormParts.AddTextInput(form, this, 20, "email", "Email address", "text", loginModel.Email,
+            value => { loginModel.Email = value; }, () => loginModel.Email);
 
-        form.OpenElement(32, "div");
-        form.AddAttribute(33, "class", "form-group login-text-inputs");
-        form.AddMarkupContent(34, "<label for=\"password\">Password</label>\r\n                            <br>\r\n                            ");
-        form.OpenComponent<InputText>(35);
-        form.AddAttribute(36, "Id", (object)"password");
-        form.AddAttribute(37, "type", (object)"password");
-        form.AddAttribute(38, "class", (object)"form-control login-input-box");
-        form.AddAttribute(39, "Value", (object)loginModel.Password);
-        form.AddAttribute(40, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { loginModel.Password = value; }));
-        form.AddAttribute(41, "ValueExpression", (object)(Expression<Func<string>>)(() => loginModel.Password));
-        form.CloseComponent();
-        form.OpenComponent<ValidationMessage<string>>(42);
-        form.AddAttribute(43, "For", (object)(Expression<Func<string>>)(() => loginModel.Password));
-        form.CloseComponent();
-        form.CloseElement();
+        AccountFormParts.AddTextInput(form, this, 32, "password", "Password", "password", loginModel.Password,
+            value => { loginModel.Password = value; }, () => loginModel.Password);
         form.AddMarkupContent(44, "<p class=\"welcome-centered\"><a href=\"ForgotPassword\">Forgot your password?</a></p>\r\n                        <br>");
 
-        // Both layouts keep Login as a plain submit button so EditForm's validation runs first.
-        if (ShowStackedLoginButtons)
-        {
-            form.OpenElement(45, "div");
-            form.AddAttribute(46, "class");
-            form.AddMarkupContent(47, "<div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Login</button></div>\r\n                                <br>\r\n                                ");
-            form.OpenElement(48, "div");
-            form.AddAttribute(49, "class", "login-button-group");
-            form.OpenComponent<AntDesign.Button>(50);
-            form.AddAttribute(51, "Class", (object)"login-button");
-            form.AddAttribute(52, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            form.AddAttribute(53, "ChildContent", (RenderFragment)(content => content.AddContent(54, "Cancel")));
-            form.CloseComponent();
-            form.CloseElement();
-            form.CloseElement();
-        }
-        else
-        {
-            form.OpenElement(55, "div");
-            form.AddAttribute(56, "class");
-            form.OpenElement(57, "div");
-            form.AddAttribute(58, "class", "login-button-group");
-            form.AddMarkupContent(59, "<button type=\"submit\" class=\"login-button\">Login</button>\r\n                                    ");
-            form.OpenComponent<AntDesign.Button>(60);
-            form.AddAttribute(61, "Class", (object)"login-button");
-            form.AddAttribute(62, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            form.AddAttribute(63, "ChildContent", (RenderFragment)(content => content.AddContent(64, "Cancel")));
-            form.CloseComponent();
-            form.CloseElement();
-            form.CloseElement();
-        }
+        AccountFormParts.AddSubmitAndCancelButtons(form, this, 45, "Login", ShowStackedLoginButtons, OnCancelButtonClicked);
     }
 
     protected override void OnInitialized()

@@ -1,4 +1,3 @@
-using System.Linq.Expressions;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Client.Services.Authentication;
 using BRANELOR.Dashboard.WebApp.Shared;
@@ -105,65 +104,12 @@ public class ResetPassword : ComponentBase, IDisposable
     {
         form.OpenComponent<DataAnnotationsValidator>(33);
         form.CloseComponent();
-        AddPasswordInput(form, 34, "password", "New Password", resetPasswordModel.Password,
+        AccountFormParts.AddTextInput(form, this, 34, "password", "New Password", "password", resetPasswordModel.Password,
             value => { resetPasswordModel.Password = value; }, () => resetPasswordModel.Password);
-        AddPasswordInput(form, 47, "confirmPassword", "Confirm New Password", resetPasswordModel.ConfirmPassword,
+        AccountFormParts.AddTextInput(form, this, 47, "confirmPassword", "Confirm New Password", "password", resetPasswordModel.ConfirmPassword,
             value => { resetPasswordModel.ConfirmPassword = value; }, () => resetPasswordModel.ConfirmPassword);
 
-        // Both layouts keep Submit as a plain submit button so EditForm's validation runs first.
-        if (ShowStackedLoginButtons)
-        {
-            form.OpenElement(60, "div");
-            form.AddAttribute(61, "class");
-            form.AddMarkupContent(62, "<div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Submit</button></div>\r\n                                <br>\r\n                                ");
-            form.OpenElement(63, "div");
-            form.AddAttribute(64, "class", "login-button-group");
-            form.OpenComponent<AntDesign.Button>(65);
-            form.AddAttribute(66, "Class", (object)"login-button");
-            form.AddAttribute(67, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            form.AddAttribute(68, "ChildContent", (RenderFragment)(content => content.AddContent(69, "Cancel")));
-            form.CloseComponent();
-            form.CloseElement();
-            form.CloseElement();
-        }
-        else
-        {
-            form.OpenElement(70, "div");
-            form.AddAttribute(71, "class");
-            form.OpenElement(72, "div");
-            form.AddAttribute(73, "class", "login-button-group");
-            form.AddMarkupContent(74, "<button type=\"submit\" class=\"login-button\">Submit</button>\r\n                                    ");
-            form.OpenComponent<AntDesign.Button>(75);
-            form.AddAttribute(76, "Class", (object)"login-button");
-            form.AddAttribute(77, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            form.AddAttribute(78, "ChildContent", (RenderFragment)(content => content.AddContent(79, "Cancel")));
-            form.CloseComponent();
-            form.CloseElement();
-            form.CloseElement();
-        }
-    }
-
-    /// <summary>
-    /// Uses sequence to sequence + 12.
-    /// </summary>
-    private void AddPasswordInput(RenderTreeBuilder form, int sequence, string id, string label, string value, Action<string> setValue, Expression<Func<string>> field)
-    {
-        form.OpenElement(sequence, "div");
-        form.AddAttribute(sequence + 1, "class", "form-group login-text-inputs");
-        form.AddMarkupContent(sequence + 2, $"<label for=\"{id}\">{label}</label>\r\n                            <br>\r\n                            ");
-        form.OpenComponent<InputText>(sequence + 3);
-        form.AddAttribute(sequence + 4, "Id", (object)id);
-        form.AddAttribute(sequence + 5, "type", (object)"password");
-        form.AddAttribute(sequence + 6, "class", (object)"form-control login-input-box");
-        form.AddAttribute(sequence + 7, "Value", (object)value);
-        form.AddAttribute(sequence + 8, "ValueChanged", EventCallback.Factory.Create<string>(this, setValue));
-        form.AddAttribute(sequence + 9, "ValueExpression", (object)field);
-        form.CloseComponent();
-        form.OpenComponent<ValidationMessage<string>>(sequence + 10);
-        form.AddAttribute(sequence + 11, "For", (object)field);
-        form.CloseComponent();
-        form.CloseElement();
-        form.AddMarkupContent(sequence + 12, "<br>");
+        AccountFormParts.AddSubmitAndCancelButtons(form, this, 60, "Submit", ShowStackedLoginButtons, OnCancelButtonClicked);
     }
 
     protected override void OnInitialized()

@@ -1,0 +1,66 @@
+using System.Linq.Expressions;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace BRANELOR.Dashboard.WebApp.Client.Pages;
+
+/// <summary>
+/// The labelled text boxes and the submit and cancel buttons of the account forms, drawn as the
+/// ForgotPassword page draws its own. Each part sits in a region of its own, so a page gives it
+/// one sequence number.
+/// </summary>
+public static class AccountFormParts
+{
+    public static void AddTextInput(RenderTreeBuilder form, object receiver, int sequence, string id, string label, string type, string value, Action<string> setValue, Expression<Func<string>> field)
+    {
+        form.OpenRegion(sequence);
+        form.OpenElement(0, "div");
+        form.AddAttribute(1, "class", "form-group login-text-inputs");
+        form.AddMarkupContent(2, $"<label for=\"{id}\">{label}</label>\r\n                            <br>\r\n                            ");
+        form.OpenComponent<InputText>(3);
+        form.AddAttribute(4, "Id", (object)id);
+        form.AddAttribute(5, "type", (object)type);
+        form.AddAttribute(6, "class", (object)"form-control login-input-box");
+        form.AddAttribute(7, "Value", (object)value);
+        form.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<string>(receiver, setValue));
+        form.AddAttribute(9, "ValueExpression", (object)field);
+        form.CloseComponent();
+        form.OpenComponent<ValidationMessage<string>>(10);
+        form.AddAttribute(11, "For", (object)field);
+        form.CloseComponent();
+        form.CloseElement();
+        form.AddMarkupContent(12, "<br>");
+        form.CloseRegion();
+    }
+
+    /// <summary>
+    /// The submit button stays a plain submit button in both layouts, so EditForm's validation
+    /// runs first.
+    /// </summary>
+    public static void AddSubmitAndCancelButtons(RenderTreeBuilder form, object receiver, int sequence, string submitText, bool stacked, Func<Task> onCancel)
+    {
+        form.OpenRegion(sequence);
+        form.OpenElement(0, "div");
+        form.AddAttribute(1, "class");
+        if (stacked)
+        {
+            form.AddMarkupContent(2, $"<div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">{submitText}</button></div>\r\n                                <br>\r\n                                ");
+        }
+        form.OpenElement(3, "div");
+        form.AddAttribute(4, "class", "login-button-group");
+        if (!stacked)
+        {
+            form.AddMarkupContent(5, $"<button type=\"submit\" class=\"login-button\">{submitText}</button>\r\n                                    ");
+        }
+        form.OpenComponent<AntDesign.Button>(6);
+        form.AddAttribute(7, "Class", (object)"login-button");
+        form.AddAttribute(8, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(receiver, onCancel));
+        form.AddAttribute(9, "ChildContent", (RenderFragment)(content => content.AddContent(10, "Cancel")));
+        form.CloseComponent();
+        form.CloseElement();
+        form.CloseElement();
+        form.CloseRegion();
+    }
+}
