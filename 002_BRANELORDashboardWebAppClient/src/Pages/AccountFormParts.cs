@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 namespace BRANELOR.Dashboard.WebApp.Client.Pages;
 
 /// <summary>
-/// The labelled text boxes and the submit and cancel buttons of the account forms, drawn as the
+/// The error lines, form card, labelled text boxes and submit and cancel buttons of the account forms, drawn as the
 /// ForgotPassword page draws its own. Each part sits in a region of its own, so a page gives it
 /// one sequence number.
 /// </summary>
@@ -62,5 +62,45 @@ public static class AccountFormParts
         form.CloseElement();
         form.CloseElement();
         form.CloseRegion();
+    }
+
+    /// <summary>
+    /// The service's error lines above a form.
+    /// </summary>
+    public static void AddErrors(RenderTreeBuilder builder, int sequence, IEnumerable<string> errors)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "alert alert-danger");
+        builder.AddAttribute(2, "role", "alert");
+        foreach (var error in errors)
+        {
+            builder.OpenElement(3, "p");
+            builder.AddAttribute(4, "class", "login-error-text");
+            builder.AddContent(5, error);
+            builder.CloseElement();
+        }
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
+
+    /// <summary>
+    /// The card holding a page's EditForm over the model.
+    /// </summary>
+    public static void AddFormCard(RenderTreeBuilder builder, object receiver, int sequence, object model, Func<Task> onValidSubmit, RenderFragment content)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "card");
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "card-body");
+        builder.OpenComponent<EditForm>(4);
+        builder.AddAttribute(5, "Model", model);
+        builder.AddAttribute(6, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(receiver, onValidSubmit));
+        builder.AddAttribute(7, "ChildContent", (RenderFragment<EditContext>)(context => content));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseRegion();
     }
 }

@@ -73,30 +73,10 @@ public class CreateAccount : ComponentBase, IDisposable
         {
             if (ShowErrors)
             {
-                builder.OpenElement(19, "div");
-                builder.AddAttribute(20, "class", "alert alert-danger");
-                builder.AddAttribute(21, "role", "alert");
-                foreach (var error in Errors)
-                {
-                    builder.OpenElement(22, "p");
-                    builder.AddAttribute(23, "class", "login-error-text");
-                    builder.AddContent(24, error);
-                    builder.CloseElement();
-                }
-                builder.CloseElement();
+                AccountFormParts.AddErrors(builder, 19, Errors);
             }
 
-            builder.OpenElement(25, "div");
-            builder.AddAttribute(26, "class", "card");
-            builder.OpenElement(27, "div");
-            builder.AddAttribute(28, "class", "card-body");
-            builder.OpenComponent<EditForm>(29);
-            builder.AddAttribute(30, "Model", (object)registerModel);
-            builder.AddAttribute(31, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleSubmission));
-            builder.AddAttribute(32, "ChildContent", (RenderFragment<EditContext>)(context => form => BuildFormContent(form)));
-            builder.CloseComponent();
-            builder.CloseElement();
-            builder.CloseElement();
+            AccountFormParts.AddFormCard(builder, this, 25, registerModel, HandleSubmission, BuildFormContent);
         }
 
         builder.CloseElement();

@@ -42,27 +42,10 @@ public class Login : ComponentBase, IDisposable
 
         if (ShowErrors)
         {
-            builder.OpenElement(5, "div");
-            builder.AddAttribute(6, "class", "alert alert-danger");
-            builder.AddAttribute(7, "role", "alert");
-            builder.OpenElement(8, "p");
-            builder.AddAttribute(9, "class", "login-error-text");
-            builder.AddContent(10, Error);
-            builder.CloseElement();
-            builder.CloseElement();
+            AccountFormParts.AddErrors(builder, 5, new[] { Error });
         }
 
-        builder.OpenElement(11, "div");
-        builder.AddAttribute(12, "class", "card");
-        builder.OpenElement(13, "div");
-        builder.AddAttribute(14, "class", "card-body");
-        builder.OpenComponent<EditForm>(15);
-        builder.AddAttribute(16, "Model", (object)loginModel);
-        builder.AddAttribute(17, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleLogin));
-        builder.AddAttribute(18, "ChildContent", (RenderFragment<EditContext>)(context => form => BuildFormContent(form)));
-        builder.CloseComponent();
-        builder.CloseElement();
-        builder.CloseElement();
+        AccountFormParts.AddFormCard(builder, this, 11, loginModel, HandleLogin, BuildFormContent);
 
         builder.CloseElement();
     }
