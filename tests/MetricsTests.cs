@@ -36,11 +36,11 @@ namespace BRANELOR.Dashboard.Tests
         };
 
         [Fact]
-        public async Task TechnologyBreakdownAddsUpToTheFilteredInstallationsOfEveryType()
+        public async Task TechnologyBreakdownAddsUpToTheFilteredInstallationsOfTheChosenType()
         {
             var breakdown = await service.GetTechnologyBreakdowns(Filter(2015, 2016, 1, 3));
 
-            Assert.Equal(data.Installations.Count(i => i.Date.Year is 2015 or 2016 && i.TechnologyID is 1 or 3),
+            Assert.Equal(data.Installations.Count(i => i.Date.Year is 2015 or 2016 && i.TechnologyID is 1 or 3 && i.InstallationTypeID == 1),
                 breakdown.Sum(t => t.InstallationCount));
             Assert.Equal(100, breakdown.Sum(t => t.InstallationPercentage), 6);
         }

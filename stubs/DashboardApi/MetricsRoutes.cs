@@ -1,6 +1,7 @@
 // Stand-in for the dashboard's web API server: the Scheme Insights routes (manufacturers,
 // technology breakdown, new and active contractors, contractors per area), computed from
-// Data/dashboard-data.json. Not the real server. Installation types do not affect these routes.
+// Data/dashboard-data.json. Not the real server. Installation types do not affect the contractor
+// maps and timelines.
 
 using BRANELOR.Dashboard.WebApp.Shared;
 
@@ -54,7 +55,7 @@ namespace DashboardApi
         /// <summary>The ten manufacturers with the most filtered installations, commonest first.</summary>
         static List<CommonManufacturer> CommonManufacturers(StubData data, FilterSettings filter)
         {
-            var installations = StubFilter.Apply(data, filter, true).ToList();
+            var installations = StubFilter.Apply(data, filter).ToList();
             return installations.GroupBy(i => i.Manufacturer)
                 .Select(g => new CommonManufacturer
                 {
@@ -67,7 +68,7 @@ namespace DashboardApi
 
         static List<TechnologyBreakdownRecord> TechnologyBreakdown(StubData data, FilterSettings filter)
         {
-            var installations = StubFilter.Apply(data, filter, true).ToList();
+            var installations = StubFilter.Apply(data, filter).ToList();
             var names = data.Technologies.ToDictionary(t => t.ID, t => t.Name);
             return installations.GroupBy(i => i.TechnologyID)
                 .Select(g => new TechnologyBreakdownRecord
