@@ -16,7 +16,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 {
     public class BottomHomeGrownEnergyAreas : ComponentBase, IDisposable
     {
-        private const string TitleMarkup = @"<div Class=""bottom-home-grown-energy-title"">
+        protected virtual string TitleMarkup => @"<div Class=""bottom-home-grown-energy-title"">
             <div Class=""bottom-home-grown-energy-title-text""><h4>Areas with Fewest Installations</h4></div>
             <div Class=""bottom-home-grown-energy-image-wrapper""><svg xmlns=""http://www.w3.org/2000/svg"" xmlns:xlink=""http://www.w3.org/1999/xlink"" width=""64.055"" height=""64.012"" viewBox=""0 0 64.055 64.012""><defs><clipPath id=""clip-path""><path id=""Path_696"" data-name=""Path 696"" d=""M0-16.487H64.055V-80.5H0Z"" transform=""translate(0 80.499)"" fill=""none"" /></clipPath></defs>
                     <g id=""Group_751"" data-name=""Group 751"" transform=""translate(-391.224 -1416.499)""><g id=""Group_718"" data-name=""Group 718"" transform=""translate(394.109 1419.392)""><path id=""Path_683"" data-name=""Path 683"" d=""M-15.011-6V28.936H-32.387V11.47H-55.918V28.936H-73.295V-6l29.323-23.29Zm-46.7,5.822h6.156M-20.8-11.149V-23.465"" transform=""translate(73.295 29.289)"" /></g>
@@ -58,7 +58,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     <th class=""home-grown-energy-table-text-right-allign"">% of Households with Installations</th>
                     </tr></thead>";
 
-        private const string InformationMarkup = @"<ul>
+        protected virtual string InformationMarkup => @"<ul>
                 <li>
                     This table shows the local authorities with the fewest installations, based on the percentage of households within the area that have small-scale renewables installed.
                 </li>
@@ -67,15 +67,15 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         /// <summary>
         /// Base name for every download. Each handler appends its own suffix.
         /// </summary>
-        private string fileName = $"BRANELOR_areas_with_fewest_installers_table";
+        protected string fileName = $"BRANELOR_areas_with_fewest_installers_table";
         private List<HomegrownEnergyAreasRecord> bottomHomegrownEnergyAreas;
         /// <summary>
         /// The element ids are used both in the rendered markup and in the JS interop calls, so a
         /// rename must be made in both places.
         /// </summary>
-        private string visualisationID = "bottom_homegrown_energy_table_area";
-        private string titleID = "bottom_homegrown_energy_table_area_title_holder";
-        private string filterListID = "bottom_homegrown_energy_table_area_filter_list_holder";
+        protected string visualisationID = "bottom_homegrown_energy_table_area";
+        protected string titleID = "bottom_homegrown_energy_table_area_title_holder";
+        protected string filterListID = "bottom_homegrown_energy_table_area_filter_list_holder";
         /// <summary>
         /// Passed as-is to the JS export functions together with isLightTheme.
         /// </summary>
@@ -92,7 +92,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         private IDataExportService DataExportService { get; set; }
 
         [Inject]
-        private IInstallationStatisticsService InstallationStatisticsService { get; set; }
+        protected IInstallationStatisticsService InstallationStatisticsService { get; set; }
 
         [Inject]
         private IJSRuntime iJSRuntime { get; set; }
@@ -272,7 +272,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         {
             if (firstRender)
             {
-                bottomHomegrownEnergyAreas = await InstallationStatisticsService.GetBottomHomegrownEnergyAreasList(AppState.GetFilterSettings());
+                bottomHomegrownEnergyAreas = await GetAreasList(AppState.GetFilterSettings());
             }
 
             // Flips the flag once, when data has arrived, and requests another render to show the
@@ -283,6 +283,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                 StateHasChanged();
             }
         }
+
+        protected virtual Task<List<HomegrownEnergyAreasRecord>> GetAreasList(FilterSettings filterSettings) =>
+            InstallationStatisticsService.GetBottomHomegrownEnergyAreasList(filterSettings);
+
+        protected virtual Task<List<CSVFile>> GetAreasListCSV(FilterSettings filterSettings) =>
+            InstallationStatisticsService.GetBottomHomegrownEnergyAreasListCSV(filterSettings);
 
         private async Task bottomHomegrownEnergyAreasTableDownloadPDFButtonOnClick(MouseEventArgs args)
         {
@@ -295,7 +301,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
             // Fetches the export with the current filter settings at click time, not the ones the
             // table was loaded with. If a filter changed within the throttle window, the two can
             // differ.
-            var csvFiles = await InstallationStatisticsService.GetBottomHomegrownEnergyAreasListCSV(AppState.GetFilterSettings());
+            var csvFiles = await GetAreasListCSV(AppState.GetFilterSettings());
             // The payload is a zip built from the returned CSV files, so the MIME type is zip, not
             // text/csv.
             var mimeType = "application/zip;charset=utf-8;";
@@ -346,7 +352,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // The flag is set before the fetch completes. The list stays null until
                         // the await returns, and the render below is skipped while it is null.
                         renderChart = true;
-                        bottomHomegrownEnergyAreas = await InstallationStatisticsService.GetBottomHomegrownEnergyAreasList(AppState.GetFilterSettings());
+                        bottomHomegrownEnergyAreas = await GetAreasList(AppState.GetFilterSettings());
                     }
 
                     // Re-renders with the fetched list. It also runs for non-filter changes, as
