@@ -7,12 +7,58 @@ using Microsoft.AspNetCore.Components.Web;
 namespace BRANELOR.Dashboard.WebApp.Client.Pages;
 
 /// <summary>
-/// The error lines, form card, labelled text boxes and submit and cancel buttons of the account forms, drawn as the
+/// The heading, request screen, message card, error lines, form card, labelled text boxes and submit and cancel
+/// buttons of the account pages, drawn as the
 /// ForgotPassword page draws its own. Each part sits in a region of its own, so a page gives it
 /// one sequence number.
 /// </summary>
 public static class AccountFormParts
 {
+    /// <summary>
+    /// The screen shown instead of the page while a request runs.
+    /// </summary>
+    public static void AddRequestScreen(RenderTreeBuilder builder, int sequence, string message)
+    {
+        builder.AddMarkupContent(sequence, "<div id=\"app\"><div class=\"loading-screen-centered \"><div style=\"padding-left:25px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n            <br>\r\n            <div class=\"lds-roller lds-roller-light\" style=\"padding-left:50px\"><div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div></div>\r\n            <div><br>\r\n                <p style=\"color: #FFFFFF; width: 200px\">" + message + "</p></div></div></div>");
+    }
+
+    /// <summary>
+    /// The logo and the page's title, inside its login-wrapper.
+    /// </summary>
+    public static void AddHeading(RenderTreeBuilder builder, int sequence, string title)
+    {
+        builder.OpenRegion(sequence);
+        builder.AddMarkupContent(0, "<div style=\"padding-left:0px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img welcome-centered\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n        <br>\r\n        ");
+        builder.AddMarkupContent(1, $"<h1 class=\"welcome-centered welcome-message-text\">{title}</h1>");
+        builder.CloseRegion();
+    }
+
+    /// <summary>
+    /// A card with a centred message and one button under it.
+    /// </summary>
+    public static void AddMessageCard(RenderTreeBuilder builder, object receiver, int sequence, string message, string buttonText, Func<Task> onClick)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "card");
+        builder.OpenElement(2, "div");
+        builder.AddAttribute(3, "class", "card-body");
+        builder.AddMarkupContent(4, $"<p style=\"text-align: center\">{message}</p>\r\n                    <br>\r\n                    ");
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class");
+        builder.OpenElement(7, "div");
+        builder.AddAttribute(8, "class", "login-button-group");
+        builder.OpenComponent<AntDesign.Button>(9);
+        builder.AddAttribute(10, "Class", (object)"login-button");
+        builder.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(receiver, onClick));
+        builder.AddAttribute(12, "ChildContent", (RenderFragment)(content => content.AddContent(13, buttonText)));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseRegion();
+    }
     public static void AddTextInput(RenderTreeBuilder form, object receiver, int sequence, string id, string label, string type, string value, Action<string> setValue, Expression<Func<string>> field)
     {
         form.OpenRegion(sequence);

@@ -39,35 +39,17 @@ public class CreateAccount : ComponentBase, IDisposable
     {
         if (RequestBeingMade)
         {
-            builder.AddMarkupContent(0, "<div id=\"app\"><div class=\"loading-screen-centered \"><div style=\"padding-left:25px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n            <br>\r\n            <div class=\"lds-roller lds-roller-light\" style=\"padding-left:50px\"><div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div></div>\r\n            <div><br>\r\n                <p style=\"color: #FFFFFF; width: 200px\">Creating Account...</p></div></div></div>");
+            AccountFormParts.AddRequestScreen(builder, 0, "Creating Account...");
             return;
         }
 
         builder.OpenElement(1, "div");
         builder.AddAttribute(2, "class", "loading-screen-centered login-wrapper");
-        builder.AddMarkupContent(3, "<div style=\"padding-left:0px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img welcome-centered\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n        <br>\r\n        ");
-        builder.AddMarkupContent(4, "<h1 class=\"welcome-centered welcome-message-text\">Create Account</h1>");
+        AccountFormParts.AddHeading(builder, 3, "Create Account");
 
         if (IsAccountCreated)
         {
-            builder.OpenElement(5, "div");
-            builder.AddAttribute(6, "class", "card");
-            builder.OpenElement(7, "div");
-            builder.AddAttribute(8, "class", "card-body");
-            builder.AddMarkupContent(9, "<p style=\"text-align: center\">Your account has been created. An email has been sent to the address provided; please follow the link in that email to verify your address before logging in.</p>\r\n                    <br>\r\n                    ");
-            builder.OpenElement(10, "div");
-            builder.AddAttribute(11, "class");
-            builder.OpenElement(12, "div");
-            builder.AddAttribute(13, "class", "login-button-group");
-            builder.OpenComponent<AntDesign.Button>(14);
-            builder.AddAttribute(15, "Class", (object)"login-button");
-            builder.AddAttribute(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
-            builder.AddAttribute(17, "ChildContent", (RenderFragment)(content => content.AddContent(18, "Okay")));
-            builder.CloseComponent();
-            builder.CloseElement();
-            builder.CloseElement();
-            builder.CloseElement();
-            builder.CloseElement();
+            AccountFormParts.AddMessageCard(builder, this, 5, "Your account has been created. An email has been sent to the address provided; please follow the link in that email to verify your address before logging in.", "Okay", OnCancelButtonClicked);
         }
         else
         {

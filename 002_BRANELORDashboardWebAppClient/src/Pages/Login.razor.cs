@@ -31,14 +31,13 @@ public class Login : ComponentBase, IDisposable
     {
         if (RequestBeingMade)
         {
-            builder.AddMarkupContent(0, "<div id=\"app\"><div class=\"loading-screen-centered \"><div style=\"padding-left:25px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n            <br>\r\n            <div class=\"lds-roller lds-roller-light\" style=\"padding-left:50px\"><div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div></div>\r\n            <div><br>\r\n                <p style=\"color: #FFFFFF; width: 200px\">Logging In...</p></div></div></div>");
+            AccountFormParts.AddRequestScreen(builder, 0, "Logging In...");
             return;
         }
 
         builder.OpenElement(1, "div");
         builder.AddAttribute(2, "class", "loading-screen-centered login-wrapper");
-        builder.AddMarkupContent(3, "<div style=\"padding-left:0px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img welcome-centered\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n        <br>\r\n        ");
-        builder.AddMarkupContent(4, "<h1 class=\"welcome-centered welcome-message-text\">Login</h1>");
+        AccountFormParts.AddHeading(builder, 3, "Login");
 
         if (ShowErrors)
         {

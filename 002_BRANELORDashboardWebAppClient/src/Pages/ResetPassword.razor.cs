@@ -34,35 +34,17 @@ public class ResetPassword : ComponentBase, IDisposable
     {
         if (RequestBeingMade)
         {
-            builder.AddMarkupContent(0, "<div id=\"app\"><div class=\"loading-screen-centered \"><div style=\"padding-left:25px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n            <br>\r\n            <div class=\"lds-roller lds-roller-light\" style=\"padding-left:50px\"><div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div>\r\n                <div></div></div>\r\n            <div><br>\r\n                <p style=\"color: #FFFFFF; width: 200px\">Sending Request...</p></div></div></div>");
+            AccountFormParts.AddRequestScreen(builder, 0, "Sending Request...");
             return;
         }
 
         builder.OpenElement(1, "div");
         builder.AddAttribute(2, "class", "loading-screen-centered login-wrapper");
-        builder.AddMarkupContent(3, "<div style=\"padding-left:0px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img welcome-centered\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n        <br>\r\n        ");
-        builder.AddMarkupContent(4, "<h1 class=\"welcome-centered welcome-message-text\">Reset Password</h1>");
+        AccountFormParts.AddHeading(builder, 3, "Reset Password");
 
         if (IsPasswordReset)
         {
-            builder.OpenElement(5, "div");
-            builder.AddAttribute(6, "class", "card");
-            builder.OpenElement(7, "div");
-            builder.AddAttribute(8, "class", "card-body");
-            builder.AddMarkupContent(9, "<p style=\"text-align: center\">Your password has been reset, you can now log in with the new password.</p>\r\n                    <br>\r\n                    ");
-            builder.OpenElement(10, "div");
-            builder.AddAttribute(11, "class");
-            builder.OpenElement(12, "div");
-            builder.AddAttribute(13, "class", "login-button-group");
-            builder.OpenComponent<AntDesign.Button>(14);
-            builder.AddAttribute(15, "Class", (object)"login-button");
-            builder.AddAttribute(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnLoginButtonClicked));
-            builder.AddAttribute(17, "ChildContent", (RenderFragment)(content => content.AddContent(18, "Login")));
-            builder.CloseComponent();
-            builder.CloseElement();
-            builder.CloseElement();
-            builder.CloseElement();
-            builder.CloseElement();
+            AccountFormParts.AddMessageCard(builder, this, 5, "Your password has been reset, you can now log in with the new password.", "Login", OnLoginButtonClicked);
         }
         else
         {

@@ -22,8 +22,7 @@ public class Welcome : ComponentBase, IDisposable
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "loading-screen-centered login-wrapper");
-        builder.AddMarkupContent(2, "<div style=\"padding-left:0px\"><a href=\"https://home.example/\"><img class=\"branelor-logo-img welcome-centered\" src=\"images/BRANELOR_logo_WHITE_RGB.svg\" width=\"120\"></a></div>\r\n        <br>\r\n        ");
-        builder.AddMarkupContent(3, "<h1 class=\"welcome-centered welcome-message-text\">Welcome to the BRANELOR Data Dashboard</h1>");
+        AccountFormParts.AddHeading(builder, 2, "Welcome to the BRANELOR Data Dashboard");
 
         builder.OpenElement(4, "div");
         builder.AddAttribute(5, "class", "card");
