@@ -89,17 +89,15 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
         }
 
         /// <summary>
-        /// CSV calls check only that Content is not null, not the status code, so an error response
-        /// body is still handed to the JSON reader as a list of CSV files.
+        /// CSV calls, like the data calls, return null for a non-success status, so an error
+        /// response body is never handed to the JSON reader as a list of CSV files.
         /// </summary>
         public async Task<List<CSVFile>?> GetAverageCostTimelineCSVs(FilterSettings filterSettings)
         {
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/AverageCostPerKwAverageInstallationCost/CSV", filterSettings);
-                // This test passes for any response that has a body object, including error
-                // statuses.
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -131,7 +129,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/InstallationPropertyType/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -161,7 +159,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/InstallationTenureType/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -281,7 +279,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/InstallationTimeline/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -313,7 +311,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/MonthlyLocalAuthorityClimbers/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -353,7 +351,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/InstallationUptake/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -398,7 +396,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/HomegrownEnergyAreas/TopCSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;   
             }
@@ -411,7 +409,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             {
                 var response =
                     await _httpClient.PostAsJsonAsync($"api/HomegrownEnergyAreas/BottomCSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }

@@ -63,7 +63,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/NewMonthlyInstallers/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -87,7 +87,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/TechnologyBreakdown/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -111,7 +111,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/InstallerDistribution/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -140,7 +140,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/InstallerInstallAreas/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }
@@ -190,7 +190,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             if (await ValidFilterCheck(filterSettings))
             {
                 var response = await _httpClient.PostAsJsonAsync($"api/ActiveInstallersTimeline/CSV", filterSettings);
-                if (response.Content == null)
+                if (response.IsSuccessStatusCode == false)
                     return null;
                 return response.Content.ReadFromJsonAsync<List<CSVFile>>().Result;
             }

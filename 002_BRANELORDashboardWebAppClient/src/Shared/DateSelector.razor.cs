@@ -242,8 +242,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
             SelectedEndMonthID = EndMonth.ID;
             
 
-            SelectedStartYear = minYear;
-            SelectedEndYear = maxYear;
+            SelectedStartYear = StartYear;
+            SelectedEndYear = EndYear;
 
             StartMonths = new();
             foreach (MonthModel item in Months)
@@ -430,8 +430,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
         }
 
         /// <summary>
-        /// Only EndMonths is rebuilt here. A start year set through the else branch reuses the
-        /// StartMonths list that is already built.
+        /// EndMonths is rebuilt here. A start year set through the else branch is a past year, so
+        /// StartMonths then gets every month.
         /// </summary>
         async Task OnEndYearChange(object value, string name)
         {
@@ -456,6 +456,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Shared
                     StartMonth = Months.FirstOrDefault(item => item.ID == 1);
                     SelectedStartMonthID = StartMonth.ID;
                     SelectedStartYear = StartYear;
+                    StartMonths = new(Months);
                 }
 
                 if (SelectedEndYear == DateTime.Now.Year)

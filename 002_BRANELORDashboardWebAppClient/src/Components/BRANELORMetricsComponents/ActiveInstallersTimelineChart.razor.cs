@@ -53,13 +53,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             if (activeInstallerTimelineRecords.MonthlyActiveInstallerRecords.Count() > 0)
             {
                 // Flipping the flag triggers one more render, which puts the chart div into the
-                // DOM; the next pass calls the JS function again and now finds the container.
+                // DOM; the next pass calls the JS function and finds the container.
                 if (!renderChart)
                 {
                     renderChart = true;
                     StateHasChanged();
                 }
-                await iJSRuntime.InvokeVoidAsync("GenerateActiveInstallersTimelineChart", activeInstallerTimelineRecords, AppState.BrowserDimension);
+                else
+                {
+                    await iJSRuntime.InvokeVoidAsync("GenerateActiveInstallersTimelineChart", activeInstallerTimelineRecords, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -108,10 +111,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
 
                         await InvokeAsync(StateHasChanged);
                         activeInstallerTimelineRecords = await BRANELORMetricsService.GetActiveInstallersTimelineRecords(AppState.GetFilterSettings());
-                        renderChart = true;
-                        // With no monthly records the state change is skipped, but the flag is
-                        // already true, so the next render of any kind shows an empty chart area.
-                        if (activeInstallerTimelineRecords.MonthlyActiveInstallerRecords.Count() > 0)
+                        // Set only when there are records, so an empty result keeps the spinner.
+                        renderChart = activeInstallerTimelineRecords.MonthlyActiveInstallerRecords.Count() > 0;
+                        if (renderChart)
                         {
                             await InvokeAsync(StateHasChanged);
                         }

@@ -98,10 +98,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         topTenCommonManufacturers = new List<CommonManufacturer>();
 
                         await InvokeAsync(StateHasChanged);
-                        // The flag is set before the await, so a render during the fetch shows an
-                        // empty table rather than the spinner.
-                        renderChart = true;
+                        // The flag is set after the await, so a render during the fetch, or after
+                        // one that returns no rows, keeps the spinner.
                         topTenCommonManufacturers = await BRANELORMetricsService.GetTopTenCommonManufacturersRecords(AppState.GetFilterSettings());
+                        renderChart = topTenCommonManufacturers.Count() > 0;
                     }
                     await InvokeAsync(StateHasChanged);
                 }

@@ -70,8 +70,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     installerDistributionCounts = null;
                     await InvokeAsync(StateHasChanged);
                     installerDistributionCounts = await BRANELORMetricsService.GetNewInstallerDistributionCountsDictionary(AppState.GetFilterSettings());
-                    renderChart = true;
-                    if (installerDistributionCounts.Count() > 0)
+                    renderChart = installerDistributionCounts != null;
+                    // An empty result renders too, to show the no-records message; a null one
+                    // keeps the loading view.
+                    if (installerDistributionCounts != null)
                     {
                         await InvokeAsync(StateHasChanged);
                     }

@@ -65,8 +65,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     installerInstallAreasCounts = null;
                     await InvokeAsync(StateHasChanged);
                     installerInstallAreasCounts = await BRANELORMetricsService.GetInstallerInstallAreasDictionary(AppState.GetFilterSettings());
-                    renderChart = true;
-                    // A null result skips the re-render, so the loading view stays up.
+                    renderChart = installerInstallAreasCounts != null;
+                    // A null result skips the re-render and leaves the flag false, so the loading
+                    // view stays up.
                     if (installerInstallAreasCounts != null)
                     {
                         await InvokeAsync(StateHasChanged);

@@ -165,17 +165,18 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             {
                 // This StateHasChanged causes another render, and therefore another
                 // OnAfterRenderAsync call. That second pass finds renderChart already true and
-                // calls the script. The first call here can run before the dataviz div is in the
-                // DOM.
+                // calls the script, once the dataviz div is in the DOM.
                 if (!renderChart)
                 {
                     renderChart = true;
                     this.StateHasChanged();
                 }
-
-                // This runs after every render, so the chart is redrawn each time the component
-                // re-renders with data.
-                await iJSRuntime.InvokeVoidAsync("GenerateNewInstallersChart", newInstallersRecords, AppState.BrowserDimension);
+                else
+                {
+                    // This runs after every render with the div, so the chart is redrawn each
+                    // time the component re-renders with data.
+                    await iJSRuntime.InvokeVoidAsync("GenerateNewInstallersChart", newInstallersRecords, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -186,7 +187,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
         private async Task newInstallersTimelineChartDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             List<CSVFile> csvFiles = await BRANELORMetricsService.GetNewMonthlyInstallersTimelineCSVs(AppState.GetFilterSettings());
-            string fileType = "applicaiton/zip";
+            string fileType = "application/zip";
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", fileType, DataExportService.SaveZip(csvFiles));
         }
         private async Task newInstallersTimelineChartDownloadImageButtonOnClick(MouseEventArgs args)
@@ -225,10 +226,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         // dispatched through InvokeAsync.
                         await InvokeAsync(() => { StateHasChanged(); });
                         newInstallersRecords = await BRANELORMetricsService.GetNewMonthlyInstallersTimeline(AppState.GetFilterSettings());
-                        // This is set before the count is known. With an empty result no re-render
-                        // is requested here, so what is shown depends on the next render.
-                        renderChart = true;
-                        if (newInstallersRecords.MonthlyNewInstallerRecords.Count() > 0)
+                        // Set only when there are records, so an empty result keeps the
+                        // placeholders.
+                        renderChart = newInstallersRecords.MonthlyNewInstallerRecords.Count() > 0;
+                        if (renderChart)
                         {
                             await InvokeAsync(() => { StateHasChanged(); });
                         }

@@ -178,7 +178,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
         private async Task technologyBreakdownChartDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             List<CSVFile> csvFiles = await BRANELORMetricsService.GetTechnologyBreakdownsCSV(AppState.GetFilterSettings());
-            string fileType = "applicaiton/zip;charset=utf-8;";
+            string fileType = "application/zip;charset=utf-8;";
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", fileType, DataExportService.SaveZip(csvFiles));
         }
         private async Task technologyBreakdownChartDownloadImageButtonOnClick(MouseEventArgs args)

@@ -651,6 +651,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
         private void AddAllLocalAuthorityToFilterBy()
         {
+            LocalAuthoritiesToFilterBy.Clear();
             LocalAuthoritiesToFilterBy.AddRange(localAuthorityOptions);
         }
         private void AddLocalAuthorityToFilterBy(LocalAuthority localAuthority)

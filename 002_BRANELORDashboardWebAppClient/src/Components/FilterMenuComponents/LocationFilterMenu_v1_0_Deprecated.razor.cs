@@ -120,6 +120,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 SelectedLocalAuthorityFilterListHolder.Add(selectedLocalAuthority);
             }
             SelectedLocalAuthorityFilterList = SelectedLocalAuthorityFilterListHolder.ToArray();
+
+            // The flags follow the restored picks, so the UK fallback sees what is still selected.
+            countriesInFilter = SelectedCountryFilterDictionary.ContainsValue(true);
+            localAuthoritiesInFilter = SelectedLocalAuthorityFilterList.Any();
         }
 
         private async Task CheckValidLocationFilterSelectionRemains()
@@ -268,9 +272,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             await Task.CompletedTask;
         }
         /// <summary>
-        /// Every known key is set to false and the filter list is emptied, but countriesInFilter
-        /// and the AppState menu entries are left as they are. Callers that go on to pick a country
-        /// or remove UK set the flag again.
+        /// Every known key is set to false, the filter list is emptied and countriesInFilter is
+        /// cleared, but the AppState menu entries are left as they are. Callers that go on to pick
+        /// a country or remove UK set the flag again.
         /// </summary>
         private async Task ClearCountrySelectionFromFilterMenu()
         {
@@ -282,6 +286,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             }
 
             CountriesToFilterBy.Clear();
+            countriesInFilter = false;
 
             await Task.CompletedTask;
         }
@@ -314,11 +319,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
         private async Task AddAllRegionSelectionToFilterMenu()
         {
-            // All regions are added on top of whatever was already in the list and in the selected
-            // IDs, with no duplicate check.
+            // All regions replace whatever was already in the list and in the selected IDs, so
+            // none is held twice.
+            RegionsToFilterBy.Clear();
             RegionsToFilterBy.AddRange(regions);
 
-            List<int> SelectedRegionFilterListHolder = SelectedRegionFilterList.ToList();
+            List<int> SelectedRegionFilterListHolder = new List<int>();
             SelectedRegionFilterListHolder.AddRange(regions.Select(s => s.ID).ToList());
 
             SelectedRegionFilterList = SelectedRegionFilterListHolder.ToArray();
@@ -457,11 +463,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
         private async Task AddAllLocalAuthoritySelectionFromFilterMenu()
         {
-            // All local authorities are appended to the current picks, and the full ID array is
-            // also pushed to AppState.
+            // All local authorities replace the current picks, and the full ID array is also
+            // pushed to AppState.
+            LocalAuthoritiesToFilterBy.Clear();
             LocalAuthoritiesToFilterBy.AddRange(localAuthorities);
 
-            List<int> SelectedLocalAuthorityFilterListHolder = SelectedLocalAuthorityFilterList.ToList();
+            List<int> SelectedLocalAuthorityFilterListHolder = new List<int>();
             SelectedLocalAuthorityFilterListHolder.AddRange(localAuthorities.Select(s => s.ID).ToList());
 
             var localAuthorityFilterArray = SelectedLocalAuthorityFilterListHolder.ToArray();

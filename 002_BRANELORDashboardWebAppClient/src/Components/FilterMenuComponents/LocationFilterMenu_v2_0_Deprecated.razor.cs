@@ -84,9 +84,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             if (SelectedLocalAuthorityFilterList.Count() > 0)
                 showClearLocationFilterButton = true;
 
-            // Local authority options are built once when the section first needs them; later
-            // changes to countries or regions do not rebuild a non-empty list here.
-            if (showLocalAuthorities && localAuthorityOptions.Count() <= 0)
+            // Local authority options are rebuilt whenever the section is shown, so they follow
+            // later changes to countries or regions.
+            if (showLocalAuthorities)
                 PopulateLocalAuthorityCheckboxOptions();
         }
 
@@ -328,6 +328,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         /// </summary>
         private void AddAllLocalAuthorityToFilterBy()
         {
+            LocalAuthoritiesToFilterBy.Clear();
             LocalAuthoritiesToFilterBy.AddRange(localAuthorityOptions);
         }
 
@@ -466,9 +467,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 }
             }
 
-            // The stored menu state for this country is always set to false, whatever the tick
-            // state of the box.
-            AppState.UpdateMenuSelectedCountries(this, country.Name, false);
+            // The stored menu state for this country follows the tick state of the box.
+            AppState.UpdateMenuSelectedCountries(this, country.Name, option.Checked);
         }
         private void AddCountryToFilterBy(Country country)
         {
@@ -504,9 +504,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 RemoveRegionToFilterBy(region);
             }
 
-            // As with countries, the stored menu state is written as false regardless of whether
-            // the box is ticked.
-            AppState.UpdateMenuSelectedRegions(this, region.Name, false);
+            // As with countries, the stored menu state follows whether the box is ticked.
+            AppState.UpdateMenuSelectedRegions(this, region.Name, option.Checked);
         }
         private void AddRegionToFilterBy(Region region)
         {

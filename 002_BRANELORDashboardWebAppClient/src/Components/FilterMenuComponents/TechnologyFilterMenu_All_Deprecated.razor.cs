@@ -33,7 +33,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
         private bool checkAny => options.Any(o => o.Checked);
 
-        private CheckboxOption[] options = null!;
+        private CheckboxOption[] options = Array.Empty<CheckboxOption>();
 
         private Action<ComponentBase, string>? stateChangedHandler;
 

@@ -54,8 +54,8 @@ private AppState AppState { get; set; }
                 }));
                 builder.CloseComponent();
 
-                //one menu item per technology, keyed "2" to "9"
-                for (int i = 0; i < 8; i++)
+                //one menu item per technology, keyed from "2"
+                for (int i = 0; i < Technologies.Count; i++)
                 {
                     int index = i;
                     if (index > 0)
@@ -63,11 +63,11 @@ private AppState AppState { get; set; }
                         builder.AddMarkupContent(10, "\r\n        ");
                     }
                     builder.OpenComponent<MenuItem>(11);
-                    // Keys run from "2" to "9" because "1" belongs to the All item.
+                    // Keys run from "2" because "1" belongs to the All item.
                     builder.AddAttribute(12, "Key", (index + 2).ToString());
                     builder.AddAttribute(13, "Style", "padding-left:0px");
                     // The index is copied into a local so each callback reads its own value;
-                    // capturing the loop variable directly would share one slot across all eight
+                    // capturing the loop variable directly would share one slot across all the
                     // handlers.
                     builder.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, e => OnClick(Technologies.ElementAt(index).Name)));
                     builder.AddAttribute(15, "ChildContent", (RenderFragment)(itemContent =>

@@ -177,11 +177,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         }
 
                         // Set even when the date filter is invalid, but the invalid branch in
-                        // BuildRenderTree ignores it. If the fetch returns null, no re-render is
-                        // requested here.
+                        // BuildRenderTree ignores it and is rendered here to show the notice. If
+                        // the fetch returns null, no re-render is requested here.
                         renderChart = true;
 
-                        if (averageCostTimelines != null)
+                        if (averageCostTimelines != null || !validFilterDate)
                         {
                             await InvokeAsync(() => StateHasChanged());
                         }

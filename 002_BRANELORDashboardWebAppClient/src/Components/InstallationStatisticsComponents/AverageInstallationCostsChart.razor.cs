@@ -186,8 +186,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // returns.
                         renderChart = true;
                         // With no data the chart div is not re-rendered, which leaves the loading
-                        // state visible.
-                        if (averageCostTimelines != null)
+                        // state visible; an invalid date range renders to show its notice.
+                        if (averageCostTimelines != null || validFilterDate is false)
                         {
                             await InvokeAsync(StateHasChanged);
                         }

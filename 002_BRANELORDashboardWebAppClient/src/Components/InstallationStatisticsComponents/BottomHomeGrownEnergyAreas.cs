@@ -349,10 +349,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // renderer's context.
                         await InvokeAsync(StateHasChanged);
 
-                        // The flag is set before the fetch completes. The list stays null until
-                        // the await returns, and the render below is skipped while it is null.
-                        renderChart = true;
+                        // The flag is set once the fetch completes, so a render while the list is
+                        // still null keeps the loader rows; a null result keeps them too.
                         bottomHomegrownEnergyAreas = await GetAreasList(AppState.GetFilterSettings());
+                        renderChart = bottomHomegrownEnergyAreas is not null;
                     }
 
                     // Re-renders with the fetched list. It also runs for non-filter changes, as

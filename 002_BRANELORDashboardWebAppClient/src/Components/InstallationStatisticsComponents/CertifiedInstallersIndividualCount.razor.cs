@@ -95,7 +95,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
         private void RenderTitle(RenderTreeBuilder builder)
         {
-            builder.AddMarkupContent(0, "<div class=\"total-active-installers-counter-title-v2\">BRANELOR Certified Contractors Total</div>");
+            builder.AddMarkupContent(0, "<div class=\"total-active-installers-counter-title-v2\">BRANELOR Certified Individual Contractors Total</div>");
         }
 
         /// <summary>
@@ -137,7 +137,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     renderCountFigure = false;
                     individualActiveInstallers = null;
                     await InvokeAsync(StateHasChanged);
-                    individualActiveInstallers = await InstallationStatisticsService.GetActiveIndividualInstallersRecords(AppState.GetFilterSettings());
+                    var record = await InstallationStatisticsService.GetActiveIndividualInstallersRecords(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    individualActiveInstallers = record;
                     renderCountFigure = individualActiveInstallers != null;
 
                     // A null response leaves the component showing the dash.

@@ -64,7 +64,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                 cardBuilder.AddAttribute(7, "Style", "text-align:left");
                 cardBuilder.AddAttribute(8, "Class", "total-active-installers-counter-title");
                 cardBuilder.AddAttribute(9, "Hoverable", false);
-                cardBuilder.AddAttribute(10, "ChildContent", new RenderFragment(titleBuilder => titleBuilder.AddMarkupContent(0, "<div>BRANELOR Certified Contractors Total</div>")));
+                cardBuilder.AddAttribute(10, "ChildContent", new RenderFragment(titleBuilder => titleBuilder.AddMarkupContent(0, "<div>BRANELOR Certified Individual Contractors Total</div>")));
                 cardBuilder.CloseComponent();
             };
 

@@ -150,9 +150,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                     totalActiveProducts = await InstallationStatisticsService.GetActiveIndividualProductsRecord(AppState.GetFilterSettings());
 
-                    // The flag is set even when the fetch returned null. In that case no render is
-                    // requested here, but any later render would dereference the null record.
-                    renderCountFigure = true;
+                    // The flag stays false when the fetch returned null, so any later render
+                    // shows the dash.
+                    renderCountFigure = totalActiveProducts != null;
 
                     if (totalActiveProducts != null)
                     {

@@ -193,7 +193,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         {
             List<CSVFile> csvFiles = await InstallationStatisticsService.GetInstallationTimelineCSVFiles(AppState.GetFilterSettings());
 
-            string uriData = "applicaiton/zip;charset=utf-8;";
+            string uriData = "application/zip;charset=utf-8;";
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", uriData, DataExportService.SaveZip(csvFiles));
         }
 

@@ -125,7 +125,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // than by the renderer, and it resumes after awaits.
                         await this.InvokeAsync(StateHasChanged);
                         installationUptakeData = await InstallationStatisticsService.GetInstallationUptakeDataDictionary(AppState.GetFilterSettings());
-                        renderChart = true;
+                        // A null result leaves the flag false, so renders keep the loading notice.
+                        renderChart = installationUptakeData != null;
                         if (installationUptakeData != null)
                         {
                             await this.InvokeAsync(StateHasChanged);

@@ -116,9 +116,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                     totalInstallations = await InstallationStatisticsService.GetTotalInstallationsCountRecord(AppState.GetFilterSettings());
 
-                    // The flag is true even if the fetch returned null. Only the render request
-                    // below is skipped in that case.
-                    renderCountFigure = true;
+                    // The flag stays false if the fetch returned null, so the dash remains.
+                    renderCountFigure = totalInstallations != null;
 
                     if (totalInstallations != null)
                     {

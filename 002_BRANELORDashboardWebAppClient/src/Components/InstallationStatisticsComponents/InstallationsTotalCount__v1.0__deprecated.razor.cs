@@ -117,9 +117,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                     totalInstallations = await InstallationStatisticsService.GetTotalInstallationsCountRecord(AppState.GetFilterSettings());
 
-                    // This flag is set even when the result is null. A later render would then
-                    // dereference null in the count branch.
-                    renderCountFigure = true;
+                    // This flag stays false when the result is null, so a later render shows
+                    // the dash.
+                    renderCountFigure = totalInstallations != null;
 
                     if (totalInstallations != null)
                     {

@@ -77,7 +77,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         async Task installationGrowthTableDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             var csvFiles = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersCSVFiles(AppState.GetFilterSettings());
-            string applicaitonType = "applicaiton/zip;charset=utf-8;";
+            string applicaitonType = "application/zip;charset=utf-8;";
 
             await iJSRuntime.InvokeVoidAsync(
                 "DownloadCSVFile",
@@ -120,10 +120,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         renderChart = false;
 
                         monthlyClimbers = new List<MonthlyLocalAuthorityClimbersRecord>(); await InvokeAsync(StateHasChanged);
-                        // The flag is set before the fetch, so the empty list renders as an empty
-                        // table until the new records arrive.
-                        renderChart = true;
+                        // The flag is set after the fetch, so the loading view stays until the new
+                        // records arrive, and for an empty or null result.
                         monthlyClimbers = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersRecords(AppState.GetFilterSettings());
+                        renderChart = monthlyClimbers is not null && monthlyClimbers.Count() > 0;
 
                     }
 

@@ -458,11 +458,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // context, so StateHasChanged is marshalled through InvokeAsync.
                         await InvokeAsync(StateHasChanged);
 
-                        // Update the chart
-                        renderChart = true;
                         // Reload using the filter settings as they stand after the throttle delay,
                         // not those at the moment the event fired.
                         monthlyClimbers = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersRecords(AppState.GetFilterSettings());
+                        // Update the chart once the new data has arrived
+                        renderChart = monthlyClimbers != null && monthlyClimbers.Count() > 0;
                     }
 
                     // Check the chart has been loaded

@@ -307,7 +307,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         private async Task installationPropertyTypeChartDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             var CSVFile = await InstallationStatisticsService.GetInstallationPropertyTypeCountCSVs(AppState.GetFilterSettings());
-            var contentType = "applicaiton/zip";
+            var contentType = "application/zip";
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(CSVFile));
         }
 
@@ -327,7 +327,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         private async Task installationTenureTypeChartDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             var CSVFile = await InstallationStatisticsService.GetInstallationTenureTypeCountCSVs(AppState.GetFilterSettings());
-            var contentType = "applicaiton/zip";
+            var contentType = "application/zip";
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(CSVFile));
         }
 

@@ -42,7 +42,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         {
             builder.AddMarkupContent(0, "<br>\n<br>");
             // Count is only read when renderChart is true. Every path that sets it true has
-            // already assigned the list, which is replaced with an empty list before a reload.
+            // already assigned a list that is not null.
             if (!renderChart)
             {
                 builder.OpenComponent<AntDesign.Row>(1);
@@ -137,16 +137,15 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     if (existingFilterChangeCount == AppState.FilterChangeCount)
                     {
                         renderChart = false;
-                        // An empty list is set rather than null, so the Count check in
-                        // BuildRenderTree cannot fail during the reload.
-                        installationPropertyTypeRecords = new List<InstallationPropertyTypeRecord>();
+                        // Null rather than an empty list, so OnAfterRenderAsync leaves the flag
+                        // false and the placeholder stays during the reload.
+                        installationPropertyTypeRecords = null;
                         await InvokeAsync(StateHasChanged);
                         installationPropertyTypeRecords = await InstallationStatisticsService.GetInstallationPropertyTypeCountRecords(AppState.GetFilterSettings());
                         
-                        renderChart = true;
+                        // With a null result the flag stays false and the placeholder stays.
+                        renderChart = installationPropertyTypeRecords != null;
 
-                        // With a null result the placeholder is not replaced until some other
-                        // render happens.
                         if (installationPropertyTypeRecords != null)
                         {
                             await InvokeAsync(StateHasChanged);

@@ -137,7 +137,8 @@ if (!renderChart)
                         // render flow, so re-rendering goes through InvokeAsync.
                         await InvokeAsync(StateHasChanged);
                         installationTenureTypeRecords = await InstallationStatisticsService.GetInstallationTenureTypeCountRecords(AppState.GetFilterSettings());
-                        renderChart = true;
+                        // A null result leaves the flag false, so renders keep the spinner.
+                        renderChart = installationTenureTypeRecords is not null;
                         // Re-rendering lets OnAfterRenderAsync pass the new records to the chart
                         // script.
                         if (installationTenureTypeRecords is not null) { await InvokeAsync(StateHasChanged); }
