@@ -1,10 +1,12 @@
 using System.IO.Compression;
+using System.Text.RegularExpressions;
 using AntDesign;
 using BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Shared;
 using Bunit;
 using DashboardApi;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -130,6 +132,106 @@ namespace BRANELOR.Dashboard.Tests
             var component = context.Render<InstallationsTotalCount>();
 
             component.WaitForAssertion(() => Assert.Equal(count.ToString("N0"), component.Find(".total-installations-counter-v2").TextContent), TimeSpan.FromSeconds(10));
+        }
+
+        // The loading view: the spinner's text, or a count's dash.
+        private static readonly Regex Loading = new Regex("Loading Data|>-</div>");
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+        private IRenderedComponent<T> RenderLoaded<T>(BunitContext context) where T : IComponent
+        {
+            var component = context.Render<T>();
+            component.WaitForAssertion(() => Assert.DoesNotMatch(Loading, component.Markup), Wait);
+            return component;
+        }
+
+        [Fact]
+        public void AReloadThatAnswersNullKeepsTheLoadingViewThroughLaterRenders()
+        {
+            NullReloadKeepsTheLoadingView<InstallationsTotalCount>();
+            NullReloadKeepsTheLoadingView<InstallationsTotalCount___v1_0___deprecated>();
+            NullReloadKeepsTheLoadingView<CertifiedProductsTotalCount>();
+            NullReloadKeepsTheLoadingView<InstallationUptakeMap>();
+            NullReloadKeepsTheLoadingView<PropertyTypeCharts>();
+            NullReloadKeepsTheLoadingView<TenureTypeCharts>();
+            NullReloadKeepsTheLoadingView<BottomHomeGrownEnergyAreas>();
+        }
+
+        private void NullReloadKeepsTheLoadingView<T>() where T : IComponent
+        {
+            var appState = new AppState();
+            using var context = new ServerSwitch().Context(factory, appState);
+            var component = RenderLoaded<T>(context);
+
+            // A filter with no technology list is rejected, so the reload answers null.
+            component.InvokeAsync(() => appState.UpdateFilteredTechnologies(null, null));
+            component.Render();
+
+            Assert.Matches(Loading, component.Markup);
+        }
+
+        [Fact]
+        public void ARenderWhileAReloadIsUnderWayKeepsTheLoadingView()
+        {
+            ReloadUnderWayKeepsTheLoadingView<PropertyTypeCharts>();
+            ReloadUnderWayKeepsTheLoadingView<BottomHomeGrownEnergyAreas>();
+        }
+
+        private void ReloadUnderWayKeepsTheLoadingView<T>() where T : IComponent
+        {
+            var appState = new AppState();
+            var server = new ServerSwitch();
+            using var context = server.Context(factory, appState);
+            var component = RenderLoaded<T>(context);
+            server.Hold = new TaskCompletionSource();
+
+            component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2015, AppState.Months[11], 2020));
+            component.WaitForAssertion(() => Assert.Equal(1, server.Held), Wait);
+            component.Render();
+            Assert.Matches(Loading, component.Markup);
+
+            server.Hold.SetResult();
+            component.WaitForAssertion(() => Assert.DoesNotMatch(Loading, component.Markup), Wait);
+        }
+
+        [Fact]
+        public async Task AnOlderAnswerArrivingLastDoesNotReplaceTheNewerCount()
+        {
+            var appState = new AppState();
+            var server = new ServerSwitch();
+            using var context = server.Context(factory, appState);
+            var component = RenderLoaded<CertifiedInstallersIndividualCount>(context);
+            var newer = (await service.GetActiveIndividualInstallersRecords(Filter(2009, 1, 2024, 12))).Count;
+            var older = (await service.GetActiveIndividualInstallersRecords(Filter(2009, 1, 2010, 12))).Count;
+            Assert.NotEqual(newer, older);
+
+            var olderAnswer = server.Hold = new TaskCompletionSource();
+            await component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2009, AppState.Months[11], 2010));
+            component.WaitForAssertion(() => Assert.Equal(1, server.Held), Wait);
+            server.Hold = null;
+            await component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2009, AppState.Months[11], 2024));
+            component.WaitForAssertion(() => Assert.Contains($">{newer:N0}<", component.Markup), Wait);
+
+            olderAnswer.SetResult();
+            // Dropping the answer renders nothing, so this waits on the answer itself.
+            Assert.True(SpinWait.SpinUntil(() => server.Answered == 3, Wait));
+            await Task.Delay(300);
+            Assert.Contains($">{newer:N0}<", component.Markup);
+        }
+
+        [Fact]
+        public void TimelineWithNoMonthsShowsItsChartAreaOnLoadAndAfterAFilterChange()
+        {
+            var appState = new AppState();
+            var server = new ServerSwitch { Status = System.Net.HttpStatusCode.OK, Body = "{\"monthlyInstallationTimelineRecords\":[]}" };
+            using var context = server.Context(factory, appState);
+
+            var component = context.Render<InstallationsTimelineChart>();
+            component.WaitForAssertion(() => Assert.NotNull(component.Find("#installation_timeline_chart_dataviz")), Wait);
+
+            component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2015, AppState.Months[11], 2020));
+            component.WaitForAssertion(() => Assert.NotNull(component.Find("#installation_timeline_chart_dataviz")), Wait);
+            Assert.Equal(2, server.Answered);
         }
     }
 }

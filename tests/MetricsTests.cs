@@ -4,6 +4,7 @@ using BRANELOR.Dashboard.WebApp.Shared;
 using AntDesign;
 using Bunit;
 using DashboardApi;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -13,11 +14,14 @@ namespace BRANELOR.Dashboard.Tests
 {
     public class MetricsTests : IClassFixture<WebApplicationFactory<Program>>
     {
+        private readonly WebApplicationFactory<Program> factory;
         private readonly MCSMetricsService service;
         private readonly StubData data;
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
 
         public MetricsTests(WebApplicationFactory<Program> factory)
         {
+            this.factory = factory;
             service = new MCSMetricsService(factory.CreateClient());
             data = StubData.Load(factory.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath);
         }
@@ -91,6 +95,47 @@ namespace BRANELOR.Dashboard.Tests
 
             var top = data.Installations.GroupBy(i => i.Manufacturer).MaxBy(g => g.Count()).Key;
             table.WaitForAssertion(() => Assert.Contains(top, table.Markup));
+        }
+
+        [Fact]
+        public void TimelinesDrawOnceTheirChartAreaIsThereAndAgainAfterAFilterChange()
+        {
+            TimelineDrawsInItsChartArea<NewInstallersChart>("GenerateNewInstallersChart", "#new_installers_timeline_chart_dataviz");
+            TimelineDrawsInItsChartArea<ActiveInstallersTimelineChart>("GenerateActiveInstallersTimelineChart", "#active_installers_timeline_chart_dataviz");
+        }
+
+        private void TimelineDrawsInItsChartArea<T>(string script, string chartArea) where T : IComponent
+        {
+            var appState = new AppState();
+            using var context = new ServerSwitch().Context(factory, appState);
+            int Draws() => context.JSInterop.Invocations.Count(i => i.Identifier == script);
+
+            // Drawing renders nothing, so these wait on the script calls themselves.
+            var chart = context.Render<T>();
+            Assert.True(SpinWait.SpinUntil(() => Draws() > 0, Wait));
+            chart.Find(chartArea);
+            Thread.Sleep(200);
+            Assert.Equal(1, Draws());
+
+            chart.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2015, AppState.Months[11], 2020));
+            Assert.True(SpinWait.SpinUntil(() => Draws() > 1, Wait));
+            chart.Find(chartArea);
+        }
+
+        [Fact]
+        public void DistributionMapReloadedWithNoAreasSaysSo()
+        {
+            var appState = new AppState();
+            var server = new ServerSwitch();
+            using var context = server.Context(factory, appState);
+            var map = context.Render<InstallersDistributionMap>();
+            map.WaitForAssertion(() => map.Find("#installers_map_dataviz"), Wait);
+
+            server.Status = System.Net.HttpStatusCode.OK;
+            server.Body = "[]";
+            map.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2015, AppState.Months[11], 2020));
+
+            map.WaitForAssertion(() => Assert.Contains("There are no records to show", map.Markup), Wait);
         }
     }
 }

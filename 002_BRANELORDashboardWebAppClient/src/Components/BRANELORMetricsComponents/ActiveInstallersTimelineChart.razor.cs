@@ -110,7 +110,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         activeInstallerTimelineRecords = new ActiveInstallerTimelineRecords();
 
                         await InvokeAsync(StateHasChanged);
-                        activeInstallerTimelineRecords = await BRANELORMetricsService.GetActiveInstallersTimelineRecords(AppState.GetFilterSettings());
+                        var response = await BRANELORMetricsService.GetActiveInstallersTimelineRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        activeInstallerTimelineRecords = response;
                         // Set only when there are records, so an empty result keeps the spinner.
                         renderChart = activeInstallerTimelineRecords.MonthlyActiveInstallerRecords.Count() > 0;
                         if (renderChart)

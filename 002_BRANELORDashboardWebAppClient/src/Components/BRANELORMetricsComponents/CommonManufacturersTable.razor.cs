@@ -100,7 +100,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         await InvokeAsync(StateHasChanged);
                         // The flag is set after the await, so a render during the fetch, or after
                         // one that returns no rows, keeps the spinner.
-                        topTenCommonManufacturers = await BRANELORMetricsService.GetTopTenCommonManufacturersRecords(AppState.GetFilterSettings());
+                        var response = await BRANELORMetricsService.GetTopTenCommonManufacturersRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        topTenCommonManufacturers = response;
                         renderChart = topTenCommonManufacturers.Count() > 0;
                     }
                     await InvokeAsync(StateHasChanged);

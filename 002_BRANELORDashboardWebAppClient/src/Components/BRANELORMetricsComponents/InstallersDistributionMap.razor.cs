@@ -45,9 +45,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     renderChart = true;
                     StateHasChanged();
                 }
-                // Runs after every render while counts exist, so the map is redrawn after each
-                // re-render.
-                await iJSRuntime.InvokeVoidAsync("GenerateNewInstallersDistributionMap", AppState.FilteredCountries, AppState.FilteredRegions, installerDistributionCounts, AppState.BrowserDimension);
+                else
+                {
+                    // Runs after every render while counts exist, so the map is redrawn after each
+                    // re-render.
+                    await iJSRuntime.InvokeVoidAsync("GenerateNewInstallersDistributionMap", AppState.FilteredCountries, AppState.FilteredRegions, installerDistributionCounts, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -69,7 +72,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     // drawing stale data while the fetch runs.
                     installerDistributionCounts = null;
                     await InvokeAsync(StateHasChanged);
-                    installerDistributionCounts = await BRANELORMetricsService.GetNewInstallerDistributionCountsDictionary(AppState.GetFilterSettings());
+                    var response = await BRANELORMetricsService.GetNewInstallerDistributionCountsDictionary(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    installerDistributionCounts = response;
                     renderChart = installerDistributionCounts != null;
                     // An empty result renders too, to show the no-records message; a null one
                     // keeps the loading view.

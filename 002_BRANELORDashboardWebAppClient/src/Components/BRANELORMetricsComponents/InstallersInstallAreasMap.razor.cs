@@ -43,7 +43,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     renderChart = true;
                     StateHasChanged();
                 }
-                await iJSRuntime.InvokeVoidAsync("GenerateNewInstallersInstallationAreasMap", AppState.FilteredCountries, AppState.FilteredRegions, installerInstallAreasCounts, AppState.BrowserDimension);
+                else
+                {
+                    await iJSRuntime.InvokeVoidAsync("GenerateNewInstallersInstallationAreasMap", AppState.FilteredCountries, AppState.FilteredRegions, installerInstallAreasCounts, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -64,7 +67,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     // arrive.
                     installerInstallAreasCounts = null;
                     await InvokeAsync(StateHasChanged);
-                    installerInstallAreasCounts = await BRANELORMetricsService.GetInstallerInstallAreasDictionary(AppState.GetFilterSettings());
+                    var response = await BRANELORMetricsService.GetInstallerInstallAreasDictionary(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    installerInstallAreasCounts = response;
                     renderChart = installerInstallAreasCounts != null;
                     // A null result skips the re-render and leaves the flag false, so the loading
                     // view stays up.

@@ -225,7 +225,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         // The event may arrive outside the renderer's context, so the re-render is
                         // dispatched through InvokeAsync.
                         await InvokeAsync(() => { StateHasChanged(); });
-                        newInstallersRecords = await BRANELORMetricsService.GetNewMonthlyInstallersTimeline(AppState.GetFilterSettings());
+                        var response = await BRANELORMetricsService.GetNewMonthlyInstallersTimeline(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (temp_filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        newInstallersRecords = response;
                         // Set only when there are records, so an empty result keeps the
                         // placeholders.
                         renderChart = newInstallersRecords.MonthlyNewInstallerRecords.Count() > 0;

@@ -166,8 +166,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                     renderChart = true;
                     this.StateHasChanged();
                 }
-
-                await iJSRuntime.InvokeVoidAsync("GenerateTechnologyBreakdownChart", technologyBreakdownRecords, AppState.BrowserDimension);
+                else
+                {
+                    await iJSRuntime.InvokeVoidAsync("GenerateTechnologyBreakdownChart", technologyBreakdownRecords, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -214,7 +216,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         // OnAfterRenderAsync skips the chart call while the reload is pending.
                         technologyBreakdownRecords = null; // wipe old data
                         await InvokeAsync(() => { StateHasChanged(); });
-                        technologyBreakdownRecords = await BRANELORMetricsService.GetTechnologyBreakdowns(AppState.GetFilterSettings());
+                        var response = await BRANELORMetricsService.GetTechnologyBreakdowns(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (temp_filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        technologyBreakdownRecords = response;
                         // If the service returns null, renderChart stays false and the loading
                         // placeholders remain until the next filter change.
                         if (technologyBreakdownRecords != null)

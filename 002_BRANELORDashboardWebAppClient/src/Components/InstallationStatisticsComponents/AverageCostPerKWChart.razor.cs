@@ -117,7 +117,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         renderChart = true;
                         StateHasChanged();
                     }
-                    await iJSRuntime.InvokeVoidAsync("GenerateAverageCostPerKWChart", averageCostTimelines, AppState.BrowserDimension);
+                    else
+                    {
+                        await iJSRuntime.InvokeVoidAsync("GenerateAverageCostPerKWChart", averageCostTimelines, AppState.BrowserDimension);
+                    }
                 }
             }
         }
@@ -173,7 +176,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                             await InvokeAsync(() => StateHasChanged());
 
-                            averageCostTimelines = await InstallationStatisticsService.GetInstallationAverageCostPerKwAverageInstallationCostTimelineRecords(AppState.GetFilterSettings());
+                            var response = await InstallationStatisticsService.GetInstallationAverageCostPerKwAverageInstallationCostTimelineRecords(AppState.GetFilterSettings());
+                            // A filter change made during the request has its own fetch, so this older
+                            // answer is dropped rather than shown over the newer one.
+                            if (tempFilterChangeCount != AppState.FilterChangeCount)
+                                return;
+                            averageCostTimelines = response;
                         }
 
                         // Set even when the date filter is invalid, but the invalid branch in

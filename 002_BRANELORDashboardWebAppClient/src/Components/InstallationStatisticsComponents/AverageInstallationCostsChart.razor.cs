@@ -114,15 +114,17 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         if (renderChart is false)
                         {
                             // The chart container div exists only once renderChart is true, so the
-                            // first pass with data re-renders and the script call below may run
-                            // before the div is in the DOM; the following OnAfterRenderAsync pass
-                            // calls it again once the div exists.
+                            // first pass with data re-renders; the following OnAfterRenderAsync pass
+                            // calls the script once the div exists.
                             renderChart = true;
                             StateHasChanged();
                         }
-                        // Runs after every render while data is loaded, so the script must
-                        // tolerate regenerating the chart on each call.
-                        await iJSRuntime.InvokeVoidAsync("GenerateAverageInstallationCostsChart", averageCostTimelines, AppState.BrowserDimension);
+                        else
+                        {
+                            // Runs after every render while data is loaded, so the script must
+                            // tolerate regenerating the chart on each call.
+                            await iJSRuntime.InvokeVoidAsync("GenerateAverageInstallationCostsChart", averageCostTimelines, AppState.BrowserDimension);
+                        }
                     }
                 }
             }
@@ -179,7 +181,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                             // lifecycle method, so re-rendering goes through InvokeAsync.
                             await InvokeAsync(StateHasChanged);
 
-                            averageCostTimelines = await InstallationStatisticsService.GetInstallationAverageCostPerKwAverageInstallationCostTimelineRecords(AppState.GetFilterSettings());
+                            var response = await InstallationStatisticsService.GetInstallationAverageCostPerKwAverageInstallationCostTimelineRecords(AppState.GetFilterSettings());
+                            // A filter change made during the request has its own fetch, so this older
+                            // answer is dropped rather than shown over the newer one.
+                            if (FilterChangeCount != AppState.FilterChangeCount)
+                                return;
+                            averageCostTimelines = response;
                         }
                         // Set even when the date filter is invalid; BuildRenderTree checks
                         // validFilterDate first, so the flag only matters once a valid range

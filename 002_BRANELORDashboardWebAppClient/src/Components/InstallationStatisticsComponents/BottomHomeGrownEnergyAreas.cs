@@ -351,7 +351,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                         // The flag is set once the fetch completes, so a render while the list is
                         // still null keeps the loader rows; a null result keeps them too.
-                        bottomHomegrownEnergyAreas = await GetAreasList(AppState.GetFilterSettings());
+                        var response = await GetAreasList(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        bottomHomegrownEnergyAreas = response;
                         renderChart = bottomHomegrownEnergyAreas is not null;
                     }
 

@@ -137,12 +137,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     renderCountFigure = false;
                     individualActiveInstallers = null;
                     await InvokeAsync(StateHasChanged);
-                    var record = await InstallationStatisticsService.GetActiveIndividualInstallersRecords(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetActiveIndividualInstallersRecords(AppState.GetFilterSettings());
                     // A filter change made during the request has its own fetch, so this older
                     // answer is dropped rather than shown over the newer one.
                     if (filterChangeCount != AppState.FilterChangeCount)
                         return;
-                    individualActiveInstallers = record;
+                    individualActiveInstallers = response;
                     renderCountFigure = individualActiveInstallers != null;
 
                     // A null response leaves the component showing the dash.

@@ -137,7 +137,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     // InvokeAsync is needed because the code after the delay may resume outside
                     // the renderer's synchronization context.
                     await InvokeAsync(StateHasChanged);
-                    individualActiveInstallers = await InstallationStatisticsService.GetActiveIndividualInstallersRecords(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetActiveIndividualInstallersRecords(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    individualActiveInstallers = response;
                     renderCountFigure = individualActiveInstallers != null;
 
                     // On a null result nothing is rendered again, so the dash stays.

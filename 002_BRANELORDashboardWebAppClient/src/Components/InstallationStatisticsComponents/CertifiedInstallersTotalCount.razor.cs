@@ -133,7 +133,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     // InvokeAsync makes sure the render is dispatched through the renderer after
                     // the awaited delay.
                     await InvokeAsync(StateHasChanged);
-                    totalActiveInstallers = await InstallationStatisticsService.GetActiveInstallersRecords(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetActiveInstallersRecords(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    totalActiveInstallers = response;
                     renderCountFigure = totalActiveInstallers != null;
                     
                     // On a null response no render is requested and the dash stays in place.

@@ -148,7 +148,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     // through InvokeAsync. This render shows the dash while the fetch runs.
                     await InvokeAsync(StateHasChanged);
 
-                    totalActiveProducts = await InstallationStatisticsService.GetActiveIndividualProductsRecord(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetActiveIndividualProductsRecord(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    totalActiveProducts = response;
 
                     // The flag stays false when the fetch returned null, so any later render
                     // shows the dash.

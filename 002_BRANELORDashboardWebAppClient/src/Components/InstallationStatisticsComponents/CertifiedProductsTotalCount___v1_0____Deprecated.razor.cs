@@ -105,7 +105,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     renderCountFigure = false;
                     totalActiveProducts = null;
                     await InvokeAsync(StateHasChanged);
-                    totalActiveProducts = await InstallationStatisticsService.GetActiveProductsRecord(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetActiveProductsRecord(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    totalActiveProducts = response;
                     renderCountFigure = totalActiveProducts != null;
                     
                     // A null result leaves the dash showing, since no render is requested.

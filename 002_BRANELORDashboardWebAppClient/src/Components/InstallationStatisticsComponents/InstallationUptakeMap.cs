@@ -87,10 +87,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     renderChart = true;
                     StateHasChanged();
                 }
-
-                // This runs after every render while data is loaded, so the map is redrawn each
-                // time the component re-renders.
-                await iJSRuntime.InvokeVoidAsync("GenerateInstallationUptakeMap", AppState.FilteredCountries, AppState.FilteredRegions, installationUptakeData, AppState.UptakeFilter, AppState.BrowserDimension);
+                else
+                {
+                    // This runs after every render while data is loaded, so the map is redrawn each
+                    // time the component re-renders.
+                    await iJSRuntime.InvokeVoidAsync("GenerateInstallationUptakeMap", AppState.FilteredCountries, AppState.FilteredRegions, installationUptakeData, AppState.UptakeFilter, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -124,7 +126,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // InvokeAsync is used because this handler is raised from AppState rather
                         // than by the renderer, and it resumes after awaits.
                         await this.InvokeAsync(StateHasChanged);
-                        installationUptakeData = await InstallationStatisticsService.GetInstallationUptakeDataDictionary(AppState.GetFilterSettings());
+                        var response = await InstallationStatisticsService.GetInstallationUptakeDataDictionary(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (tmpFilterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        installationUptakeData = response;
                         // A null result leaves the flag false, so renders keep the loading notice.
                         renderChart = installationUptakeData != null;
                         if (installationUptakeData != null)

@@ -167,7 +167,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         private bool renderChart { get; set; } = false;
 
         /// <summary>
-        /// Records are fetched on the first render. When they are non-empty, the first pass flips
+        /// Records are fetched on the first render. When they arrive, the first pass flips
         /// renderChart and re-renders so the container appears. The chart is drawn on every later
         /// render, including the one after this StateHasChanged.
         /// </summary>
@@ -179,9 +179,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                 installationTimelineRecords = await InstallationStatisticsService.GetInstallationTimelineRecords(AppState.GetFilterSettings());
             }
 
-            // An empty month list leaves the loading spinner up indefinitely, because renderChart
-            // never becomes true on this path.
-            if (installationTimelineRecords != null && installationTimelineRecords.MonthlyInstallationTimelineRecords.Count > 0)
+            // An empty month list also gets the container, where the script says that there are
+            // no records.
+            if (installationTimelineRecords != null)
             {
                 if (renderChart == false)
                 {
@@ -189,9 +189,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                     StateHasChanged();
                 }
-                // The whole record set and the browser size go to the script on every after-render
-                // pass, so each re-render redraws the chart.
-                await iJSRuntime!.InvokeVoidAsync("GenerateInstallationTimelineChart", installationTimelineRecords, AppState.BrowserDimension);
+                else
+                {
+                    // The whole record set and the browser size go to the script on every
+                    // after-render pass with the container, so each re-render redraws the chart.
+                    await iJSRuntime!.InvokeVoidAsync("GenerateInstallationTimelineChart", installationTimelineRecords, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -251,14 +254,18 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                         await InvokeAsync(StateHasChanged);
 
-                        installationTimelineRecords = await InstallationStatisticsService.GetInstallationTimelineRecords(AppState.GetFilterSettings());
+                        var response = await InstallationStatisticsService.GetInstallationTimelineRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        installationTimelineRecords = response;
 
-                        // renderChart is set true even when the result is empty, but no render is
-                        // requested then. In that case the spinner stays until some other render
-                        // happens, and after that render the empty chart branch shows.
-                        renderChart = true;
+                        // renderChart is set true for any result, an empty one included, where the
+                        // script shows that there are no records; a null result keeps the spinner.
+                        renderChart = installationTimelineRecords != null;
 
-                        if (installationTimelineRecords != null && installationTimelineRecords.MonthlyInstallationTimelineRecords.Count > 0)
+                        if (installationTimelineRecords != null)
                         {
                             // The render this requests runs OnAfterRenderAsync, which is what
                             // actually redraws the chart.

@@ -114,7 +114,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     // InvokeAsync. This render shows the dash during the fetch.
                     await InvokeAsync(StateHasChanged);
 
-                    totalInstallations = await InstallationStatisticsService.GetTotalInstallationsCountRecord(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetTotalInstallationsCountRecord(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    totalInstallations = response;
 
                     // The flag stays false if the fetch returned null, so the dash remains.
                     renderCountFigure = totalInstallations != null;

@@ -115,7 +115,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     // guaranteed to run on the renderer's context.
                     await InvokeAsync(StateHasChanged);
 
-                    totalInstallations = await InstallationStatisticsService.GetTotalInstallationsCountRecord(AppState.GetFilterSettings());
+                    var response = await InstallationStatisticsService.GetTotalInstallationsCountRecord(AppState.GetFilterSettings());
+                    // A filter change made during the request has its own fetch, so this older
+                    // answer is dropped rather than shown over the newer one.
+                    if (filterChangeCount != AppState.FilterChangeCount)
+                        return;
+                    totalInstallations = response;
 
                     // This flag stays false when the result is null, so a later render shows
                     // the dash.

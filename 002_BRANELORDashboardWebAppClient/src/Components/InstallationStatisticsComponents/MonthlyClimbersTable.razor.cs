@@ -122,7 +122,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         monthlyClimbers = new List<MonthlyLocalAuthorityClimbersRecord>(); await InvokeAsync(StateHasChanged);
                         // The flag is set after the fetch, so the loading view stays until the new
                         // records arrive, and for an empty or null result.
-                        monthlyClimbers = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersRecords(AppState.GetFilterSettings());
+                        var response = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChange != AppState.FilterChangeCount)
+                            return;
+                        monthlyClimbers = response;
                         renderChart = monthlyClimbers is not null && monthlyClimbers.Count() > 0;
 
                     }

@@ -460,7 +460,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                         // Reload using the filter settings as they stand after the throttle delay,
                         // not those at the moment the event fired.
-                        monthlyClimbers = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersRecords(AppState.GetFilterSettings());
+                        var response = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        monthlyClimbers = response;
                         // Update the chart once the new data has arrived
                         renderChart = monthlyClimbers != null && monthlyClimbers.Count() > 0;
                     }

@@ -105,13 +105,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
             if (installationPropertyTypeRecords != null)
             {
                 // The first pass still shows the placeholder. This re-render creates the chart
-                // div, and the script call then runs again in the render that follows.
+                // div, and the script call then runs in the render that follows.
                 if(!renderChart)
                 {
                     renderChart = true;
                     StateHasChanged();
                 }
-                await iJSRuntime.InvokeVoidAsync("GenerateInstallationPropertyTypesChart", installationPropertyTypeRecords, AppState.BrowserDimension);
+                else
+                {
+                    await iJSRuntime.InvokeVoidAsync("GenerateInstallationPropertyTypesChart", installationPropertyTypeRecords, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -141,7 +144,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                         // false and the placeholder stays during the reload.
                         installationPropertyTypeRecords = null;
                         await InvokeAsync(StateHasChanged);
-                        installationPropertyTypeRecords = await InstallationStatisticsService.GetInstallationPropertyTypeCountRecords(AppState.GetFilterSettings());
+                        var response = await InstallationStatisticsService.GetInstallationPropertyTypeCountRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (existingFilterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        installationPropertyTypeRecords = response;
                         
                         // With a null result the flag stays false and the placeholder stays.
                         renderChart = installationPropertyTypeRecords != null;

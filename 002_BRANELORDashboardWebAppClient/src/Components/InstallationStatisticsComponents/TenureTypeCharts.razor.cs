@@ -104,9 +104,12 @@ if (!renderChart)
                     renderChart = true;
                     StateHasChanged();
                 }
-                // Runs after every render that has data, so the chart is redrawn at the current
-                // browser size each time the component renders.
-                await iJSRuntime.InvokeVoidAsync("GenerateInstallationTenureTypesChart", installationTenureTypeRecords, AppState.BrowserDimension);
+                else
+                {
+                    // Runs after every render that has data, so the chart is redrawn at the current
+                    // browser size each time the component renders.
+                    await iJSRuntime.InvokeVoidAsync("GenerateInstallationTenureTypesChart", installationTenureTypeRecords, AppState.BrowserDimension);
+                }
             }
         }
 
@@ -136,7 +139,12 @@ if (!renderChart)
                         // The handler is raised from AppState rather than from this component's
                         // render flow, so re-rendering goes through InvokeAsync.
                         await InvokeAsync(StateHasChanged);
-                        installationTenureTypeRecords = await InstallationStatisticsService.GetInstallationTenureTypeCountRecords(AppState.GetFilterSettings());
+                        var response = await InstallationStatisticsService.GetInstallationTenureTypeCountRecords(AppState.GetFilterSettings());
+                        // A filter change made during the request has its own fetch, so this older
+                        // answer is dropped rather than shown over the newer one.
+                        if (filterChangeCount != AppState.FilterChangeCount)
+                            return;
+                        installationTenureTypeRecords = response;
                         // A null result leaves the flag false, so renders keep the spinner.
                         renderChart = installationTenureTypeRecords is not null;
                         // Re-rendering lets OnAfterRenderAsync pass the new records to the chart
