@@ -106,7 +106,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         if (filterChangeCount != AppState.FilterChangeCount)
                             return;
                         topTenCommonManufacturers = response;
-                        renderChart = topTenCommonManufacturers.Count() > 0;
+                        renderChart = topTenCommonManufacturers?.Count() > 0;
                     }
                     await InvokeAsync(StateHasChanged);
                 }

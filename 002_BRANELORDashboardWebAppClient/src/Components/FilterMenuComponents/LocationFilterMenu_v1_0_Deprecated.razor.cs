@@ -221,8 +221,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             {
                 // For a country other than UK or England, only the first region whose CountryID
                 // matches is used, and just the local authorities in that one region are
-                // deselected.
-                int countryRegionID = regions.Where(r => r.CountryID == countryToAdd.ID).FirstOrDefault().ID;
+                // deselected; a country with no region deselects none.
+                int? countryRegionID = regions.Where(r => r.CountryID == countryToAdd.ID).FirstOrDefault()?.ID;
 
                 // The (ID, RegionID) pairs are copied into a separate list first because each
                 // removal below takes items out of LocalAuthoritiesToFilterBy, and changing a
