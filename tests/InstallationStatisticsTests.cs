@@ -201,6 +201,7 @@ namespace BRANELOR.Dashboard.Tests
             var server = new ServerSwitch();
             using var context = server.Context(factory, appState);
             var component = RenderLoaded<CertifiedInstallersIndividualCount>(context);
+            Assert.Contains("BRANELOR Certified Individual Contractors Total", component.Markup);
             var newer = (await service.GetActiveIndividualInstallersRecords(Filter(2009, 1, 2024, 12))).Count;
             var older = (await service.GetActiveIndividualInstallersRecords(Filter(2009, 1, 2010, 12))).Count;
             Assert.NotEqual(newer, older);
@@ -220,18 +221,29 @@ namespace BRANELOR.Dashboard.Tests
         }
 
         [Fact]
-        public void TimelineWithNoMonthsShowsItsChartAreaOnLoadAndAfterAFilterChange()
+        public void TimelinesWithNoMonthsShowTheirChartAreaOnLoadAndAfterAFilterChange()
+        {
+            TimelineWithNoMonthsShowsItsChartArea<InstallationsTimelineChart>("#installation_timeline_chart_dataviz");
+            TimelineWithNoMonthsShowsItsChartArea<AverageCostPerKWChart>("#average_cost_per_kw_chart_dataviz");
+            TimelineWithNoMonthsShowsItsChartArea<AverageInstallationCostsChart>("#average_installation_costs_chart_dataviz");
+        }
+
+        private void TimelineWithNoMonthsShowsItsChartArea<T>(string chartArea) where T : IComponent
         {
             var appState = new AppState();
-            var server = new ServerSwitch { Status = System.Net.HttpStatusCode.OK, Body = "{\"monthlyInstallationTimelineRecords\":[]}" };
+            var server = new ServerSwitch
+            {
+                Status = System.Net.HttpStatusCode.OK,
+                Body = "{\"monthlyInstallationTimelineRecords\":[],\"monthlyAverageCostPerKwRecords\":[],\"monthlyInstallationsInstallCostAverageRecords\":[]}"
+            };
             using var context = server.Context(factory, appState);
 
-            var component = context.Render<InstallationsTimelineChart>();
-            component.WaitForAssertion(() => Assert.NotNull(component.Find("#installation_timeline_chart_dataviz")), Wait);
+            var component = context.Render<T>();
+            component.WaitForAssertion(() => component.Find(chartArea), Wait);
 
-            component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2015, AppState.Months[11], 2020));
-            component.WaitForAssertion(() => Assert.NotNull(component.Find("#installation_timeline_chart_dataviz")), Wait);
-            Assert.Equal(2, server.Answered);
+            component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2020, AppState.Months[11], 2022));
+            component.WaitForAssertion(() => Assert.Equal(2, server.Answered), Wait);
+            component.WaitForAssertion(() => component.Find(chartArea), Wait);
         }
     }
 }

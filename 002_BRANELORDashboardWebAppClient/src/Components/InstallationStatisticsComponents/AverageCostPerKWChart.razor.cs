@@ -108,9 +108,10 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     averageCostTimelines = await InstallationStatisticsService.GetInstallationAverageCostPerKwAverageInstallationCostTimelineRecords(AppState.GetFilterSettings());
                 }
 
-                // With no data, or an empty monthly per-kW list, renderChart stays false and the
-                // loading placeholder remains indefinitely.
-                if (averageCostTimelines != null && averageCostTimelines.MonthlyAverageCostPerKwRecords.Count() > 0)
+                // With no data renderChart stays false and the loading placeholder remains; an
+                // empty monthly per-kW list gets the container, where the script says that there
+                // are no records, as after a reload.
+                if (averageCostTimelines != null)
                 {
                     if (!renderChart)
                     {

@@ -109,7 +109,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
                 if (averageCostTimelines != null)
                 {
-                    if (averageCostTimelines.MonthlyInstallationsInstallCostAverageRecords.Count() > 0)
+                    // An empty month list also gets the container, where the script says that
+                    // there are no records, as after a reload.
+                    if (averageCostTimelines.MonthlyInstallationsInstallCostAverageRecords != null)
                     {
                         if (renderChart is false)
                         {
