@@ -186,7 +186,7 @@ namespace BRANELOR.Dashboard.Tests
             server.Hold = new TaskCompletionSource();
 
             component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2015, AppState.Months[11], 2020));
-            component.WaitForAssertion(() => Assert.Equal(1, server.Held), Wait);
+            Assert.True(SpinWait.SpinUntil(() => server.Held == 1, Wait));
             component.Render();
             Assert.Matches(Loading, component.Markup);
 
@@ -208,7 +208,7 @@ namespace BRANELOR.Dashboard.Tests
 
             var olderAnswer = server.Hold = new TaskCompletionSource();
             await component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2009, AppState.Months[11], 2010));
-            component.WaitForAssertion(() => Assert.Equal(1, server.Held), Wait);
+            Assert.True(SpinWait.SpinUntil(() => server.Held == 1, Wait));
             server.Hold = null;
             await component.InvokeAsync(() => appState.UpdateDateFilter(null, AppState.Months[0], 2009, AppState.Months[11], 2024));
             component.WaitForAssertion(() => Assert.Contains($">{newer:N0}<", component.Markup), Wait);

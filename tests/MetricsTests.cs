@@ -108,7 +108,8 @@ namespace BRANELOR.Dashboard.Tests
         {
             var appState = new AppState();
             using var context = new ServerSwitch().Context(factory, appState);
-            int Draws() => context.JSInterop.Invocations.Count(i => i.Identifier == script);
+            // Read on the renderer's dispatcher, where the charts call their script.
+            int Draws() => context.Renderer.Dispatcher.InvokeAsync(() => context.JSInterop.Invocations.Count(i => i.Identifier == script)).Result;
 
             // Drawing renders nothing, so these wait on the script calls themselves.
             var chart = context.Render<T>();
