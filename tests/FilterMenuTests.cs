@@ -61,11 +61,7 @@ namespace BRANELOR.Dashboard.Tests
         [Fact]
         public void TechnologyFilterMenu_UntickingATechnologyReachesTheFilter()
         {
-            JSInterop.Mode = JSRuntimeMode.Loose;
-            Services.AddAntDesign();
-            var appState = new AppState();
-            Services.AddSingleton(appState);
-            Services.AddSingleton<IDataPopulatorService, FakeDataPopulatorService>();
+            var appState = AddServices();
 
             var menu = Render<TechnologyFilterMenu>();
             Assert.Equal(3, appState.FilteredTechnologies.Count);

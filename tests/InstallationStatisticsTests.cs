@@ -120,13 +120,7 @@ namespace BRANELOR.Dashboard.Tests
         [Fact]
         public void InstallationsTotalCountShowsTheCount()
         {
-            using var context = new BunitContext();
-            context.JSInterop.Mode = JSRuntimeMode.Loose;
-            // AntDesign's Row reads the window size after its first render.
-            context.JSInterop.Setup<AntDesign.JsInterop.Window>("AntDesign.interop.domInfoHelper.getWindow").SetResult(new AntDesign.JsInterop.Window());
-            context.Services.AddAntDesign();
-            context.Services.AddSingleton<AppState>();
-            context.Services.AddSingleton<IInstallationStatisticsService>(service);
+            using var context = new ServerSwitch().Context(factory, new AppState());
             var count = data.Installations.Count(i => i.Date < new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1));
 
             var component = context.Render<InstallationsTotalCount>();

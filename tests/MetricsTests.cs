@@ -83,13 +83,7 @@ namespace BRANELOR.Dashboard.Tests
         [Fact]
         public void ManufacturersTableShowsAManufacturer()
         {
-            using var context = new BunitContext();
-            context.JSInterop.Mode = JSRuntimeMode.Loose;
-            context.JSInterop.Setup<AntDesign.JsInterop.Window>("AntDesign.interop.domInfoHelper.getWindow").SetResult(new AntDesign.JsInterop.Window());
-            context.Services.AddAntDesign();
-            context.Services.AddSingleton(new AppState());
-            context.Services.AddSingleton<IMCSMetricsService>(service);
-            context.Services.AddSingleton<IDataExportService, DataExportService>();
+            using var context = new ServerSwitch().Context(factory, new AppState());
 
             var table = context.Render<CommonManufacturersTable>();
 

@@ -46,6 +46,7 @@ namespace BRANELOR.Dashboard.Tests
         {
             var context = new BunitContext();
             context.JSInterop.Mode = JSRuntimeMode.Loose;
+            // AntDesign's Row reads the window size after its first render.
             context.JSInterop.Setup<AntDesign.JsInterop.Window>("AntDesign.interop.domInfoHelper.getWindow").SetResult(new AntDesign.JsInterop.Window());
             context.Services.AddAntDesign();
             appState.FilterThrottleTime = 0;
