@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using System.Text.RegularExpressions;
-using AntDesign;
 using BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComponents;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Shared;

@@ -1,7 +1,6 @@
 using BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents;
 using BRANELOR.Dashboard.WebApp.Client.Services;
 using BRANELOR.Dashboard.WebApp.Shared;
-using AntDesign;
 using Bunit;
 using DashboardApi;
 using Microsoft.AspNetCore.Components;
