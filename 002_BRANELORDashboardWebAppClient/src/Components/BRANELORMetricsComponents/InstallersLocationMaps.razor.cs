@@ -218,7 +218,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                 ? installersInstallationAreasMapDownloadImageButtonOnClick
                 : installersMapDownloadImageButtonOnClick;
             Func<MouseEventArgs, Task> downloadData = IsDistributionOfBRANELORCertifiedContractorsMapHidden
-                ? installersInstallersAreasMapDownloadCSVButtonOnClick
+                ? installersInstallationAreasMapDownloadCSVButtonOnClick
                 : installersMapDownloadCSVButtonOnClick;
 
             builder.OpenElement(0, "div");
@@ -323,7 +323,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             await iJSRuntime.InvokeVoidAsync("ConvertVisualisation", fileName + "_image", visualisationID, decorationIDs, isLightTheme, AppState.GetFilterSettings());
         }
 
-        private async Task installersInstallersAreasMapDownloadCSVButtonOnClick(MouseEventArgs args)
+        private async Task installersInstallationAreasMapDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             // Uses the installation-areas endpoint. fileName was set to the installation-areas
             // name when this map was selected.
