@@ -57,12 +57,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             }
         }
 
-        private async Task newInstallersTimelineChartDownloadPDFButtonOnClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args)
+        private async Task commonManufacturersTableDownloadPDFButtonOnClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args)
         {
             await iJSRuntime.InvokeVoidAsync("DownloadPDFFile", fileName + "_pdf", visualisationID, decorationIDs, isLightTheme);
         }
 
-        private async Task newInstallersTimelineChartDownloadCSVButtonOnClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args)
+        private async Task commonManufacturersTableDownloadCSVButtonOnClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args)
         {
             // Exports the rows as currently held, so a download during a reload gets an empty
             // list.
@@ -71,7 +71,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.csv", mimeType, fileStream);
         }
 
-        private async Task newInstallersTimelineChartDownloadImageButtonOnClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args)
+        private async Task commonManufacturersTableDownloadImageButtonOnClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args)
         {
             await iJSRuntime.InvokeVoidAsync("ConvertVisualisation", fileName + "_image", visualisationID, decorationIDs, isLightTheme, AppState.GetFilterSettings());
         }
