@@ -207,9 +207,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             // component and show it
             if (Source != this)
             {
-                int temp_filterChangeCount = AppState.FilterChangeCount;
+                int filterChangeCount = AppState.FilterChangeCount;
                 await Task.Delay(AppState.FilterThrottleTime);
-                if (temp_filterChangeCount == AppState.FilterChangeCount)
+                if (filterChangeCount == AppState.FilterChangeCount)
                 {
                     // A resize only redraws with the data already held and does not fetch again.
                     if (Property == nameof(AppState.BrowserDimension))
@@ -228,7 +228,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         var response = await BRANELORMetricsService.GetNewMonthlyInstallersTimeline(AppState.GetFilterSettings());
                         // A filter change made during the request has its own fetch, so this older
                         // answer is dropped rather than shown over the newer one.
-                        if (temp_filterChangeCount != AppState.FilterChangeCount)
+                        if (filterChangeCount != AppState.FilterChangeCount)
                             return;
                         newInstallersRecords = response;
                         // Set only when there are records, so an empty result keeps the

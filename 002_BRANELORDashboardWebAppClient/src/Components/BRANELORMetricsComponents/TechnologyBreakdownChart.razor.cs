@@ -199,9 +199,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             // component and show it
             if (Source != this)
             {
-                int temp_filterChangeCount = AppState.FilterChangeCount;
+                int filterChangeCount = AppState.FilterChangeCount;
                 await Task.Delay(AppState.FilterThrottleTime);
-                if (temp_filterChangeCount == AppState.FilterChangeCount)
+                if (filterChangeCount == AppState.FilterChangeCount)
                 {
                     if (Property == nameof(AppState.BrowserDimension))
                     {
@@ -219,7 +219,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
                         var response = await BRANELORMetricsService.GetTechnologyBreakdowns(AppState.GetFilterSettings());
                         // A filter change made during the request has its own fetch, so this older
                         // answer is dropped rather than shown over the newer one.
-                        if (temp_filterChangeCount != AppState.FilterChangeCount)
+                        if (filterChangeCount != AppState.FilterChangeCount)
                             return;
                         technologyBreakdownRecords = response;
                         // If the service returns null, renderChart stays false and the loading
