@@ -75,13 +75,13 @@ public class EmailVerification : ComponentBase
 
         // Only the first value is relevant in practice; if the key appears twice, the StringValues
         // converts to a comma-joined string.
-        if (QueryHelpers.ParseQuery(uri.Query).TryGetValue("u", out var r))
+        if (QueryHelpers.ParseQuery(uri.Query).TryGetValue("u", out var userId))
         {
-            user = r;
+            user = userId;
         }
-        if (QueryHelpers.ParseQuery(uri.Query).TryGetValue("v", out var s))
+        if (QueryHelpers.ParseQuery(uri.Query).TryGetValue("v", out var token))
         {
-                verify = s;
+                verify = token;
         }
 
         EmailVerificationModel verifyRequestModel = new EmailVerificationModel()
