@@ -49,7 +49,7 @@ public static class AccountFormParts
         builder.OpenElement(7, "div");
         builder.AddAttribute(8, "class", "login-button-group");
         builder.OpenComponent<AntDesign.Button>(9);
-        builder.AddAttribute(10, "Class", (object)"login-button");
+        builder.AddAttribute(10, "Class", "login-button");
         builder.AddAttribute(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(receiver, onClick));
         builder.AddAttribute(12, "ChildContent", (RenderFragment)(content => content.AddContent(13, buttonText)));
         builder.CloseComponent();
@@ -66,15 +66,15 @@ public static class AccountFormParts
         form.AddAttribute(1, "class", "form-group login-text-inputs");
         form.AddMarkupContent(2, $"<label for=\"{id}\">{label}</label>\r\n                            <br>\r\n                            ");
         form.OpenComponent<InputText>(3);
-        form.AddAttribute(4, "Id", (object)id);
-        form.AddAttribute(5, "type", (object)type);
-        form.AddAttribute(6, "class", (object)"form-control login-input-box");
-        form.AddAttribute(7, "Value", (object)value);
+        form.AddAttribute(4, "Id", id);
+        form.AddAttribute(5, "type", type);
+        form.AddAttribute(6, "class", "form-control login-input-box");
+        form.AddAttribute(7, "Value", value);
         form.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<string>(receiver, setValue));
-        form.AddAttribute(9, "ValueExpression", (object)field);
+        form.AddAttribute(9, "ValueExpression", field);
         form.CloseComponent();
         form.OpenComponent<ValidationMessage<string>>(10);
-        form.AddAttribute(11, "For", (object)field);
+        form.AddAttribute(11, "For", field);
         form.CloseComponent();
         form.CloseElement();
         form.AddMarkupContent(12, "<br>");
@@ -101,7 +101,7 @@ public static class AccountFormParts
             form.AddMarkupContent(5, $"<button type=\"submit\" class=\"login-button\">{submitText}</button>\r\n                                    ");
         }
         form.OpenComponent<AntDesign.Button>(6);
-        form.AddAttribute(7, "Class", (object)"login-button");
+        form.AddAttribute(7, "Class", "login-button");
         form.AddAttribute(8, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(receiver, onCancel));
         form.AddAttribute(9, "ChildContent", (RenderFragment)(content => content.AddContent(10, "Cancel")));
         form.CloseComponent();

@@ -107,11 +107,11 @@ public class CreateAccount : ComponentBase, IDisposable
         fields.AddAttribute(76, "class", "form-group login-text-inputs");
         fields.AddMarkupContent(77, "<label for=\"userGroup\">User group</label>\r\n                            <br>\r\n                            ");
         fields.OpenComponent<InputSelect<string>>(78);
-        fields.AddAttribute(79, "Id", (object)"userGroup");
-        fields.AddAttribute(80, "class", (object)"form-control login-input-box");
-        fields.AddAttribute(81, "Value", (object)registerModel.UserGroup);
+        fields.AddAttribute(79, "Id", "userGroup");
+        fields.AddAttribute(80, "class", "form-control login-input-box");
+        fields.AddAttribute(81, "Value", registerModel.UserGroup);
         fields.AddAttribute(82, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { registerModel.UserGroup = value; }));
-        fields.AddAttribute(83, "ValueExpression", (object)(Expression<Func<string>>)(() => registerModel.UserGroup));
+        fields.AddAttribute(83, "ValueExpression", (Expression<Func<string>>)(() => registerModel.UserGroup));
         fields.AddAttribute(84, "ChildContent", (RenderFragment)(options =>
         {
             options.AddMarkupContent(85, "<option value=\"\">Select a user group</option>");
@@ -125,7 +125,7 @@ public class CreateAccount : ComponentBase, IDisposable
         }));
         fields.CloseComponent();
         fields.OpenComponent<ValidationMessage<string>>(89);
-        fields.AddAttribute(90, "For", (object)(Expression<Func<string>>)(() => registerModel.UserGroup));
+        fields.AddAttribute(90, "For", (Expression<Func<string>>)(() => registerModel.UserGroup));
         fields.CloseComponent();
         fields.CloseElement();
         fields.AddMarkupContent(91, "<br>");

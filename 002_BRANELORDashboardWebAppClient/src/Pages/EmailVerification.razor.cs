@@ -51,7 +51,7 @@ public class EmailVerification : ComponentBase
         builder.OpenElement(12, "div");
         builder.AddAttribute(13, "class", "login-button-group");
         builder.OpenComponent<AntDesign.Button>(14);
-        builder.AddAttribute(15, "Class", (object)"login-button");
+        builder.AddAttribute(15, "Class", "login-button");
         builder.AddAttribute(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnLoginButtonClicked));
         builder.AddAttribute(17, "ChildContent", (RenderFragment)(content => content.AddContent(18, "Login")));
         builder.CloseComponent();

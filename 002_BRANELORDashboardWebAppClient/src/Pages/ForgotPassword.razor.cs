@@ -63,7 +63,7 @@ public class ForgotPassword : ComponentBase, IDisposable
             builder.OpenElement(13, "div");
             builder.AddAttribute(14, "class", "login-button-group");
             builder.OpenComponent<AntDesign.Button>(15);
-            builder.AddAttribute(16, "Class", (object)"login-button");
+            builder.AddAttribute(16, "Class", "login-button");
             builder.AddAttribute(17, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnOkayButtonClicked));
             builder.AddAttribute(18, "ChildContent", (RenderFragment)(content => content.AddContent(19, "Okay")));
             builder.CloseComponent();
@@ -96,7 +96,7 @@ public class ForgotPassword : ComponentBase, IDisposable
             builder.OpenElement(28, "div");
             builder.AddAttribute(29, "class", "card-body");
             builder.OpenComponent<EditForm>(30);
-            builder.AddAttribute(31, "Model", (object)forgotPasswordModel);
+            builder.AddAttribute(31, "Model", forgotPasswordModel);
             builder.AddAttribute(32, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleSubmission));
             // The form body is built by BuildFormContent so the stacked and side-by-side button
             // layouts share one field and validator.
@@ -126,15 +126,15 @@ public class ForgotPassword : ComponentBase, IDisposable
         form.AddAttribute(39, "class", "form-group login-text-inputs");
         form.AddMarkupContent(40, "<label for=\"email\">Email address</label>\r\n                            <br>\r\n                            ");
         form.OpenComponent<InputText>(41);
-        form.AddAttribute(42, "Id", (object)"email");
-        form.AddAttribute(43, "class", (object)"form-control login-input-box");
-        form.AddAttribute(44, "Value", (object)forgotPasswordModel.Email);
+        form.AddAttribute(42, "Id", "email");
+        form.AddAttribute(43, "class", "form-control login-input-box");
+        form.AddAttribute(44, "Value", forgotPasswordModel.Email);
         form.AddAttribute(45, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { forgotPasswordModel.Email = value; }));
-        form.AddAttribute(46, "ValueExpression", (object)(Expression<Func<string>>)(() => forgotPasswordModel.Email));
+        form.AddAttribute(46, "ValueExpression", (Expression<Func<string>>)(() => forgotPasswordModel.Email));
         form.CloseComponent();
         form.AddMarkupContent(47, "\r\n                            ");
         form.OpenComponent<ValidationMessage<string>>(48);
-        form.AddAttribute(49, "For", (object)(Expression<Func<string>>)(() => forgotPasswordModel.Email));
+        form.AddAttribute(49, "For", (Expression<Func<string>>)(() => forgotPasswordModel.Email));
         form.CloseComponent();
         form.CloseElement();
         form.AddMarkupContent(50, "                \r\n                        <br>");
@@ -149,7 +149,7 @@ public class ForgotPassword : ComponentBase, IDisposable
             form.OpenElement(54, "div");
             form.AddAttribute(55, "class", "login-button-group");
             form.OpenComponent<AntDesign.Button>(56);
-            form.AddAttribute(57, "Class", (object)"login-button");
+            form.AddAttribute(57, "Class", "login-button");
             form.AddAttribute(58, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
             form.AddAttribute(59, "ChildContent", (RenderFragment)(content => content.AddContent(60, "Cancel")));
             form.CloseComponent();
@@ -164,7 +164,7 @@ public class ForgotPassword : ComponentBase, IDisposable
             form.AddAttribute(64, "class", "login-button-group");
             form.AddMarkupContent(65, "<button type=\"submit\" class=\"login-button\">Submit</button>\r\n                                    ");
             form.OpenComponent<AntDesign.Button>(66);
-            form.AddAttribute(67, "Class", (object)"login-button");
+            form.AddAttribute(67, "Class", "login-button");
             form.AddAttribute(68, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelButtonClicked));
             form.AddAttribute(69, "ChildContent", (RenderFragment)(content => content.AddContent(70, "Cancel")));
             form.CloseComponent();

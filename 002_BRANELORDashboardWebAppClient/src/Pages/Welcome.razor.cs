@@ -64,7 +64,7 @@ public class Welcome : ComponentBase, IDisposable
             builder.AddAttribute(sequence + 1, "class", "login-button-group");
         }
         builder.OpenComponent<AntDesign.Button>(sequence + 2);
-        builder.AddAttribute(sequence + 3, "Class", (object)"login-button");
+        builder.AddAttribute(sequence + 3, "Class", "login-button");
         builder.AddAttribute(sequence + 4, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, onClick));
         builder.AddAttribute(sequence + 5, "ChildContent", (RenderFragment)(content => content.AddContent(0, text)));
         builder.CloseComponent();
