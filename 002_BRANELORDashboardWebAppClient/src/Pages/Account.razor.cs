@@ -63,65 +63,65 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
         /// </summary>
         private bool IsChangeEmailLinkSent { get; set; }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // AuthorizeView picks between the Authorized and NotAuthorized fragments using the
             // cascading authentication state.
-            __builder.OpenComponent<global::Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(0);
-            __builder.AddAttribute(1, "Authorized", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
-                __builder2.OpenComponent<global::AntDesign.Row>(2);
-                __builder2.AddAttribute(3, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                    __builder3.OpenComponent<global::AntDesign.Col>(4);
+            builder.OpenComponent<global::Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(0);
+            builder.AddAttribute(1, "Authorized", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (authorizedBuilder) => {
+                authorizedBuilder.OpenComponent<global::AntDesign.Row>(2);
+                authorizedBuilder.AddAttribute(3, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                    rowBuilder.OpenComponent<global::AntDesign.Col>(4);
                     // Ant Design uses a 24-column grid, so a span of 24 makes the column full
                     // width.
-                    __builder3.AddAttribute(5, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
-                    __builder3.AddAttribute(6, "Class", "installation-statistics-column");
-                    __builder3.AddAttribute(7, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.OpenComponent<global::AntDesign.Card>(8);
-                        __builder4.AddAttribute(9, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                        __builder4.AddAttribute(10, "Class", "branelor-metrics-card-clear");
-                        __builder4.AddAttribute(11, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.AddMarkupContent(12, "<h1 class=\"installation-insights-page-title\">Account</h1>");
+                    rowBuilder.AddAttribute(5, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
+                    rowBuilder.AddAttribute(6, "Class", "installation-statistics-column");
+                    rowBuilder.AddAttribute(7, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
+                        colBuilder.OpenComponent<global::AntDesign.Card>(8);
+                        colBuilder.AddAttribute(9, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        colBuilder.AddAttribute(10, "Class", "branelor-metrics-card-clear");
+                        colBuilder.AddAttribute(11, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                            cardBuilder.AddMarkupContent(12, "<h1 class=\"installation-insights-page-title\">Account</h1>");
                         }
                         ));
-                        __builder4.CloseComponent();
+                        colBuilder.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
+                    rowBuilder.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
+                authorizedBuilder.CloseComponent();
                 // The page title card above always renders. The branch below picks between
                 // loading, submitting and the two forms.
                 if (!dataLoaded)
                 {
-                    __builder2.OpenComponent<global::AntDesign.Row>(13);
-                    __builder2.AddAttribute(14, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                        __builder3.OpenComponent<global::AntDesign.Card>(15);
-                        __builder3.AddAttribute(16, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                        __builder3.AddAttribute(17, "Class", "installation-statistics-card-clear data-load");
-                        __builder3.AddAttribute(18, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                            __builder4.AddMarkupContent(19, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
+                    authorizedBuilder.OpenComponent<global::AntDesign.Row>(13);
+                    authorizedBuilder.AddAttribute(14, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                        rowBuilder.OpenComponent<global::AntDesign.Card>(15);
+                        rowBuilder.AddAttribute(16, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        rowBuilder.AddAttribute(17, "Class", "installation-statistics-card-clear data-load");
+                        rowBuilder.AddAttribute(18, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                            cardBuilder.AddMarkupContent(19, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
                         }
                         ));
-                        __builder3.CloseComponent();
+                        rowBuilder.CloseComponent();
                     }
                     ));
-                    __builder2.CloseComponent();
-                    __builder2.AddMarkupContent(20, "\r\n            ");
-                    __builder2.OpenComponent<global::AntDesign.Row>(21);
-                    __builder2.AddAttribute(22, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                        __builder3.OpenComponent<global::AntDesign.Card>(23);
-                        __builder3.AddAttribute(24, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                        __builder3.AddAttribute(25, "Class", "installation-statistics-card-clear data-load");
-                        __builder3.AddAttribute(26, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                            __builder4.AddMarkupContent(27, "<p>Loading Data...</p>");
+                    authorizedBuilder.CloseComponent();
+                    authorizedBuilder.AddMarkupContent(20, "\r\n            ");
+                    authorizedBuilder.OpenComponent<global::AntDesign.Row>(21);
+                    authorizedBuilder.AddAttribute(22, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                        rowBuilder.OpenComponent<global::AntDesign.Card>(23);
+                        rowBuilder.AddAttribute(24, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        rowBuilder.AddAttribute(25, "Class", "installation-statistics-card-clear data-load");
+                        rowBuilder.AddAttribute(26, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                            cardBuilder.AddMarkupContent(27, "<p>Loading Data...</p>");
                         }
                         ));
-                        __builder3.CloseComponent();
+                        rowBuilder.CloseComponent();
                     }
                     ));
-                    __builder2.CloseComponent();
+                    authorizedBuilder.CloseComponent();
                 }
                 else
                 {
@@ -130,46 +130,46 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     // this flag is cleared again.
                     if (processingSubmission)
                     {
-                        __builder2.OpenComponent<global::AntDesign.Row>(28);
-                        __builder2.AddAttribute(29, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                            __builder3.OpenComponent<global::AntDesign.Card>(30);
-                            __builder3.AddAttribute(31, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                            __builder3.AddAttribute(32, "Class", "installation-statistics-card-clear data-load");
-                            __builder3.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                                __builder4.AddMarkupContent(34, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
+                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(28);
+                        authorizedBuilder.AddAttribute(29, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<global::AntDesign.Card>(30);
+                            rowBuilder.AddAttribute(31, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                            rowBuilder.AddAttribute(32, "Class", "installation-statistics-card-clear data-load");
+                            rowBuilder.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                                cardBuilder.AddMarkupContent(34, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
                             }
                             ));
-                            __builder3.CloseComponent();
+                            rowBuilder.CloseComponent();
                         }
                         ));
-                        __builder2.CloseComponent();
-                        __builder2.AddMarkupContent(35, "\r\n                ");
-                        __builder2.OpenComponent<global::AntDesign.Row>(36);
-                        __builder2.AddAttribute(37, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                            __builder3.OpenComponent<global::AntDesign.Card>(38);
-                            __builder3.AddAttribute(39, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                            __builder3.AddAttribute(40, "Class", "installation-statistics-card-clear data-load");
-                            __builder3.AddAttribute(41, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                                __builder4.AddMarkupContent(42, "<p>Submitting Data...</p>");
+                        authorizedBuilder.CloseComponent();
+                        authorizedBuilder.AddMarkupContent(35, "\r\n                ");
+                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(36);
+                        authorizedBuilder.AddAttribute(37, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<global::AntDesign.Card>(38);
+                            rowBuilder.AddAttribute(39, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                            rowBuilder.AddAttribute(40, "Class", "installation-statistics-card-clear data-load");
+                            rowBuilder.AddAttribute(41, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                                cardBuilder.AddMarkupContent(42, "<p>Submitting Data...</p>");
                             }
                             ));
-                            __builder3.CloseComponent();
+                            rowBuilder.CloseComponent();
                         }
                         ));
-                        __builder2.CloseComponent();
+                        authorizedBuilder.CloseComponent();
                     }
                     else
                     {
-                        __builder2.OpenComponent<global::AntDesign.Row>(43);
-                        __builder2.AddAttribute(44, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                            __builder3.OpenComponent<global::AntDesign.Col>(45);
-                            __builder3.AddAttribute(46, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
-                            __builder3.AddAttribute(47, "Class", "installation-statistics-column");
-                            __builder3.AddAttribute(48, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                                __builder4.OpenComponent<global::AntDesign.Card>(49);
-                                __builder4.AddAttribute(50, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                                __builder4.AddAttribute(51, "Class", "installation-statistics-card table-card");
-                                __builder4.AddAttribute(52, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
+                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(43);
+                        authorizedBuilder.AddAttribute(44, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<global::AntDesign.Col>(45);
+                            rowBuilder.AddAttribute(46, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
+                            rowBuilder.AddAttribute(47, "Class", "installation-statistics-column");
+                            rowBuilder.AddAttribute(48, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
+                                colBuilder.OpenComponent<global::AntDesign.Card>(49);
+                                colBuilder.AddAttribute(50, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                                colBuilder.AddAttribute(51, "Class", "installation-statistics-card table-card");
+                                colBuilder.AddAttribute(52, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                                     // The heading depends on two flags.
                                     // emailChangeRequestProcessed says a request finished, and
                                     // emailChangeRequestSuccessfull picks which text is shown. A
@@ -178,113 +178,113 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                     {
                                         if (emailChangeRequestSuccessfull)
                                         {
-                                            __builder5.AddMarkupContent(53, "<h4 class=\"accountInfoText\">An message has been sent to the new email address. To change the email address please follow the instructions in that message.</h4>");
+                                            cardBuilder.AddMarkupContent(53, "<h4 class=\"accountInfoText\">An message has been sent to the new email address. To change the email address please follow the instructions in that message.</h4>");
                                         }
                                         else
                                         {
-                                            __builder5.AddMarkupContent(54, "<h4 class=\"accountInfoText\">It was not possible to process the email change request at this time.</h4>");
+                                            cardBuilder.AddMarkupContent(54, "<h4 class=\"accountInfoText\">It was not possible to process the email change request at this time.</h4>");
                                         }
                                     }
                                     // Server-side error texts are listed one paragraph each, below
                                     // the heading.
                                     if (ShowEmailChangeErrors)
                                     {
-                                        __builder5.OpenElement(55, "div");
+                                        cardBuilder.OpenElement(55, "div");
                                         foreach (var error in EmailChangeErrors)
                                         {
-                                            __builder5.OpenElement(56, "p");
-                                            __builder5.AddAttribute(57, "class", "login-error-text accountInfoText");
-                                            __builder5.AddContent(58, error);
-                                            __builder5.CloseElement();
+                                            cardBuilder.OpenElement(56, "p");
+                                            cardBuilder.AddAttribute(57, "class", "login-error-text accountInfoText");
+                                            cardBuilder.AddContent(58, error);
+                                            cardBuilder.CloseElement();
                                         }
 
-                                        __builder5.CloseElement();
+                                        cardBuilder.CloseElement();
                                     }
-                                    __builder5.OpenElement(59, "div");
-                                    __builder5.AddAttribute(60, "class", "card");
-                                    __builder5.OpenElement(61, "div");
-                                    __builder5.AddAttribute(62, "class", "card-body");
-                                    __builder5.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(63);
+                                    cardBuilder.OpenElement(59, "div");
+                                    cardBuilder.AddAttribute(60, "class", "card");
+                                    cardBuilder.OpenElement(61, "div");
+                                    cardBuilder.AddAttribute(62, "class", "card-body");
+                                    cardBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(63);
                                     // OnValidSubmit only fires after the DataAnnotationsValidator
                                     // inside the form finds no errors. Invalid input never reaches
                                     // the service.
-                                    __builder5.AddAttribute(64, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(changeEmailRequestModel));
-                                    __builder5.AddAttribute(65, "OnValidSubmit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandleEmailChangeRequestSubmission)));
-                                    __builder5.AddAttribute(66, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((emailChangeRequestForm) => (__builder6) => {
+                                    cardBuilder.AddAttribute(64, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(changeEmailRequestModel));
+                                    cardBuilder.AddAttribute(65, "OnValidSubmit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandleEmailChangeRequestSubmission)));
+                                    cardBuilder.AddAttribute(66, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((emailChangeRequestForm) => (formBuilder) => {
                                         // This validator applies the data annotation attributes on
                                         // the model to the form. Without it, OnValidSubmit would
                                         // fire without those checks.
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(67);
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(68, "\r\n                                        ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationSummary>(69);
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(70, "    \r\n                                        ");
-                                        __builder6.OpenElement(71, "div");
-                                        __builder6.AddAttribute(72, "class", "form-group login-text-inputs");
-                                        __builder6.AddMarkupContent(73, "<label for=\"newEmail\">New Email</label>\r\n                                            <br>\r\n                                            ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(74);
-                                        __builder6.AddAttribute(75, "Id", "newEmail");
-                                        __builder6.AddAttribute(76, "type", "email");
-                                        __builder6.AddAttribute(77, "class", "form-control login-input-box");
-                                        __builder6.AddAttribute(78, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((changeEmailRequestModel.NewEmail)));
-                                        __builder6.AddAttribute(79, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => changeEmailRequestModel.NewEmail = __value, changeEmailRequestModel.NewEmail))));
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(67);
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(68, "\r\n                                        ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationSummary>(69);
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(70, "    \r\n                                        ");
+                                        formBuilder.OpenElement(71, "div");
+                                        formBuilder.AddAttribute(72, "class", "form-group login-text-inputs");
+                                        formBuilder.AddMarkupContent(73, "<label for=\"newEmail\">New Email</label>\r\n                                            <br>\r\n                                            ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(74);
+                                        formBuilder.AddAttribute(75, "Id", "newEmail");
+                                        formBuilder.AddAttribute(76, "type", "email");
+                                        formBuilder.AddAttribute(77, "class", "form-control login-input-box");
+                                        formBuilder.AddAttribute(78, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((changeEmailRequestModel.NewEmail)));
+                                        formBuilder.AddAttribute(79, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => changeEmailRequestModel.NewEmail = value, changeEmailRequestModel.NewEmail))));
                                         // ValueExpression tells the input which model field it
                                         // edits. Validation messages and field state are matched
                                         // to the field through this expression.
-                                        __builder6.AddAttribute(80, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(81, "\r\n                                            ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(82);
+                                        formBuilder.AddAttribute(80, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(81, "\r\n                                            ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(82);
                                         // The For expression must point at the same field as the
                                         // input's ValueExpression, or the field's message will not
                                         // appear here.
-                                        __builder6.AddAttribute(83, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
-                                        __builder6.CloseComponent();
-                                        __builder6.CloseElement();
-                                        __builder6.AddMarkupContent(84, "\r\n                                        <br>\r\n                                        ");
-                                        __builder6.OpenElement(85, "div");
-                                        __builder6.AddAttribute(86, "class", "form-group login-text-inputs");
-                                        __builder6.AddMarkupContent(87, "<label for=\"emailPassword\">Current Password</label>\r\n                                            <br>\r\n                                            ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(88);
-                                        __builder6.AddAttribute(89, "Id", "emailPassword");
-                                        __builder6.AddAttribute(90, "type", "password");
-                                        __builder6.AddAttribute(91, "class", "form-control login-input-box");
-                                        __builder6.AddAttribute(92, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((changeEmailRequestModel.Password)));
-                                        __builder6.AddAttribute(93, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => changeEmailRequestModel.Password = __value, changeEmailRequestModel.Password))));
-                                        __builder6.AddAttribute(94, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(95, "\r\n                                            ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(96);
-                                        __builder6.AddAttribute(97, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
-                                        __builder6.CloseComponent();
-                                        __builder6.CloseElement();
-                                        __builder6.AddMarkupContent(98, "\r\n                                        <br>\r\n                                        ");
-                                        __builder6.AddMarkupContent(99, "<div class><div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Request Email Change</button></div></div>");
+                                        formBuilder.AddAttribute(83, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.CloseElement();
+                                        formBuilder.AddMarkupContent(84, "\r\n                                        <br>\r\n                                        ");
+                                        formBuilder.OpenElement(85, "div");
+                                        formBuilder.AddAttribute(86, "class", "form-group login-text-inputs");
+                                        formBuilder.AddMarkupContent(87, "<label for=\"emailPassword\">Current Password</label>\r\n                                            <br>\r\n                                            ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(88);
+                                        formBuilder.AddAttribute(89, "Id", "emailPassword");
+                                        formBuilder.AddAttribute(90, "type", "password");
+                                        formBuilder.AddAttribute(91, "class", "form-control login-input-box");
+                                        formBuilder.AddAttribute(92, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((changeEmailRequestModel.Password)));
+                                        formBuilder.AddAttribute(93, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => changeEmailRequestModel.Password = value, changeEmailRequestModel.Password))));
+                                        formBuilder.AddAttribute(94, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(95, "\r\n                                            ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(96);
+                                        formBuilder.AddAttribute(97, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.CloseElement();
+                                        formBuilder.AddMarkupContent(98, "\r\n                                        <br>\r\n                                        ");
+                                        formBuilder.AddMarkupContent(99, "<div class><div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Request Email Change</button></div></div>");
                                     }
                                     ));
-                                    __builder5.CloseComponent();
-                                    __builder5.CloseElement();
-                                    __builder5.CloseElement();
+                                    cardBuilder.CloseComponent();
+                                    cardBuilder.CloseElement();
+                                    cardBuilder.CloseElement();
                                 }
                                 ));
-                                __builder4.CloseComponent();
+                                colBuilder.CloseComponent();
                             }
                             ));
-                            __builder3.CloseComponent();
+                            rowBuilder.CloseComponent();
                         }
                         ));
-                        __builder2.CloseComponent();
-                        __builder2.OpenComponent<global::AntDesign.Row>(100);
-                        __builder2.AddAttribute(101, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                            __builder3.OpenComponent<global::AntDesign.Col>(102);
-                            __builder3.AddAttribute(103, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
-                            __builder3.AddAttribute(104, "Class", "installation-statistics-column");
-                            __builder3.AddAttribute(105, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                                __builder4.OpenComponent<global::AntDesign.Card>(106);
-                                __builder4.AddAttribute(107, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
-                                __builder4.AddAttribute(108, "Class", "installation-statistics-card table-card");
-                                __builder4.AddAttribute(109, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
+                        authorizedBuilder.CloseComponent();
+                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(100);
+                        authorizedBuilder.AddAttribute(101, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<global::AntDesign.Col>(102);
+                            rowBuilder.AddAttribute(103, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
+                            rowBuilder.AddAttribute(104, "Class", "installation-statistics-column");
+                            rowBuilder.AddAttribute(105, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
+                                colBuilder.OpenComponent<global::AntDesign.Card>(106);
+                                colBuilder.AddAttribute(107, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                                colBuilder.AddAttribute(108, "Class", "installation-statistics-card table-card");
+                                colBuilder.AddAttribute(109, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                                     // This has the same two-flag pattern as the email card. A
                                     // later email submission hides this message by clearing
                                     // passwordUpdateProcessed.
@@ -292,114 +292,114 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                     {
                                         if (passwordUpdateSuccessfull)
                                         {
-                                            __builder5.AddMarkupContent(110, "<h4 class=\"accountInfoText\">Password successfully updated.</h4>");
+                                            cardBuilder.AddMarkupContent(110, "<h4 class=\"accountInfoText\">Password successfully updated.</h4>");
                                         }
                                         else
                                         {
-                                            __builder5.AddMarkupContent(111, "<h4 class=\"accountInfoText\">Password not updated.</h4>");
+                                            cardBuilder.AddMarkupContent(111, "<h4 class=\"accountInfoText\">Password not updated.</h4>");
                                         }
                                     }
                                     // PasswordUpdateErrors is only read while this flag is true.
                                     if (ShowPasswordUpdateErrors)
                                     {
-                                        __builder5.OpenElement(112, "div");
-                                        __builder5.AddAttribute(113, "class", "alert alert-danger");
-                                        __builder5.AddAttribute(114, "role", "alert");
+                                        cardBuilder.OpenElement(112, "div");
+                                        cardBuilder.AddAttribute(113, "class", "alert alert-danger");
+                                        cardBuilder.AddAttribute(114, "role", "alert");
                                         foreach (var error in PasswordUpdateErrors)
                                         {
-                                            __builder5.OpenElement(115, "p");
-                                            __builder5.AddAttribute(116, "class", "login-error-text accountInfoText");
-                                            __builder5.AddContent(117, error);
-                                            __builder5.CloseElement();
+                                            cardBuilder.OpenElement(115, "p");
+                                            cardBuilder.AddAttribute(116, "class", "login-error-text accountInfoText");
+                                            cardBuilder.AddContent(117, error);
+                                            cardBuilder.CloseElement();
                                         }
 
-                                        __builder5.CloseElement();
+                                        cardBuilder.CloseElement();
                                     }
-                                    __builder5.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(118);
+                                    cardBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(118);
                                     // Validation on this model runs before
                                     // HandlePasswordUpdateSubmission is called. The handler only
                                     // runs once every annotated field passes.
-                                    __builder5.AddAttribute(119, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(updatePasswordModel));
-                                    __builder5.AddAttribute(120, "OnValidSubmit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandlePasswordUpdateSubmission)));
-                                    __builder5.AddAttribute(121, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((passwordChangeForm) => (__builder6) => {
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(122);
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(123, "\r\n                                ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationSummary>(124);
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(125, "\r\n                                ");
-                                        __builder6.OpenElement(126, "div");
-                                        __builder6.AddAttribute(127, "class", "form-group login-text-inputs");
-                                        __builder6.AddMarkupContent(128, "<label for=\"passwordNewPassword\">New Password</label>\r\n                                    <br>\r\n                                    ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(129);
-                                        __builder6.AddAttribute(130, "Id", "passwordNewPassword");
-                                        __builder6.AddAttribute(131, "type", "password");
-                                        __builder6.AddAttribute(132, "class", "form-control login-input-box");
-                                        __builder6.AddAttribute(133, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.NewPassword)));
-                                        __builder6.AddAttribute(134, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => updatePasswordModel.NewPassword = __value, updatePasswordModel.NewPassword))));
-                                        __builder6.AddAttribute(135, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(136, "\r\n                                    ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(137);
-                                        __builder6.AddAttribute(138, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
-                                        __builder6.CloseComponent();
-                                        __builder6.CloseElement();
-                                        __builder6.AddMarkupContent(139, "\r\n                                <br>                      \r\n                                ");
-                                        __builder6.OpenElement(140, "div");
-                                        __builder6.AddAttribute(141, "class", "form-group login-text-inputs");
-                                        __builder6.AddMarkupContent(142, "<label for=\"paasswordConfirmNewPassword\">Confirm New Password</label>\r\n                                    <br>\r\n                                    ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(143);
-                                        __builder6.AddAttribute(144, "Id", "paasswordConfirmNewPassword");
-                                        __builder6.AddAttribute(145, "type", "password");
-                                        __builder6.AddAttribute(146, "class", "form-control login-input-box");
+                                    cardBuilder.AddAttribute(119, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(updatePasswordModel));
+                                    cardBuilder.AddAttribute(120, "OnValidSubmit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandlePasswordUpdateSubmission)));
+                                    cardBuilder.AddAttribute(121, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((passwordChangeForm) => (formBuilder) => {
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(122);
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(123, "\r\n                                ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationSummary>(124);
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(125, "\r\n                                ");
+                                        formBuilder.OpenElement(126, "div");
+                                        formBuilder.AddAttribute(127, "class", "form-group login-text-inputs");
+                                        formBuilder.AddMarkupContent(128, "<label for=\"passwordNewPassword\">New Password</label>\r\n                                    <br>\r\n                                    ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(129);
+                                        formBuilder.AddAttribute(130, "Id", "passwordNewPassword");
+                                        formBuilder.AddAttribute(131, "type", "password");
+                                        formBuilder.AddAttribute(132, "class", "form-control login-input-box");
+                                        formBuilder.AddAttribute(133, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.NewPassword)));
+                                        formBuilder.AddAttribute(134, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => updatePasswordModel.NewPassword = value, updatePasswordModel.NewPassword))));
+                                        formBuilder.AddAttribute(135, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(136, "\r\n                                    ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(137);
+                                        formBuilder.AddAttribute(138, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.CloseElement();
+                                        formBuilder.AddMarkupContent(139, "\r\n                                <br>                      \r\n                                ");
+                                        formBuilder.OpenElement(140, "div");
+                                        formBuilder.AddAttribute(141, "class", "form-group login-text-inputs");
+                                        formBuilder.AddMarkupContent(142, "<label for=\"paasswordConfirmNewPassword\">Confirm New Password</label>\r\n                                    <br>\r\n                                    ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(143);
+                                        formBuilder.AddAttribute(144, "Id", "paasswordConfirmNewPassword");
+                                        formBuilder.AddAttribute(145, "type", "password");
+                                        formBuilder.AddAttribute(146, "class", "form-control login-input-box");
                                         // The confirmation field is bound to its own property. Any
                                         // check that it matches NewPassword comes from the model's
                                         // annotations, not from this page.
-                                        __builder6.AddAttribute(147, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.ConfirmNewPassword)));
-                                        __builder6.AddAttribute(148, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => updatePasswordModel.ConfirmNewPassword = __value, updatePasswordModel.ConfirmNewPassword))));
-                                        __builder6.AddAttribute(149, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(150, "\r\n                                    ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(151);
-                                        __builder6.AddAttribute(152, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
-                                        __builder6.CloseComponent();
-                                        __builder6.CloseElement();
-                                        __builder6.AddMarkupContent(153, "\r\n                                <br>                       \r\n                                ");
-                                        __builder6.OpenElement(154, "div");
-                                        __builder6.AddAttribute(155, "class", "form-group login-text-inputs");
-                                        __builder6.AddMarkupContent(156, "<label for=\"passwordPassword\">Current Password</label>\r\n                                    <br>\r\n                                    ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(157);
-                                        __builder6.AddAttribute(158, "Id", "passwordPassword");
-                                        __builder6.AddAttribute(159, "type", "password");
-                                        __builder6.AddAttribute(160, "class", "form-control login-input-box");
-                                        __builder6.AddAttribute(161, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.Password)));
-                                        __builder6.AddAttribute(162, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => updatePasswordModel.Password = __value, updatePasswordModel.Password))));
-                                        __builder6.AddAttribute(163, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
-                                        __builder6.CloseComponent();
-                                        __builder6.AddMarkupContent(164, "\r\n                                    ");
-                                        __builder6.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(165);
-                                        __builder6.AddAttribute(166, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
-                                        __builder6.CloseComponent();
-                                        __builder6.CloseElement();
-                                        __builder6.AddMarkupContent(167, "\r\n                                <br>\r\n                                ");
-                                        __builder6.AddMarkupContent(168, "<div class><div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Submit Password Update</button></div></div>");
+                                        formBuilder.AddAttribute(147, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.ConfirmNewPassword)));
+                                        formBuilder.AddAttribute(148, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => updatePasswordModel.ConfirmNewPassword = value, updatePasswordModel.ConfirmNewPassword))));
+                                        formBuilder.AddAttribute(149, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(150, "\r\n                                    ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(151);
+                                        formBuilder.AddAttribute(152, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.CloseElement();
+                                        formBuilder.AddMarkupContent(153, "\r\n                                <br>                       \r\n                                ");
+                                        formBuilder.OpenElement(154, "div");
+                                        formBuilder.AddAttribute(155, "class", "form-group login-text-inputs");
+                                        formBuilder.AddMarkupContent(156, "<label for=\"passwordPassword\">Current Password</label>\r\n                                    <br>\r\n                                    ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(157);
+                                        formBuilder.AddAttribute(158, "Id", "passwordPassword");
+                                        formBuilder.AddAttribute(159, "type", "password");
+                                        formBuilder.AddAttribute(160, "class", "form-control login-input-box");
+                                        formBuilder.AddAttribute(161, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.Password)));
+                                        formBuilder.AddAttribute(162, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => updatePasswordModel.Password = value, updatePasswordModel.Password))));
+                                        formBuilder.AddAttribute(163, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.AddMarkupContent(164, "\r\n                                    ");
+                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(165);
+                                        formBuilder.AddAttribute(166, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
+                                        formBuilder.CloseComponent();
+                                        formBuilder.CloseElement();
+                                        formBuilder.AddMarkupContent(167, "\r\n                                <br>\r\n                                ");
+                                        formBuilder.AddMarkupContent(168, "<div class><div class=\"login-button-group\"><button type=\"submit\" class=\"login-button\">Submit Password Update</button></div></div>");
                                     }
                                     ));
-                                    __builder5.CloseComponent();
+                                    cardBuilder.CloseComponent();
                                 }
                                 ));
-                                __builder4.CloseComponent();
+                                colBuilder.CloseComponent();
                             }
                             ));
-                            __builder3.CloseComponent();
+                            rowBuilder.CloseComponent();
                         }
                         ));
-                        __builder2.CloseComponent();
+                        authorizedBuilder.CloseComponent();
                     }
                 }
             }
             ));
-            __builder.AddAttribute(169, "NotAuthorized", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (__builder2) => {
+            builder.AddAttribute(169, "NotAuthorized", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => _ => {
                 // Navigation happens while the page is rendering. The fragment itself adds
                 // nothing, so a signed-out visitor sees a blank area until the welcome page loads.
                 // Passing false for forceLoad keeps the move inside the client app, so the app is
@@ -407,11 +407,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                 NavigationManager.NavigateTo("Welcome", false, false);
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(170, "\r\n\r\n\r\n");
+            builder.CloseComponent();
+            builder.AddMarkupContent(170, "\r\n\r\n\r\n");
             // The style block follows AuthorizeView, so the background is applied whether or not
             // the user is signed in.
-            __builder.AddMarkupContent(171, "<style>\r\n.ant-layout{\r\n    background: #151515;\r\n}    \r\n</style>");
+            builder.AddMarkupContent(171, "<style>\r\n.ant-layout{\r\n    background: #151515;\r\n}    \r\n</style>");
         }
 
         /// <summary>
