@@ -78,7 +78,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     rowBuilder.AddAttribute(6, "Class", "installation-statistics-column");
                     rowBuilder.AddAttribute(7, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
                         colBuilder.OpenComponent<global::AntDesign.Card>(8);
-                        colBuilder.AddAttribute(9, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        colBuilder.AddAttribute(9, "Bordered", false);
                         colBuilder.AddAttribute(10, "Class", "branelor-metrics-card-clear");
                         colBuilder.AddAttribute(11, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                             cardBuilder.AddMarkupContent(12, "<h1 class=\"installation-insights-page-title\">Account</h1>");
@@ -98,7 +98,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     authorizedBuilder.OpenComponent<global::AntDesign.Row>(13);
                     authorizedBuilder.AddAttribute(14, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
                         rowBuilder.OpenComponent<global::AntDesign.Card>(15);
-                        rowBuilder.AddAttribute(16, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        rowBuilder.AddAttribute(16, "Bordered", false);
                         rowBuilder.AddAttribute(17, "Class", "installation-statistics-card-clear data-load");
                         rowBuilder.AddAttribute(18, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                             cardBuilder.AddMarkupContent(19, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
@@ -112,7 +112,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     authorizedBuilder.OpenComponent<global::AntDesign.Row>(21);
                     authorizedBuilder.AddAttribute(22, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
                         rowBuilder.OpenComponent<global::AntDesign.Card>(23);
-                        rowBuilder.AddAttribute(24, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                        rowBuilder.AddAttribute(24, "Bordered", false);
                         rowBuilder.AddAttribute(25, "Class", "installation-statistics-card-clear data-load");
                         rowBuilder.AddAttribute(26, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                             cardBuilder.AddMarkupContent(27, "<p>Loading Data...</p>");
@@ -133,7 +133,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                         authorizedBuilder.OpenComponent<global::AntDesign.Row>(28);
                         authorizedBuilder.AddAttribute(29, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
                             rowBuilder.OpenComponent<global::AntDesign.Card>(30);
-                            rowBuilder.AddAttribute(31, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                            rowBuilder.AddAttribute(31, "Bordered", false);
                             rowBuilder.AddAttribute(32, "Class", "installation-statistics-card-clear data-load");
                             rowBuilder.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                                 cardBuilder.AddMarkupContent(34, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
@@ -147,7 +147,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                         authorizedBuilder.OpenComponent<global::AntDesign.Row>(36);
                         authorizedBuilder.AddAttribute(37, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
                             rowBuilder.OpenComponent<global::AntDesign.Card>(38);
-                            rowBuilder.AddAttribute(39, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                            rowBuilder.AddAttribute(39, "Bordered", false);
                             rowBuilder.AddAttribute(40, "Class", "installation-statistics-card-clear data-load");
                             rowBuilder.AddAttribute(41, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                                 cardBuilder.AddMarkupContent(42, "<p>Submitting Data...</p>");
@@ -167,7 +167,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                             rowBuilder.AddAttribute(47, "Class", "installation-statistics-column");
                             rowBuilder.AddAttribute(48, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
                                 colBuilder.OpenComponent<global::AntDesign.Card>(49);
-                                colBuilder.AddAttribute(50, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                                colBuilder.AddAttribute(50, "Bordered", false);
                                 colBuilder.AddAttribute(51, "Class", "installation-statistics-card table-card");
                                 colBuilder.AddAttribute(52, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                                     // The heading depends on two flags.
@@ -208,8 +208,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                     // OnValidSubmit only fires after the DataAnnotationsValidator
                                     // inside the form finds no errors. Invalid input never reaches
                                     // the service.
-                                    cardBuilder.AddAttribute(64, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(changeEmailRequestModel));
-                                    cardBuilder.AddAttribute(65, "OnValidSubmit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandleEmailChangeRequestSubmission)));
+                                    cardBuilder.AddAttribute(64, "Model", changeEmailRequestModel);
+                                    cardBuilder.AddAttribute(65, "OnValidSubmit", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandleEmailChangeRequestSubmission));
                                     cardBuilder.AddAttribute(66, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((emailChangeRequestForm) => (formBuilder) => {
                                         // This validator applies the data annotation attributes on
                                         // the model to the form. Without it, OnValidSubmit would
@@ -227,8 +227,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(75, "Id", "newEmail");
                                         formBuilder.AddAttribute(76, "type", "email");
                                         formBuilder.AddAttribute(77, "class", "form-control login-input-box");
-                                        formBuilder.AddAttribute(78, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((changeEmailRequestModel.NewEmail)));
-                                        formBuilder.AddAttribute(79, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => changeEmailRequestModel.NewEmail = value, changeEmailRequestModel.NewEmail))));
+                                        formBuilder.AddAttribute(78, "Value", changeEmailRequestModel.NewEmail);
+                                        formBuilder.AddAttribute(79, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.NewEmail = value));
                                         // ValueExpression tells the input which model field it
                                         // edits. Validation messages and field state are matched
                                         // to the field through this expression.
@@ -250,8 +250,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(89, "Id", "emailPassword");
                                         formBuilder.AddAttribute(90, "type", "password");
                                         formBuilder.AddAttribute(91, "class", "form-control login-input-box");
-                                        formBuilder.AddAttribute(92, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((changeEmailRequestModel.Password)));
-                                        formBuilder.AddAttribute(93, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => changeEmailRequestModel.Password = value, changeEmailRequestModel.Password))));
+                                        formBuilder.AddAttribute(92, "Value", changeEmailRequestModel.Password);
+                                        formBuilder.AddAttribute(93, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.Password = value));
                                         formBuilder.AddAttribute(94, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(95, "\r\n                                            ");
@@ -282,7 +282,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                             rowBuilder.AddAttribute(104, "Class", "installation-statistics-column");
                             rowBuilder.AddAttribute(105, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
                                 colBuilder.OpenComponent<global::AntDesign.Card>(106);
-                                colBuilder.AddAttribute(107, "Bordered", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false));
+                                colBuilder.AddAttribute(107, "Bordered", false);
                                 colBuilder.AddAttribute(108, "Class", "installation-statistics-card table-card");
                                 colBuilder.AddAttribute(109, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
                                     // This has the same two-flag pattern as the email card. A
@@ -319,8 +319,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                     // Validation on this model runs before
                                     // HandlePasswordUpdateSubmission is called. The handler only
                                     // runs once every annotated field passes.
-                                    cardBuilder.AddAttribute(119, "Model", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<object>(updatePasswordModel));
-                                    cardBuilder.AddAttribute(120, "OnValidSubmit", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<global::Microsoft.AspNetCore.Components.Forms.EditContext>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandlePasswordUpdateSubmission)));
+                                    cardBuilder.AddAttribute(119, "Model", updatePasswordModel);
+                                    cardBuilder.AddAttribute(120, "OnValidSubmit", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandlePasswordUpdateSubmission));
                                     cardBuilder.AddAttribute(121, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((passwordChangeForm) => (formBuilder) => {
                                         formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(122);
                                         formBuilder.CloseComponent();
@@ -335,8 +335,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(130, "Id", "passwordNewPassword");
                                         formBuilder.AddAttribute(131, "type", "password");
                                         formBuilder.AddAttribute(132, "class", "form-control login-input-box");
-                                        formBuilder.AddAttribute(133, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.NewPassword)));
-                                        formBuilder.AddAttribute(134, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => updatePasswordModel.NewPassword = value, updatePasswordModel.NewPassword))));
+                                        formBuilder.AddAttribute(133, "Value", updatePasswordModel.NewPassword);
+                                        formBuilder.AddAttribute(134, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => updatePasswordModel.NewPassword = value));
                                         formBuilder.AddAttribute(135, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(136, "\r\n                                    ");
@@ -355,8 +355,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         // The confirmation field is bound to its own property. Any
                                         // check that it matches NewPassword comes from the model's
                                         // annotations, not from this page.
-                                        formBuilder.AddAttribute(147, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.ConfirmNewPassword)));
-                                        formBuilder.AddAttribute(148, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => updatePasswordModel.ConfirmNewPassword = value, updatePasswordModel.ConfirmNewPassword))));
+                                        formBuilder.AddAttribute(147, "Value", updatePasswordModel.ConfirmNewPassword);
+                                        formBuilder.AddAttribute(148, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => updatePasswordModel.ConfirmNewPassword = value));
                                         formBuilder.AddAttribute(149, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(150, "\r\n                                    ");
@@ -372,8 +372,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(158, "Id", "passwordPassword");
                                         formBuilder.AddAttribute(159, "type", "password");
                                         formBuilder.AddAttribute(160, "class", "form-control login-input-box");
-                                        formBuilder.AddAttribute(161, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>((updatePasswordModel.Password)));
-                                        formBuilder.AddAttribute(162, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, value => updatePasswordModel.Password = value, updatePasswordModel.Password))));
+                                        formBuilder.AddAttribute(161, "Value", updatePasswordModel.Password);
+                                        formBuilder.AddAttribute(162, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => updatePasswordModel.Password = value));
                                         formBuilder.AddAttribute(163, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(164, "\r\n                                    ");
