@@ -67,20 +67,20 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
         {
             // AuthorizeView picks between the Authorized and NotAuthorized fragments using the
             // cascading authentication state.
-            builder.OpenComponent<global::Microsoft.AspNetCore.Components.Authorization.AuthorizeView>(0);
-            builder.AddAttribute(1, "Authorized", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => (authorizedBuilder) => {
-                authorizedBuilder.OpenComponent<global::AntDesign.Row>(2);
-                authorizedBuilder.AddAttribute(3, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                    rowBuilder.OpenComponent<global::AntDesign.Col>(4);
+            builder.OpenComponent<AuthorizeView>(0);
+            builder.AddAttribute(1, "Authorized", (RenderFragment<AuthenticationState>)((context) => (authorizedBuilder) => {
+                authorizedBuilder.OpenComponent<Row>(2);
+                authorizedBuilder.AddAttribute(3, "ChildContent", (RenderFragment)((rowBuilder) => {
+                    rowBuilder.OpenComponent<Col>(4);
                     // Ant Design uses a 24-column grid, so a span of 24 makes the column full
                     // width.
-                    rowBuilder.AddAttribute(5, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
+                    rowBuilder.AddAttribute(5, "Span", (OneOf.OneOf<string, int>)24);
                     rowBuilder.AddAttribute(6, "Class", "installation-statistics-column");
-                    rowBuilder.AddAttribute(7, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
-                        colBuilder.OpenComponent<global::AntDesign.Card>(8);
+                    rowBuilder.AddAttribute(7, "ChildContent", (RenderFragment)((colBuilder) => {
+                        colBuilder.OpenComponent<Card>(8);
                         colBuilder.AddAttribute(9, "Bordered", false);
                         colBuilder.AddAttribute(10, "Class", "branelor-metrics-card-clear");
-                        colBuilder.AddAttribute(11, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                        colBuilder.AddAttribute(11, "ChildContent", (RenderFragment)((cardBuilder) => {
                             cardBuilder.AddMarkupContent(12, "<h1 class=\"installation-insights-page-title\">Account</h1>");
                         }
                         ));
@@ -95,12 +95,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                 // loading, submitting and the two forms.
                 if (!dataLoaded)
                 {
-                    authorizedBuilder.OpenComponent<global::AntDesign.Row>(13);
-                    authorizedBuilder.AddAttribute(14, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                        rowBuilder.OpenComponent<global::AntDesign.Card>(15);
+                    authorizedBuilder.OpenComponent<Row>(13);
+                    authorizedBuilder.AddAttribute(14, "ChildContent", (RenderFragment)((rowBuilder) => {
+                        rowBuilder.OpenComponent<Card>(15);
                         rowBuilder.AddAttribute(16, "Bordered", false);
                         rowBuilder.AddAttribute(17, "Class", "installation-statistics-card-clear data-load");
-                        rowBuilder.AddAttribute(18, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                        rowBuilder.AddAttribute(18, "ChildContent", (RenderFragment)((cardBuilder) => {
                             cardBuilder.AddMarkupContent(19, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
                         }
                         ));
@@ -109,12 +109,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     ));
                     authorizedBuilder.CloseComponent();
                     authorizedBuilder.AddMarkupContent(20, "\r\n            ");
-                    authorizedBuilder.OpenComponent<global::AntDesign.Row>(21);
-                    authorizedBuilder.AddAttribute(22, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                        rowBuilder.OpenComponent<global::AntDesign.Card>(23);
+                    authorizedBuilder.OpenComponent<Row>(21);
+                    authorizedBuilder.AddAttribute(22, "ChildContent", (RenderFragment)((rowBuilder) => {
+                        rowBuilder.OpenComponent<Card>(23);
                         rowBuilder.AddAttribute(24, "Bordered", false);
                         rowBuilder.AddAttribute(25, "Class", "installation-statistics-card-clear data-load");
-                        rowBuilder.AddAttribute(26, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                        rowBuilder.AddAttribute(26, "ChildContent", (RenderFragment)((cardBuilder) => {
                             cardBuilder.AddMarkupContent(27, "<p>Loading Data...</p>");
                         }
                         ));
@@ -130,12 +130,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     // this flag is cleared again.
                     if (processingSubmission)
                     {
-                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(28);
-                        authorizedBuilder.AddAttribute(29, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                            rowBuilder.OpenComponent<global::AntDesign.Card>(30);
+                        authorizedBuilder.OpenComponent<Row>(28);
+                        authorizedBuilder.AddAttribute(29, "ChildContent", (RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<Card>(30);
                             rowBuilder.AddAttribute(31, "Bordered", false);
                             rowBuilder.AddAttribute(32, "Class", "installation-statistics-card-clear data-load");
-                            rowBuilder.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                            rowBuilder.AddAttribute(33, "ChildContent", (RenderFragment)((cardBuilder) => {
                                 cardBuilder.AddMarkupContent(34, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
                             }
                             ));
@@ -144,12 +144,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                         ));
                         authorizedBuilder.CloseComponent();
                         authorizedBuilder.AddMarkupContent(35, "\r\n                ");
-                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(36);
-                        authorizedBuilder.AddAttribute(37, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                            rowBuilder.OpenComponent<global::AntDesign.Card>(38);
+                        authorizedBuilder.OpenComponent<Row>(36);
+                        authorizedBuilder.AddAttribute(37, "ChildContent", (RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<Card>(38);
                             rowBuilder.AddAttribute(39, "Bordered", false);
                             rowBuilder.AddAttribute(40, "Class", "installation-statistics-card-clear data-load");
-                            rowBuilder.AddAttribute(41, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                            rowBuilder.AddAttribute(41, "ChildContent", (RenderFragment)((cardBuilder) => {
                                 cardBuilder.AddMarkupContent(42, "<p>Submitting Data...</p>");
                             }
                             ));
@@ -160,16 +160,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                     }
                     else
                     {
-                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(43);
-                        authorizedBuilder.AddAttribute(44, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                            rowBuilder.OpenComponent<global::AntDesign.Col>(45);
-                            rowBuilder.AddAttribute(46, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
+                        authorizedBuilder.OpenComponent<Row>(43);
+                        authorizedBuilder.AddAttribute(44, "ChildContent", (RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<Col>(45);
+                            rowBuilder.AddAttribute(46, "Span", (OneOf.OneOf<string, int>)24);
                             rowBuilder.AddAttribute(47, "Class", "installation-statistics-column");
-                            rowBuilder.AddAttribute(48, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
-                                colBuilder.OpenComponent<global::AntDesign.Card>(49);
+                            rowBuilder.AddAttribute(48, "ChildContent", (RenderFragment)((colBuilder) => {
+                                colBuilder.OpenComponent<Card>(49);
                                 colBuilder.AddAttribute(50, "Bordered", false);
                                 colBuilder.AddAttribute(51, "Class", "installation-statistics-card table-card");
-                                colBuilder.AddAttribute(52, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                                colBuilder.AddAttribute(52, "ChildContent", (RenderFragment)((cardBuilder) => {
                                     // The heading depends on two flags.
                                     // emailChangeRequestProcessed says a request finished, and
                                     // emailChangeRequestSuccessfull picks which text is shown. A
@@ -204,38 +204,38 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                     cardBuilder.AddAttribute(60, "class", "card");
                                     cardBuilder.OpenElement(61, "div");
                                     cardBuilder.AddAttribute(62, "class", "card-body");
-                                    cardBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(63);
+                                    cardBuilder.OpenComponent<EditForm>(63);
                                     // OnValidSubmit only fires after the DataAnnotationsValidator
                                     // inside the form finds no errors. Invalid input never reaches
                                     // the service.
                                     cardBuilder.AddAttribute(64, "Model", changeEmailRequestModel);
-                                    cardBuilder.AddAttribute(65, "OnValidSubmit", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandleEmailChangeRequestSubmission));
-                                    cardBuilder.AddAttribute(66, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((emailChangeRequestForm) => (formBuilder) => {
+                                    cardBuilder.AddAttribute(65, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleEmailChangeRequestSubmission));
+                                    cardBuilder.AddAttribute(66, "ChildContent", (RenderFragment<EditContext>)((emailChangeRequestForm) => (formBuilder) => {
                                         // This validator applies the data annotation attributes on
                                         // the model to the form. Without it, OnValidSubmit would
                                         // fire without those checks.
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(67);
+                                        formBuilder.OpenComponent<DataAnnotationsValidator>(67);
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(68, "\r\n                                        ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationSummary>(69);
+                                        formBuilder.OpenComponent<ValidationSummary>(69);
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(70, "    \r\n                                        ");
                                         formBuilder.OpenElement(71, "div");
                                         formBuilder.AddAttribute(72, "class", "form-group login-text-inputs");
                                         formBuilder.AddMarkupContent(73, "<label for=\"newEmail\">New Email</label>\r\n                                            <br>\r\n                                            ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(74);
+                                        formBuilder.OpenComponent<InputText>(74);
                                         formBuilder.AddAttribute(75, "Id", "newEmail");
                                         formBuilder.AddAttribute(76, "type", "email");
                                         formBuilder.AddAttribute(77, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(78, "Value", changeEmailRequestModel.NewEmail);
-                                        formBuilder.AddAttribute(79, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.NewEmail = value));
+                                        formBuilder.AddAttribute(79, "ValueChanged", EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.NewEmail = value));
                                         // ValueExpression tells the input which model field it
                                         // edits. Validation messages and field state are matched
                                         // to the field through this expression.
                                         formBuilder.AddAttribute(80, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(81, "\r\n                                            ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(82);
+                                        formBuilder.OpenComponent<ValidationMessage<string>>(82);
                                         // The For expression must point at the same field as the
                                         // input's ValueExpression, or the field's message will not
                                         // appear here.
@@ -246,16 +246,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.OpenElement(85, "div");
                                         formBuilder.AddAttribute(86, "class", "form-group login-text-inputs");
                                         formBuilder.AddMarkupContent(87, "<label for=\"emailPassword\">Current Password</label>\r\n                                            <br>\r\n                                            ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(88);
+                                        formBuilder.OpenComponent<InputText>(88);
                                         formBuilder.AddAttribute(89, "Id", "emailPassword");
                                         formBuilder.AddAttribute(90, "type", "password");
                                         formBuilder.AddAttribute(91, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(92, "Value", changeEmailRequestModel.Password);
-                                        formBuilder.AddAttribute(93, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.Password = value));
+                                        formBuilder.AddAttribute(93, "ValueChanged", EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.Password = value));
                                         formBuilder.AddAttribute(94, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(95, "\r\n                                            ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(96);
+                                        formBuilder.OpenComponent<ValidationMessage<string>>(96);
                                         formBuilder.AddAttribute(97, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
@@ -275,16 +275,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                         }
                         ));
                         authorizedBuilder.CloseComponent();
-                        authorizedBuilder.OpenComponent<global::AntDesign.Row>(100);
-                        authorizedBuilder.AddAttribute(101, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-                            rowBuilder.OpenComponent<global::AntDesign.Col>(102);
-                            rowBuilder.AddAttribute(103, "Span", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::OneOf.OneOf<string, int>>(24));
+                        authorizedBuilder.OpenComponent<Row>(100);
+                        authorizedBuilder.AddAttribute(101, "ChildContent", (RenderFragment)((rowBuilder) => {
+                            rowBuilder.OpenComponent<Col>(102);
+                            rowBuilder.AddAttribute(103, "Span", (OneOf.OneOf<string, int>)24);
                             rowBuilder.AddAttribute(104, "Class", "installation-statistics-column");
-                            rowBuilder.AddAttribute(105, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((colBuilder) => {
-                                colBuilder.OpenComponent<global::AntDesign.Card>(106);
+                            rowBuilder.AddAttribute(105, "ChildContent", (RenderFragment)((colBuilder) => {
+                                colBuilder.OpenComponent<Card>(106);
                                 colBuilder.AddAttribute(107, "Bordered", false);
                                 colBuilder.AddAttribute(108, "Class", "installation-statistics-card table-card");
-                                colBuilder.AddAttribute(109, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                                colBuilder.AddAttribute(109, "ChildContent", (RenderFragment)((cardBuilder) => {
                                     // This has the same two-flag pattern as the email card. A
                                     // later email submission hides this message by clearing
                                     // passwordUpdateProcessed.
@@ -315,32 +315,32 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
 
                                         cardBuilder.CloseElement();
                                     }
-                                    cardBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.EditForm>(118);
+                                    cardBuilder.OpenComponent<EditForm>(118);
                                     // Validation on this model runs before
                                     // HandlePasswordUpdateSubmission is called. The handler only
                                     // runs once every annotated field passes.
                                     cardBuilder.AddAttribute(119, "Model", updatePasswordModel);
-                                    cardBuilder.AddAttribute(120, "OnValidSubmit", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Forms.EditContext>(this, HandlePasswordUpdateSubmission));
-                                    cardBuilder.AddAttribute(121, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Forms.EditContext>)((passwordChangeForm) => (formBuilder) => {
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.DataAnnotationsValidator>(122);
+                                    cardBuilder.AddAttribute(120, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandlePasswordUpdateSubmission));
+                                    cardBuilder.AddAttribute(121, "ChildContent", (RenderFragment<EditContext>)((passwordChangeForm) => (formBuilder) => {
+                                        formBuilder.OpenComponent<DataAnnotationsValidator>(122);
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(123, "\r\n                                ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationSummary>(124);
+                                        formBuilder.OpenComponent<ValidationSummary>(124);
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(125, "\r\n                                ");
                                         formBuilder.OpenElement(126, "div");
                                         formBuilder.AddAttribute(127, "class", "form-group login-text-inputs");
                                         formBuilder.AddMarkupContent(128, "<label for=\"passwordNewPassword\">New Password</label>\r\n                                    <br>\r\n                                    ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(129);
+                                        formBuilder.OpenComponent<InputText>(129);
                                         formBuilder.AddAttribute(130, "Id", "passwordNewPassword");
                                         formBuilder.AddAttribute(131, "type", "password");
                                         formBuilder.AddAttribute(132, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(133, "Value", updatePasswordModel.NewPassword);
-                                        formBuilder.AddAttribute(134, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => updatePasswordModel.NewPassword = value));
+                                        formBuilder.AddAttribute(134, "ValueChanged", EventCallback.Factory.Create<string>(this, value => updatePasswordModel.NewPassword = value));
                                         formBuilder.AddAttribute(135, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(136, "\r\n                                    ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(137);
+                                        formBuilder.OpenComponent<ValidationMessage<string>>(137);
                                         formBuilder.AddAttribute(138, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
@@ -348,7 +348,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.OpenElement(140, "div");
                                         formBuilder.AddAttribute(141, "class", "form-group login-text-inputs");
                                         formBuilder.AddMarkupContent(142, "<label for=\"paasswordConfirmNewPassword\">Confirm New Password</label>\r\n                                    <br>\r\n                                    ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(143);
+                                        formBuilder.OpenComponent<InputText>(143);
                                         formBuilder.AddAttribute(144, "Id", "paasswordConfirmNewPassword");
                                         formBuilder.AddAttribute(145, "type", "password");
                                         formBuilder.AddAttribute(146, "class", "form-control login-input-box");
@@ -356,11 +356,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         // check that it matches NewPassword comes from the model's
                                         // annotations, not from this page.
                                         formBuilder.AddAttribute(147, "Value", updatePasswordModel.ConfirmNewPassword);
-                                        formBuilder.AddAttribute(148, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => updatePasswordModel.ConfirmNewPassword = value));
+                                        formBuilder.AddAttribute(148, "ValueChanged", EventCallback.Factory.Create<string>(this, value => updatePasswordModel.ConfirmNewPassword = value));
                                         formBuilder.AddAttribute(149, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(150, "\r\n                                    ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(151);
+                                        formBuilder.OpenComponent<ValidationMessage<string>>(151);
                                         formBuilder.AddAttribute(152, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
@@ -368,16 +368,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.OpenElement(154, "div");
                                         formBuilder.AddAttribute(155, "class", "form-group login-text-inputs");
                                         formBuilder.AddMarkupContent(156, "<label for=\"passwordPassword\">Current Password</label>\r\n                                    <br>\r\n                                    ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.InputText>(157);
+                                        formBuilder.OpenComponent<InputText>(157);
                                         formBuilder.AddAttribute(158, "Id", "passwordPassword");
                                         formBuilder.AddAttribute(159, "type", "password");
                                         formBuilder.AddAttribute(160, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(161, "Value", updatePasswordModel.Password);
-                                        formBuilder.AddAttribute(162, "ValueChanged", global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, value => updatePasswordModel.Password = value));
+                                        formBuilder.AddAttribute(162, "ValueChanged", EventCallback.Factory.Create<string>(this, value => updatePasswordModel.Password = value));
                                         formBuilder.AddAttribute(163, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(164, "\r\n                                    ");
-                                        formBuilder.OpenComponent<global::Microsoft.AspNetCore.Components.Forms.ValidationMessage<string>>(165);
+                                        formBuilder.OpenComponent<ValidationMessage<string>>(165);
                                         formBuilder.AddAttribute(166, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
@@ -399,7 +399,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                 }
             }
             ));
-            builder.AddAttribute(169, "NotAuthorized", (global::Microsoft.AspNetCore.Components.RenderFragment<global::Microsoft.AspNetCore.Components.Authorization.AuthenticationState>)((context) => _ => {
+            builder.AddAttribute(169, "NotAuthorized", (RenderFragment<AuthenticationState>)((context) => _ => {
                 // Navigation happens while the page is rendering. The fragment itself adds
                 // nothing, so a signed-out visitor sees a blank area until the welcome page loads.
                 // Passing false for forceLoad keeps the move inside the client app, so the app is
