@@ -44,8 +44,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
         private bool emailChangeRequestProcessed;
         private bool passwordUpdateProcessed;
         private string user = string.Empty;
-        private bool emailChangeRequestSuccessfull;
-        private bool passwordUpdateSuccessfull;
+        private bool emailChangeRequestSuccessful;
+        private bool passwordUpdateSuccessful;
         private bool processingSubmission;
         /// <summary>
         /// This holds the subscribed delegate so the same instance can be removed in Dispose.
@@ -172,11 +172,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                 colBuilder.AddAttribute(52, "ChildContent", (RenderFragment)((cardBuilder) => {
                                     // The heading depends on two flags.
                                     // emailChangeRequestProcessed says a request finished, and
-                                    // emailChangeRequestSuccessfull picks which text is shown. A
+                                    // emailChangeRequestSuccessful picks which text is shown. A
                                     // new password submission clears the first flag.
                                     if (emailChangeRequestProcessed)
                                     {
-                                        if (emailChangeRequestSuccessfull)
+                                        if (emailChangeRequestSuccessful)
                                         {
                                             cardBuilder.AddMarkupContent(53, "<h4 class=\"accountInfoText\">An message has been sent to the new email address. To change the email address please follow the instructions in that message.</h4>");
                                         }
@@ -290,7 +290,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                     // passwordUpdateProcessed.
                                     if (passwordUpdateProcessed)
                                     {
-                                        if (passwordUpdateSuccessfull)
+                                        if (passwordUpdateSuccessful)
                                         {
                                             cardBuilder.AddMarkupContent(110, "<h4 class=\"accountInfoText\">Password successfully updated.</h4>");
                                         }
@@ -496,7 +496,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
             if (result.Successful)
             {
                 emailChangeRequestProcessed = true;
-                emailChangeRequestSuccessfull = true;
+                emailChangeRequestSuccessful = true;
                 StateHasChanged();
             }
             else
@@ -505,7 +505,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                 // only read while ShowEmailChangeErrors is true, so the two must be set together.
                 ShowEmailChangeErrors = true;
                 emailChangeRequestProcessed = true;
-                emailChangeRequestSuccessfull = false;
+                emailChangeRequestSuccessful = false;
                 EmailChangeErrors = result.Errors;
                 StateHasChanged();
             }
@@ -533,7 +533,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
             if (result.Successful)
             {
                 passwordUpdateProcessed = true;
-                passwordUpdateSuccessfull = true;
+                passwordUpdateSuccessful = true;
                 StateHasChanged();
             }
             else
@@ -542,7 +542,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                 // so it is assigned in the same branch that raises the flag.
                 ShowPasswordUpdateErrors = true;
                 passwordUpdateProcessed = true;
-                passwordUpdateSuccessfull = false;
+                passwordUpdateSuccessful = false;
                 PasswordUpdateErrors = result.Errors;
                 StateHasChanged();
             }
