@@ -288,13 +288,13 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             MenuSelectedInstallationTypes = new Dictionary<string, bool>() {
                 {"ALL",true}
             };
-            foreach (var technologyItem in allowedInstallationTypes) {
-                if (technologyItem.Name == "All") {
+            foreach (var installationTypeItem in allowedInstallationTypes) {
+                if (installationTypeItem.Name == "All") {
                     continue;
                 }
-                PossibleInstallationTypes.Add(technologyItem);
-                FilteredInstallationTypes.Add(technologyItem);
-                MenuSelectedInstallationTypes[technologyItem.Name] = false;
+                PossibleInstallationTypes.Add(installationTypeItem);
+                FilteredInstallationTypes.Add(installationTypeItem);
+                MenuSelectedInstallationTypes[installationTypeItem.Name] = false;
             }
             IsAllInstallationTypesSelected = true;
             FilterChangeCount++;
