@@ -39,7 +39,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         
         public IEnumerable<int> SelectedLocalAuthorityFilterList { get; set; }
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
 
             //Wait for the possible values to be populated
@@ -48,84 +48,84 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 // The sequence numbers passed to the builder must stay constant for each position
                 // in the markup. Blazor diffs renders by these numbers, so reusing or reordering
                 // them breaks updates of the conditional blocks.
-                __builder.AddMarkupContent(0, "<span>Loading Locations...</span>");
+                builder.AddMarkupContent(0, "<span>Loading Locations...</span>");
                 return;
             }
 
             if (showClearLocationFilterButton)
             {
-                __builder.OpenComponent<AntDesign.Button>(1);
-                __builder.AddAttribute(2, "Class", "clear-location-filter-button");
-                __builder.AddAttribute(3, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnClearLocationFilterButtonClicked));
-                __builder.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+                builder.OpenComponent<Button>(1);
+                builder.AddAttribute(2, "Class", "clear-location-filter-button");
+                builder.AddAttribute(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClearLocationFilterButtonClicked));
+                builder.AddAttribute(4, "ChildContent", (RenderFragment)(buttonBuilder =>
                 {
-                    __builder2.AddContent(5, "Clear Location Filters");
+                    buttonBuilder.AddContent(5, "Clear Location Filters");
                 }
                 ));
-                __builder.CloseComponent();
+                builder.CloseComponent();
             }
 
 
-            __builder.OpenElement(6, "div");
-            __builder.AddAttribute(7, "class", "country-location-filter-group");
-            __builder.AddMarkupContent(8, "<p>Nation</p>\r\n        <br>\r\n        ");
-            __builder.OpenElement(9, "div");
-            __builder.OpenComponent<AntDesign.CheckboxGroup>(10);
-            __builder.AddAttribute(11, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)countryOptions);
-            __builder.AddAttribute(12, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string[]>(this, OnCountrySelectionChanged));
-            __builder.CloseComponent();
-            __builder.CloseElement();
-            __builder.CloseElement();
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "country-location-filter-group");
+            builder.AddMarkupContent(8, "<p>Nation</p>\r\n        <br>\r\n        ");
+            builder.OpenElement(9, "div");
+            builder.OpenComponent<CheckboxGroup>(10);
+            builder.AddAttribute(11, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)countryOptions);
+            builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnCountrySelectionChanged));
+            builder.CloseComponent();
+            builder.CloseElement();
+            builder.CloseElement();
 
             if (showRegions)
             {
-                __builder.OpenElement(13, "div");
-                __builder.AddAttribute(14, "class", "region-location-filter-group");
-                __builder.AddMarkupContent(15, "<p>Region</p>\r\n            <br>\r\n            ");
-                __builder.OpenElement(16, "div");
-                __builder.OpenComponent<AntDesign.CheckboxGroup>(17);
-                __builder.AddAttribute(18, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)regionOptions);
-                __builder.AddAttribute(19, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string[]>(this, OnRegionSelectionChanged));
-                __builder.CloseComponent();
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.OpenElement(13, "div");
+                builder.AddAttribute(14, "class", "region-location-filter-group");
+                builder.AddMarkupContent(15, "<p>Region</p>\r\n            <br>\r\n            ");
+                builder.OpenElement(16, "div");
+                builder.OpenComponent<CheckboxGroup>(17);
+                builder.AddAttribute(18, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)regionOptions);
+                builder.AddAttribute(19, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnRegionSelectionChanged));
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.CloseElement();
             }
 
             if (showLocalAuthorities)
             {
-                __builder.OpenComponent<AntDesign.MenuItem>(20);
-                __builder.AddAttribute(21, "Key", "16");
-                __builder.AddAttribute(22, "Style", "height:100px; padding-left:0px");
-                __builder.AddAttribute(23, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+                builder.OpenComponent<MenuItem>(20);
+                builder.AddAttribute(21, "Key", "16");
+                builder.AddAttribute(22, "Style", "height:100px; padding-left:0px");
+                builder.AddAttribute(23, "ChildContent", (RenderFragment)(menuItemBuilder =>
                 {
-                    __builder2.OpenElement(24, "div");
-                    __builder2.AddAttribute(25, "class", "filter-menu-dropdown-wrapper");
-                    __builder2.AddMarkupContent(26, "<p>Local Authority</p>\r\n                ");
-                    __builder2.OpenComponent<Radzen.Blazor.RadzenDropDown<IEnumerable<int>>>(27);
-                    __builder2.AddAttribute(28, "AllowClear", true);
-                    __builder2.AddAttribute(29, "AllowFiltering", true);
-                    __builder2.AddAttribute(30, "FilterCaseSensitivity", Radzen.FilterCaseSensitivity.CaseInsensitive);
-                    __builder2.AddAttribute(31, "Multiple", true);
-                    __builder2.AddAttribute(32, "Placeholder", "Select Local Authority...");
-                    __builder2.AddAttribute(33, "Data", localAuthorityOptions);
-                    __builder2.AddAttribute(34, "TextProperty", "Name");
-                    __builder2.AddAttribute(35, "ValueProperty", "ID");
-                    __builder2.AddAttribute(36, "Change", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<object>(this, async (object args) =>
+                    menuItemBuilder.OpenElement(24, "div");
+                    menuItemBuilder.AddAttribute(25, "class", "filter-menu-dropdown-wrapper");
+                    menuItemBuilder.AddMarkupContent(26, "<p>Local Authority</p>\r\n                ");
+                    menuItemBuilder.OpenComponent<Radzen.Blazor.RadzenDropDown<IEnumerable<int>>>(27);
+                    menuItemBuilder.AddAttribute(28, "AllowClear", true);
+                    menuItemBuilder.AddAttribute(29, "AllowFiltering", true);
+                    menuItemBuilder.AddAttribute(30, "FilterCaseSensitivity", Radzen.FilterCaseSensitivity.CaseInsensitive);
+                    menuItemBuilder.AddAttribute(31, "Multiple", true);
+                    menuItemBuilder.AddAttribute(32, "Placeholder", "Select Local Authority...");
+                    menuItemBuilder.AddAttribute(33, "Data", localAuthorityOptions);
+                    menuItemBuilder.AddAttribute(34, "TextProperty", "Name");
+                    menuItemBuilder.AddAttribute(35, "ValueProperty", "ID");
+                    menuItemBuilder.AddAttribute(36, "Change", EventCallback.Factory.Create<object>(this, async (object args) =>
                     {
                         await OnLocalAuthoritySelectionChanged(args, "Local Authority Filter Selector");
                     }));
-                    __builder2.AddAttribute(37, "SelectAllText", "Select all local authorities listed");
-                    __builder2.AddAttribute(38, "Style", "width:100%; word-break: break-word;");
-                    __builder2.AddAttribute(39, "MaxSelectedLabels", 2);
-                    __builder2.AddAttribute(40, "SelectedItemsText", "Local Authorities Selected");
-                    __builder2.AddAttribute(41, "Value", SelectedLocalAuthorityFilterList);
-                    __builder2.AddAttribute(42, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateInferred<IEnumerable<int>>(this, __value => SelectedLocalAuthorityFilterList = __value, SelectedLocalAuthorityFilterList));
-                    __builder2.AddAttribute(43, "ValueExpression", (System.Linq.Expressions.Expression<Func<IEnumerable<int>>>)(() => SelectedLocalAuthorityFilterList));
-                    __builder2.CloseComponent();
-                    __builder2.CloseElement();
+                    menuItemBuilder.AddAttribute(37, "SelectAllText", "Select all local authorities listed");
+                    menuItemBuilder.AddAttribute(38, "Style", "width:100%; word-break: break-word;");
+                    menuItemBuilder.AddAttribute(39, "MaxSelectedLabels", 2);
+                    menuItemBuilder.AddAttribute(40, "SelectedItemsText", "Local Authorities Selected");
+                    menuItemBuilder.AddAttribute(41, "Value", SelectedLocalAuthorityFilterList);
+                    menuItemBuilder.AddAttribute(42, "ValueChanged", EventCallback.Factory.CreateInferred<IEnumerable<int>>(this, value => SelectedLocalAuthorityFilterList = value, SelectedLocalAuthorityFilterList));
+                    menuItemBuilder.AddAttribute(43, "ValueExpression", (System.Linq.Expressions.Expression<Func<IEnumerable<int>>>)(() => SelectedLocalAuthorityFilterList));
+                    menuItemBuilder.CloseComponent();
+                    menuItemBuilder.CloseElement();
                 }
                 ));
-                __builder.CloseComponent();
+                builder.CloseComponent();
 
             }
         }
