@@ -517,98 +517,98 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             RegionsToFilterBy.Remove(region);
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             /// Guard shows loading until fully initialized.
             if (countries.Count() == 0 || regions.Count() == 0 || localAuthorities.Count() == 0)
             {
-                __builder.AddMarkupContent(0, "<span>Loading Locations...</span>");
+                builder.AddMarkupContent(0, "<span>Loading Locations...</span>");
             }
             else
             {
                 if (showClearLocationFilterButton)
                 {
-                    __builder.OpenComponent<Button>(1);
-                    __builder.AddAttribute(2, "Class", "property-and-ownership-charts-button");
-                    __builder.AddAttribute(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClearLocationFilterButtonClicked));
-                    __builder.AddAttribute(4, "ChildContent", (RenderFragment)((__builder2) =>
+                    builder.OpenComponent<Button>(1);
+                    builder.AddAttribute(2, "Class", "property-and-ownership-charts-button");
+                    builder.AddAttribute(3, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClearLocationFilterButtonClicked));
+                    builder.AddAttribute(4, "ChildContent", (RenderFragment)(buttonBuilder =>
                     {
-                        __builder2.AddContent(5, "Clear");
+                        buttonBuilder.AddContent(5, "Clear");
                     }
                     ));
-                    __builder.CloseComponent();
+                    builder.CloseComponent();
                 }
 
-                __builder.OpenElement(6, "div");
-                __builder.AddMarkupContent(7, @"<p>Countries/Nations</p>
+                builder.OpenElement(6, "div");
+                builder.AddMarkupContent(7, @"<p>Countries/Nations</p>
         <br>
         ");
-                __builder.OpenElement(8, "div");
-                __builder.OpenComponent<CheckboxGroup>(9);
+                builder.OpenElement(8, "div");
+                builder.OpenComponent<CheckboxGroup>(9);
                 // The options array is shared with the CheckboxGroup, so Checked flags changed in
                 // code show in the boxes on the next render.
-                __builder.AddAttribute(10, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)countryOptions);
-                __builder.AddAttribute(11, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnCountrySelectionChanged));
-                __builder.CloseComponent();
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.AddAttribute(10, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)countryOptions);
+                builder.AddAttribute(11, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnCountrySelectionChanged));
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.CloseElement();
 
                 if (showRegions)
                 {
-                    __builder.OpenElement(12, "div");
-                    __builder.AddMarkupContent(13, @"<p>Regions</p>
+                    builder.OpenElement(12, "div");
+                    builder.AddMarkupContent(13, @"<p>Regions</p>
             <br>
             ");
-                    __builder.OpenElement(14, "div");
-                    __builder.OpenComponent<CheckboxGroup>(15);
-                    __builder.AddAttribute(16, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)regionOptions);
-                    __builder.AddAttribute(17, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnRegionSelectionChanged));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.OpenElement(14, "div");
+                    builder.OpenComponent<CheckboxGroup>(15);
+                    builder.AddAttribute(16, "Options", (OneOf.OneOf<CheckboxOption[], string[]>)regionOptions);
+                    builder.AddAttribute(17, "ValueChanged", EventCallback.Factory.Create<string[]>(this, OnRegionSelectionChanged));
+                    builder.CloseComponent();
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
 
                 if (showLocalAuthorities)
                 {
                     /// Menu item exists to ensure position setting with troublesome UI.
-                    __builder.OpenComponent<MenuItem>(18);
+                    builder.OpenComponent<MenuItem>(18);
                     // The key and fixed height keep the dropdown in place inside the surrounding
                     // menu layout.
-                    __builder.AddAttribute(19, "Key", "16");
-                    __builder.AddAttribute(20, "Style", "height:100px; padding-left:0px");
-                    __builder.AddAttribute(21, "ChildContent", (RenderFragment)((__builder2) =>
+                    builder.AddAttribute(19, "Key", "16");
+                    builder.AddAttribute(20, "Style", "height:100px; padding-left:0px");
+                    builder.AddAttribute(21, "ChildContent", (RenderFragment)(menuItemBuilder =>
                     {
-                        __builder2.OpenElement(22, "div");
-                        __builder2.AddAttribute(23, "class", "filter-menu-dropdown-wrapper");
+                        menuItemBuilder.OpenElement(22, "div");
+                        menuItemBuilder.AddAttribute(23, "class", "filter-menu-dropdown-wrapper");
 
-                        __builder2.AddMarkupContent(24, @"<p>Local Authorities</p>
+                        menuItemBuilder.AddMarkupContent(24, @"<p>Local Authorities</p>
                 ");
-                        __builder2.OpenComponent<Radzen.Blazor.RadzenDropDown<IEnumerable<int>>>(25);
-                        __builder2.AddAttribute(26, "AllowClear", true);
-                        __builder2.AddAttribute(27, "AllowFiltering", true);
-                        __builder2.AddAttribute(28, "FilterCaseSensitivity", Radzen.FilterCaseSensitivity.CaseInsensitive);
-                        __builder2.AddAttribute(29, "Multiple", true);
-                        __builder2.AddAttribute(30, "Placeholder", "Select Local Authorities...");
-                        __builder2.AddAttribute(31, "Data", localAuthorityOptions);
-                        __builder2.AddAttribute(32, "TextProperty", "Name");
-                        __builder2.AddAttribute(33, "ValueProperty", "ID");
-                        __builder2.AddAttribute(34, "Change", EventCallback.Factory.Create<object>(this, (args) => OnLocalAuthoritySelectionChanged(args, "Local Authority Filter Selector")));
-                        __builder2.AddAttribute(35, "SelectAllText", "Select all local authorities listed");
-                        __builder2.AddAttribute(36, "Style", "width:100%; word-break: break-word;");
+                        menuItemBuilder.OpenComponent<Radzen.Blazor.RadzenDropDown<IEnumerable<int>>>(25);
+                        menuItemBuilder.AddAttribute(26, "AllowClear", true);
+                        menuItemBuilder.AddAttribute(27, "AllowFiltering", true);
+                        menuItemBuilder.AddAttribute(28, "FilterCaseSensitivity", Radzen.FilterCaseSensitivity.CaseInsensitive);
+                        menuItemBuilder.AddAttribute(29, "Multiple", true);
+                        menuItemBuilder.AddAttribute(30, "Placeholder", "Select Local Authorities...");
+                        menuItemBuilder.AddAttribute(31, "Data", localAuthorityOptions);
+                        menuItemBuilder.AddAttribute(32, "TextProperty", "Name");
+                        menuItemBuilder.AddAttribute(33, "ValueProperty", "ID");
+                        menuItemBuilder.AddAttribute(34, "Change", EventCallback.Factory.Create<object>(this, (args) => OnLocalAuthoritySelectionChanged(args, "Local Authority Filter Selector")));
+                        menuItemBuilder.AddAttribute(35, "SelectAllText", "Select all local authorities listed");
+                        menuItemBuilder.AddAttribute(36, "Style", "width:100%; word-break: break-word;");
                         // With more than two picks the dropdown shows a count with
                         // SelectedItemsText instead of listing the names.
-                        __builder2.AddAttribute(37, "MaxSelectedLabels", 2);
-                        __builder2.AddAttribute(38, "SelectedItemsText", "Local Authorities Selected");
-                        __builder2.AddAttribute(39, "Value", SelectedLocalAuthorityFilterList);
+                        menuItemBuilder.AddAttribute(37, "MaxSelectedLabels", 2);
+                        menuItemBuilder.AddAttribute(38, "SelectedItemsText", "Local Authorities Selected");
+                        menuItemBuilder.AddAttribute(39, "Value", SelectedLocalAuthorityFilterList);
                         // Two-way binding: the dropdown writes its chosen IDs straight back into
                         // SelectedLocalAuthorityFilterList before the Change handler runs.
-                        __builder2.AddAttribute(40, "ValueChanged", EventCallback.Factory.Create<IEnumerable<int>>(this, (EventCallback.Factory.CreateInferred(this, __value => SelectedLocalAuthorityFilterList = __value, SelectedLocalAuthorityFilterList))));
-                        __builder2.AddAttribute(41, "ValueExpression", (System.Linq.Expressions.Expression<Func<IEnumerable<int>>>)(() => SelectedLocalAuthorityFilterList));
-                        __builder2.CloseComponent();
-                        __builder2.CloseElement();
+                        menuItemBuilder.AddAttribute(40, "ValueChanged", EventCallback.Factory.Create<IEnumerable<int>>(this, (EventCallback.Factory.CreateInferred(this, value => SelectedLocalAuthorityFilterList = value, SelectedLocalAuthorityFilterList))));
+                        menuItemBuilder.AddAttribute(41, "ValueExpression", (System.Linq.Expressions.Expression<Func<IEnumerable<int>>>)(() => SelectedLocalAuthorityFilterList));
+                        menuItemBuilder.CloseComponent();
+                        menuItemBuilder.CloseElement();
                     }
                     ));
-                    __builder.CloseComponent();
+                    builder.CloseComponent();
                 }
             }
         }
