@@ -269,13 +269,13 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         /// </summary>
         public class IDComparer : IEqualityComparer<LocalAuthority>
         {
-            public int GetHashCode(LocalAuthority co)
+            public int GetHashCode(LocalAuthority localAuthority)
             {
-                if (co == null)
+                if (localAuthority == null)
                 {
                     return 0;
                 }
-                return co.ID.GetHashCode();
+                return localAuthority.ID.GetHashCode();
             }
 
             public bool Equals(LocalAuthority x1, LocalAuthority x2)
@@ -321,7 +321,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         {
             var checkboxOptionValues = new List<CheckboxOption>();
 
-            var countyMenuSelection = countryOptions
+            var countryMenuSelection = countryOptions
                 .Where(o => o.Checked)
                 .Select(
                 s => s.Value)
@@ -329,8 +329,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
             // Ticked names are mapped back to country IDs because regions are linked to countries
             // by ID. Names must be unique for this to be exact.
-            var countyIDs = countries
-                .Where(c => countyMenuSelection.Contains(c.Name))
+            var countryIDs = countries
+                .Where(c => countryMenuSelection.Contains(c.Name))
                 .Select(t => t.ID)
                 .ToList();
 
@@ -339,7 +339,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             // choice says otherwise.
             foreach (Region r in regions)
             {
-                if(countyIDs.Contains(r.CountryID))
+                if(countryIDs.Contains(r.CountryID))
                 {
                     checkboxOptionValues.Add(new CheckboxOption
                     {
@@ -357,16 +357,16 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
         private void PopulateLocalAuthorityCheckboxOptions()
         {
-            var localAuthoritiesToFilterBy = new List<LocalAuthority>();
+            var offeredLocalAuthorities = new List<LocalAuthority>();
 
-            var countyMenuSelection = countryOptions
+            var countryMenuSelection = countryOptions
                 .Where(o => o.Checked)
                 .Select(
                 s => s.Value)
                 .ToList();
 
-            var countyIDs = countries
-                .Where(c => countyMenuSelection.Contains(c.Name))
+            var countryIDs = countries
+                .Where(c => countryMenuSelection.Contains(c.Name))
                 .Select(t => t.ID)
                 .ToList();
 
@@ -390,25 +390,25 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             {
                 if (regionIDs.Contains(l.RegionID))
                 {
-                    localAuthoritiesToFilterBy.Add(l);
+                    offeredLocalAuthorities.Add(l);
                 }
-                if (countyIDs.Contains(l.CountryID))
+                if (countryIDs.Contains(l.CountryID))
                 {
                     if (regionIDs.Count() > 0)
                     {
                         if (l.CountryID != 1 && l.CountryID != 6)
                         {
-                            localAuthoritiesToFilterBy.Add(l);
+                            offeredLocalAuthorities.Add(l);
                         }
                     }
                     else
                     {
-                        localAuthoritiesToFilterBy.Add(l);
+                        offeredLocalAuthorities.Add(l);
                     }
                 }
             }
 
-            localAuthorityOptions = localAuthoritiesToFilterBy;
+            localAuthorityOptions = offeredLocalAuthorities;
 
             UpdateLocalAuthorityCheckboxValues();
         }
@@ -601,12 +601,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 else
                 {
                         //The user has not selected every item in the list - get list of selected filters (valueList) and add each local authority found in list to the LocalAuthoritiesToFilterBy list
-                        var LocalAuthoritesToAdd = localAuthorities.FindAll(v => valueList.Contains(v.ID)).ToList();
+                        var selectedLocalAuthorities = localAuthorities.FindAll(v => valueList.Contains(v.ID)).ToList();
                         // The current filter list and the new selection are compared by ID.
                         // Authorities only in the old list are removed and those only in the new
                         // list are added, so unchanged entries are left in place.
-                        var LocalAuthoritiesToRemove = LocalAuthoritiesToFilterBy.Except(LocalAuthoritesToAdd, new IDComparer()).ToList();
-                        var LocalAuthoritiesAdded = LocalAuthoritesToAdd.Except(LocalAuthoritiesToFilterBy, new IDComparer()).ToList();
+                        var LocalAuthoritiesToRemove = LocalAuthoritiesToFilterBy.Except(selectedLocalAuthorities, new IDComparer()).ToList();
+                        var LocalAuthoritiesAdded = selectedLocalAuthorities.Except(LocalAuthoritiesToFilterBy, new IDComparer()).ToList();
 
                         foreach (LocalAuthority localAuthorityAdded in LocalAuthoritiesAdded)
                         {
