@@ -94,11 +94,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         {
             var options = new List<CheckboxOption>();
 
-            foreach (var condition in countries)
+            foreach (var country in countries)
             {
                 // Every box starts ticked; the stored menu state then overrides only those names
                 // it holds, so names absent from it stay ticked.
-                var option = new CheckboxOption { Label = condition.Name, Value = condition.Name, Checked = true };
+                var option = new CheckboxOption { Label = country.Name, Value = country.Name, Checked = true };
                 options.Add(option);
             }
 
@@ -113,9 +113,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         {
             var options = new List<CheckboxOption>();
 
-            foreach (var condition in regions)
+            foreach (var region in regions)
             {
-                var option = new CheckboxOption { Label = condition.Name, Value = condition.Name, Checked = true };
+                var option = new CheckboxOption { Label = region.Name, Value = region.Name, Checked = true };
                 options.Add(option);
             }
 
@@ -133,23 +133,23 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             List<int> countryIDs = CountriesToFilterBy.Select(s => s.ID).ToList();
             List<int> regionIDs = RegionsToFilterBy.Select(s => s.ID).ToList();
 
-            foreach (var condition in localAuthorities)
+            foreach (var localAuthority in localAuthorities)
             {
                 // A local authority is added once if its region is selected and again below if its
                 // country is selected, unless the country check rejects it.
-                if (regionIDs.Contains(condition.RegionID))
-                    options.Add(condition);
+                if (regionIDs.Contains(localAuthority.RegionID))
+                    options.Add(localAuthority);
 
-                if (countryIDs.Contains(condition.CountryID))
+                if (countryIDs.Contains(localAuthority.CountryID))
                 {
                     /// This conditional is to prevent duplicates.
                     if (regionIDs.Count() > 0)
                     {
-                        if (condition.CountryID != 1)
-                            options.Add(condition);
+                        if (localAuthority.CountryID != 1)
+                            options.Add(localAuthority);
                     }
                     else
-                        options.Add(condition);
+                        options.Add(localAuthority);
                 }
             }
 
@@ -186,14 +186,14 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
         private void UpdateLocalAuthorityCheckboxValues()
         {
-            List<int> temp = new List<int>();
+            List<int> selectedLocalAuthorityIDs = new List<int>();
 
             foreach (var option in AppState.MenuSelectedLocalAuthorities)
-                temp.Add(option);
+                selectedLocalAuthorityIDs.Add(option);
 
             // A copy of the stored IDs, so later changes to the dropdown value do not alter the
             // list held in shared state.
-            SelectedLocalAuthorityFilterList = temp.ToArray();
+            SelectedLocalAuthorityFilterList = selectedLocalAuthorityIDs.ToArray();
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 {
                     /// Get list of LocalAuthorities which are currently checked
                     /// (include newly checked).
-                    List<LocalAuthority> temp =
+                    List<LocalAuthority> currentlyCheckedLocalAuthorities =
                     localAuthorities
                             .FindAll(v => valueList.Contains(v.ID))
                             .ToList();
@@ -280,11 +280,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                     /// Get the localAuthority which have been un checked, convert to list.
                     List<LocalAuthority> uncheckedLocalAuthorities =
                     LocalAuthoritiesToFilterBy
-                            .Except(temp, new IDComparer()).ToList();
+                            .Except(currentlyCheckedLocalAuthorities, new IDComparer()).ToList();
 
                     /// Get newly checked local authority, convert to list.
                     List<LocalAuthority> checkedLocalAuthorities =
-                    temp
+                    currentlyCheckedLocalAuthorities
                             .Except(LocalAuthoritiesToFilterBy, new IDComparer()).ToList();
 
                     foreach (LocalAuthority localAuthority in checkedLocalAuthorities)
@@ -621,15 +621,15 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             /// <summary>
             /// Gets the Hash code of the local authority ID
             /// </summary>
-            public int GetHashCode(LocalAuthority co)
+            public int GetHashCode(LocalAuthority localAuthority)
             {
                 // Null gets hash 0 so that Except can be given null items without throwing.
-                if (co == null)
+                if (localAuthority == null)
                 {
                     return 0;
                 }
 
-                return co.ID.GetHashCode();
+                return localAuthority.ID.GetHashCode();
             }
 
             /// <summary>
