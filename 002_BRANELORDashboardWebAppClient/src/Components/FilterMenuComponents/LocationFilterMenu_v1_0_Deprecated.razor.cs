@@ -350,8 +350,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             {
                 // SingleOrDefault returns null for a country that is not selected, and the remove
                 // call skips null.
-                Country countryTpRemove = CountriesToFilterBy.SingleOrDefault(c => c.ID == countryID);
-                await RemoveCountrySelectionFromFilterMenu(countryTpRemove);
+                Country countryToRemove = CountriesToFilterBy.SingleOrDefault(c => c.ID == countryID);
+                await RemoveCountrySelectionFromFilterMenu(countryToRemove);
             }
 
             if (CountriesToFilterBy.Where(c => c.ID == AppState.UK.ID).Any() == true)
@@ -387,8 +387,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
 
             if(CountriesToFilterBy.Where(c => c.ID == countryIDToAddTo).Any() == true)
             {
-                Country countryTpRemove = CountriesToFilterBy.SingleOrDefault(c => c.ID == countryIDToAddTo);
-                await RemoveCountrySelectionFromFilterMenu(countryTpRemove);
+                Country countryToRemove = CountriesToFilterBy.SingleOrDefault(c => c.ID == countryIDToAddTo);
+                await RemoveCountrySelectionFromFilterMenu(countryToRemove);
             }
 
             if (CountriesToFilterBy.Where(c => c.ID == AppState.UK.ID).Any() == true)
@@ -585,15 +585,15 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         /// Local authorities are treated as equal when their IDs match. A null value hashes to 0
         /// and equals only another null.
         /// </summary>
-        public class LocatlAuthorityIDComparer : IEqualityComparer<LocalAuthority>
+        public class LocalAuthorityIDComparer : IEqualityComparer<LocalAuthority>
         {
-            public int GetHashCode(LocalAuthority co)
+            public int GetHashCode(LocalAuthority localAuthority)
             {
-                if (co == null)
+                if (localAuthority == null)
                 {
                     return 0;
                 }
-                return co.ID.GetHashCode();
+                return localAuthority.ID.GetHashCode();
             }
 
             public bool Equals(LocalAuthority x1, LocalAuthority x2)
