@@ -32,32 +32,32 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 // to match the dropdown's TValue.
                 IEnumerable<int> valueList = (IEnumerable<int>)value;
 
-                List<LocalAuthority> addedLocalAuthorities;
+                List<LocalAuthority> selectedLocalAuthorities;
                 // Matching counts are treated as "select all", so one AddAll instruction replaces
                 // per-item adds. For example, 12 chosen out of 12 listed sends a single
                 // instruction. This relies on the selected IDs being distinct and all present in
                 // LocalAuthorities.
                 if (valueList.Count() == LocalAuthorities.Count())
                 {
-                    addedLocalAuthorities = LocalAuthorities;
+                    selectedLocalAuthorities = LocalAuthorities;
                     await AddAllLocalAuthoritySelectionToFilterHandler();
                 }
                 else
                 {
                     // The added list keeps the order of LocalAuthorities, not the order of
                     // selection. IDs with no matching authority are dropped.
-                    addedLocalAuthorities = LocalAuthorities.FindAll(v => valueList.Contains(v.ID)).ToList();
+                    selectedLocalAuthorities = LocalAuthorities.FindAll(v => valueList.Contains(v.ID)).ToList();
 
                     // The new selection is compared with what the parent currently filters by,
                     // matching on ID through IDComparer because the two lists may hold different
                     // instances. For example, a current filter {1,2,3} and a selection {2,4} give
                     // removed {1,3} and added {4}.
-                    List<LocalAuthority> removedLocalAuthorities = LocalAuthoritiesToFilterBy.Except(addedLocalAuthorities, new IDComparer()).ToList();
-                    List<LocalAuthority> additiveLocalAuthorities = addedLocalAuthorities.Except(LocalAuthoritiesToFilterBy, new IDComparer()).ToList();
+                    List<LocalAuthority> removedLocalAuthorities = LocalAuthoritiesToFilterBy.Except(selectedLocalAuthorities, new IDComparer()).ToList();
+                    List<LocalAuthority> addedLocalAuthorities = selectedLocalAuthorities.Except(LocalAuthoritiesToFilterBy, new IDComparer()).ToList();
 
                     // The parent gets one callback per authority, with all additions sent before
                     // any removals, and each callback is awaited in turn.
-                    foreach (var addedLocalAuthority in additiveLocalAuthorities)
+                    foreach (var addedLocalAuthority in addedLocalAuthorities)
                         await AddLocalAuthoritySelectionToFilterHandler(addedLocalAuthority);
 
                     foreach (var removedLocalAuthority in removedLocalAuthorities)
@@ -165,12 +165,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         /// </summary>
         public class IDComparer : IEqualityComparer<LocalAuthority>
             {
-                public int GetHashCode(LocalAuthority co)
+                public int GetHashCode(LocalAuthority localAuthority)
                 {
-                    if (co == null)
+                    if (localAuthority == null)
                         return 0;
 
-                    return co.ID.GetHashCode();
+                    return localAuthority.ID.GetHashCode();
                 }
 
                 public bool Equals(LocalAuthority x1, LocalAuthority x2)
