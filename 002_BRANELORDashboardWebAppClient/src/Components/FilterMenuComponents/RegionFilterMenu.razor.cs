@@ -83,13 +83,13 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 IEnumerable<int> valueList = (IEnumerable<int>)value;
 
                 // Take the removed elements from the except list and remove them from the selected row list.
-                List<Region> sentInRegion;
+                List<Region> selectedRegions;
 
                 // Selecting as many values as the full Regions list has is treated as select-all,
                 // so a single select-all instruction is sent instead of one add per region.
                 if (valueList.Count() == Regions.Count())
                 {
-                    sentInRegion = Regions;
+                    selectedRegions = Regions;
                     await AddAllRegionSelectionToFilterHandler();
                 }
 
@@ -98,18 +98,18 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                     // The new selection is rebuilt from Regions by ID, and then compared with
                     // RegionsToFilterBy by ID only, so region objects that are different instances
                     // but share an ID count as the same region.
-                    sentInRegion = Regions.FindAll(v => valueList.Contains(v.ID)).ToList();
+                    selectedRegions = Regions.FindAll(v => valueList.Contains(v.ID)).ToList();
                     // Regions in the current filter but not in the new selection; for example a
                     // filter of {2,3} and a selection of {3,4} removes 2.
                     List<Region> removedRegions =
                             RegionsToFilterBy
-                            .Except(sentInRegion, new IDComparer())
+                            .Except(selectedRegions, new IDComparer())
                             .ToList();
 
                     // Regions in the new selection but not in the current filter; with the same
                     // example this adds 4.
                     List<Region> addedRegions =
-                        sentInRegion
+                        selectedRegions
                         .Except(RegionsToFilterBy, new IDComparer())
                         .ToList();
 
@@ -229,13 +229,13 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             /// <summary>
             /// Must hash on ID alone to stay consistent with Equals; a null region hashes to 0.
             /// </summary>
-            public int GetHashCode(Region co)
+            public int GetHashCode(Region region)
             {
-                if (co == null)
+                if (region == null)
                 {
                     return 0;
                 }
-                return co.ID.GetHashCode();
+                return region.ID.GetHashCode();
             }
 
             public bool Equals(Region x1, Region x2)
