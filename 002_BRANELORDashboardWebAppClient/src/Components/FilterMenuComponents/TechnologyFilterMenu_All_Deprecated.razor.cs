@@ -67,11 +67,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         {
             List<CheckboxOption> checkboxOptionsArray = new();
 
-            foreach (var cell in Technologies)
+            foreach (var technology in Technologies)
             {
                 // Value is the technology name, and names are used to match options to AppState
                 // keys and back to Technology objects.
-                checkboxOptionsArray.Add(new CheckboxOption() { Label = cell.Name, Value = cell.Name, Checked = false });
+                checkboxOptionsArray.Add(new CheckboxOption() { Label = technology.Name, Value = technology.Name, Checked = false });
             }
 
             options = checkboxOptionsArray.ToArray();
@@ -218,8 +218,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             {
                 // The allowed technologies are fetched only when AppState has none yet, so menus
                 // that share the state reuse one load.
-                List<Technology> resTHEquipName = await DataPopulatorService.GetAllowedTechnologyTypes();
-                await AppState.PopulatePossibleTechnologies(this, resTHEquipName);
+                List<Technology> allowedTechnologies = await DataPopulatorService.GetAllowedTechnologyTypes();
+                await AppState.PopulatePossibleTechnologies(this, allowedTechnologies);
             }
 
             if (AppState.PossibleTechnologies != null)
@@ -230,9 +230,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 // never built.
                 if (AppState.PossibleTechnologies.Count > 0)
                 {
-                    foreach (var cell in AppState.PossibleTechnologies)
+                    foreach (var technology in AppState.PossibleTechnologies)
                     {
-                        Technologies.Add(cell);
+                        Technologies.Add(technology);
                     }
 
                     // Populate the Checkbox Options to use later
