@@ -97,8 +97,8 @@ private AppState AppState { get; set; }
         // that is already populated.
         if (AppState.PossibleTechnologies == null)
         {
-            var flatTechComponents = await DataPopulatorService.GetAllowedTechnologyTypes();
-            await AppState.PopulatePossibleTechnologies(this, flatTechComponents);
+            var allowedTechnologies = await DataPopulatorService.GetAllowedTechnologyTypes();
+            await AppState.PopulatePossibleTechnologies(this, allowedTechnologies);
         }
 
         if (AppState.PossibleTechnologies != null)
