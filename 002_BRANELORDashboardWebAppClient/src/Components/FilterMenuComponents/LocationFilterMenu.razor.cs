@@ -635,8 +635,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             }
 
             //Update session storage values for Local Authorities
-            var newOptionValueList = SelectedLocalAuthorityFilterList.ToList().ToArray();
-            AppState.UpdateMenuSelectedLocalAuthorities(this, newOptionValueList);
+            AppState.UpdateMenuSelectedLocalAuthorities(this, SelectedLocalAuthorityFilterList.ToList().ToArray());
 
             AppState.UpdateFilteredLocalAuthorities(this, LocalAuthoritiesToFilterBy);
 
@@ -677,8 +676,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             await CheckValidOptionsSelected();
             CheckIfAnyLocationFiltersAreActive();
 
-            var newOptionValueList = SelectedLocalAuthorityFilterList.ToList().ToArray();
-            AppState.UpdateMenuSelectedLocalAuthorities(this, newOptionValueList);
+            AppState.UpdateMenuSelectedLocalAuthorities(this, SelectedLocalAuthorityFilterList.ToList().ToArray());
 
             // Stored menu choices are set to false for every option, so a later reload shows
             // nothing ticked rather than falling back to all ticked.

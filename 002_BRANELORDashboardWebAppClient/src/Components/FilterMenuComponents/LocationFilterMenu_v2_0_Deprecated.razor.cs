@@ -313,9 +313,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
             // The Radzen dropdown writes its value into SelectedLocalAuthorityFilterList through
             // ValueChanged, so this list holds the dropdown's current IDs and is stored in shared
             // state to restore the selection after navigation.
-            List<int> tmp = SelectedLocalAuthorityFilterList.ToList();
-
-            AppState.UpdateMenuSelectedLocalAuthorities(this, tmp.ToArray());
+            AppState.UpdateMenuSelectedLocalAuthorities(this, SelectedLocalAuthorityFilterList.ToList().ToArray());
             AppState.UpdateFilteredLocalAuthorities(this, LocalAuthoritiesToFilterBy);
 
             CheckIfAnyLocationFiltersAreActive();
