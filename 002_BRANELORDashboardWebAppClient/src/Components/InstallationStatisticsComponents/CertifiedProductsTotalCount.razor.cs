@@ -21,85 +21,85 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         [Inject]
         private IInstallationStatisticsService InstallationStatisticsService { get; set; } = default!;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<AntDesign.Row>(0);
-            __builder.AddAttribute(1, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.OpenComponent<AntDesign.Row>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Card>(2);
-                __builder2.AddAttribute(3, "Bordered", false);
-                __builder2.AddAttribute(4, "Class", "installation-statistics-card-clear counter-card");
-                __builder2.AddAttribute(5, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.OpenComponent<AntDesign.Card>(2);
+                rowBuilder.AddAttribute(3, "Bordered", false);
+                rowBuilder.AddAttribute(4, "Class", "installation-statistics-card-clear counter-card");
+                rowBuilder.AddAttribute(5, "ChildContent", (RenderFragment)(cardBuilder =>
                 {
                     // This flag guards the null-forgiving dereference below. It is only set true
                     // once a fetch has finished, and the refresh path clears it before it nulls
                     // the record.
                     if (renderCountFigure)
                     {
-                        __builder3.OpenElement(6, "div");
-                        __builder3.AddAttribute(7, "class", "total-active-products-counter-v2");
+                        cardBuilder.OpenElement(6, "div");
+                        cardBuilder.AddAttribute(7, "class", "total-active-products-counter-v2");
                         // "N0" groups thousands with no decimals, using the current culture, so
                         // 12345 shows as "12,345".
-                        __builder3.AddContent(8, totalActiveProducts!.Count.ToString("N0"));
-                        __builder3.CloseElement();
+                        cardBuilder.AddContent(8, totalActiveProducts!.Count.ToString("N0"));
+                        cardBuilder.CloseElement();
                     }
                     else
                     {
-                        __builder3.AddMarkupContent(9, "<div class=\"total-active-products-counter-v2\">-</div>");
+                        cardBuilder.AddMarkupContent(9, "<div class=\"total-active-products-counter-v2\">-</div>");
                     }
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(10, "\r\n");
-            __builder.OpenComponent<AntDesign.Row>(11);
-            __builder.AddAttribute(12, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.CloseComponent();
+            builder.AddMarkupContent(10, "\r\n");
+            builder.OpenComponent<AntDesign.Row>(11);
+            builder.AddAttribute(12, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Card>(13);
-                __builder2.AddAttribute(14, "Bordered", false);
-                __builder2.AddAttribute(15, "Class", "installation-statistics-card-clear counter-card");
-                __builder2.AddAttribute(16, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.OpenComponent<AntDesign.Card>(13);
+                rowBuilder.AddAttribute(14, "Bordered", false);
+                rowBuilder.AddAttribute(15, "Class", "installation-statistics-card-clear counter-card");
+                rowBuilder.AddAttribute(16, "ChildContent", (RenderFragment)(cardBuilder =>
                 {
-                    __builder3.AddMarkupContent(17, "<div class=\"total-active-products-counter-title-v2\">BRANELOR Certified Products Total</div>");
+                    cardBuilder.AddMarkupContent(17, "<div class=\"total-active-products-counter-title-v2\">BRANELOR Certified Products Total</div>");
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(18, "\r\n<br>\r\n<br>\r\n");
-            __builder.OpenComponent<AntDesign.Row>(19);
-            __builder.AddAttribute(20, "Class", "download-interaction-buttons no-background-download-buttons");
-            __builder.AddAttribute(21, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.CloseComponent();
+            builder.AddMarkupContent(18, "\r\n<br>\r\n<br>\r\n");
+            builder.OpenComponent<AntDesign.Row>(19);
+            builder.AddAttribute(20, "Class", "download-interaction-buttons no-background-download-buttons");
+            builder.AddAttribute(21, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Col>(22);
+                rowBuilder.OpenComponent<AntDesign.Col>(22);
                 // Span 12 plus Offset 12 fills the 24-column row, which pushes this information
                 // button into the right half.
-                __builder2.AddAttribute(23, "Span", (OneOf.OneOf<string, int>)12);
-                __builder2.AddAttribute(24, "Offset", (OneOf.OneOf<string, int>)12);
-                __builder2.AddAttribute(25, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.AddAttribute(23, "Span", (OneOf.OneOf<string, int>)12);
+                rowBuilder.AddAttribute(24, "Offset", (OneOf.OneOf<string, int>)12);
+                rowBuilder.AddAttribute(25, "ChildContent", (RenderFragment)(colBuilder =>
                 {
-                    __builder3.OpenElement(26, "div");
-                    __builder3.AddAttribute(27, "class", "popover-dark popover-information-dark");
-                    __builder3.OpenComponent<AntDesign.Button>(28);
-                    __builder3.AddAttribute(29, "Class", "information-button-dark");
-                    __builder3.AddAttribute(30, "ChildContent", (RenderFragment)(__builder4 =>
+                    colBuilder.OpenElement(26, "div");
+                    colBuilder.AddAttribute(27, "class", "popover-dark popover-information-dark");
+                    colBuilder.OpenComponent<AntDesign.Button>(28);
+                    colBuilder.AddAttribute(29, "Class", "information-button-dark");
+                    colBuilder.AddAttribute(30, "ChildContent", (RenderFragment)(buttonBuilder =>
                     {
-                        __builder4.AddMarkupContent(31, "<h1>i</h1>");
+                        buttonBuilder.AddMarkupContent(31, "<h1>i</h1>");
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(32, "\r\n            ");
-                    __builder3.AddMarkupContent(33, "<ul><li>\r\n                    These BRANELOR contractor and product totals represent a snapshot of how many contractors or products were certified at the end of the timescale selected. BRANELOR certified product totals refer to product listings in the MID.\r\n                </li></ul>");
-                    __builder3.CloseElement();
+                    colBuilder.CloseComponent();
+                    colBuilder.AddMarkupContent(32, "\r\n            ");
+                    colBuilder.AddMarkupContent(33, "<ul><li>\r\n                    These BRANELOR contractor and product totals represent a snapshot of how many contractors or products were certified at the end of the timescale selected. BRANELOR certified product totals refer to product listings in the MID.\r\n                </li></ul>");
+                    colBuilder.CloseElement();
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         private bool renderCountFigure { get; set; } = false;
