@@ -43,125 +43,125 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         /// </summary>
         private bool isLightTheme;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddAttribute(1, "id", visualisationID);
-            __builder.OpenElement(2, "div");
-            __builder.AddAttribute(3, "id", titleID);
-            __builder.AddMarkupContent(4, "<div Class=\"installations-timeline-title\"><h4>Installations Over Time</h4></div>\r\n        ");
-            __builder.AddMarkupContent(5, "<div Class=\"installations-timeline-tagline\"><h2></h2></div>");
-            __builder.CloseElement();
-            __builder.AddMarkupContent(6, "\r\n    <br>\r\n    <br>");
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "id", visualisationID);
+            builder.OpenElement(2, "div");
+            builder.AddAttribute(3, "id", titleID);
+            builder.AddMarkupContent(4, "<div Class=\"installations-timeline-title\"><h4>Installations Over Time</h4></div>\r\n        ");
+            builder.AddMarkupContent(5, "<div Class=\"installations-timeline-tagline\"><h2></h2></div>");
+            builder.CloseElement();
+            builder.AddMarkupContent(6, "\r\n    <br>\r\n    <br>");
             // The chart container div only exists once renderChart is true. Drawing has to wait
             // until after the render that adds it.
             if (!renderChart)
             {
-                __builder.OpenComponent<AntDesign.Row>(7);
-                __builder.AddAttribute(8, "ChildContent", (RenderFragment)(__builder2 =>
+                builder.OpenComponent<AntDesign.Row>(7);
+                builder.AddAttribute(8, "ChildContent", (RenderFragment)(rowBuilder =>
                 {
-                    __builder2.OpenComponent<AntDesign.Card>(9);
-                    __builder2.AddAttribute(10, "Bordered", false);
-                    __builder2.AddAttribute(11, "Class", "installation-statistics-card-clear data-load");
-                    __builder2.AddAttribute(12, "ChildContent", (RenderFragment)(__builder3 =>
+                    rowBuilder.OpenComponent<AntDesign.Card>(9);
+                    rowBuilder.AddAttribute(10, "Bordered", false);
+                    rowBuilder.AddAttribute(11, "Class", "installation-statistics-card-clear data-load");
+                    rowBuilder.AddAttribute(12, "ChildContent", (RenderFragment)(cardBuilder =>
                     {
-                        __builder3.AddMarkupContent(13, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
+                        cardBuilder.AddMarkupContent(13, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
                     }
                     ));
-                    __builder2.CloseComponent();
+                    rowBuilder.CloseComponent();
                 }
                 ));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(14, "\r\n        ");
-                __builder.OpenComponent<AntDesign.Row>(15);
-                __builder.AddAttribute(16, "ChildContent", (RenderFragment)(__builder2 =>
+                builder.CloseComponent();
+                builder.AddMarkupContent(14, "\r\n        ");
+                builder.OpenComponent<AntDesign.Row>(15);
+                builder.AddAttribute(16, "ChildContent", (RenderFragment)(rowBuilder =>
                 {
-                    __builder2.OpenComponent<AntDesign.Card>(17);
-                    __builder2.AddAttribute(18, "Bordered", false);
-                    __builder2.AddAttribute(19, "Class", "installation-statistics-card-clear data-load");
-                    __builder2.AddAttribute(20, "ChildContent", (RenderFragment)(__builder3 =>
+                    rowBuilder.OpenComponent<AntDesign.Card>(17);
+                    rowBuilder.AddAttribute(18, "Bordered", false);
+                    rowBuilder.AddAttribute(19, "Class", "installation-statistics-card-clear data-load");
+                    rowBuilder.AddAttribute(20, "ChildContent", (RenderFragment)(cardBuilder =>
                     {
-                        __builder3.AddMarkupContent(21, "<p>Loading Data...</p>");
+                        cardBuilder.AddMarkupContent(21, "<p>Loading Data...</p>");
                     }
                     ));
-                    __builder2.CloseComponent();
+                    rowBuilder.CloseComponent();
                 }
                 ));
-                __builder.CloseComponent();
+                builder.CloseComponent();
             }
             else
             {
                 // The JavaScript chart code draws into this id, which is fixed here and not tied
                 // to the visualisationID field.
-                __builder.AddMarkupContent(22, "<div id=\"installation_timeline_chart_dataviz\" width=\"100%\" style=\"height:280px\"></div>         \r\n        ");
-                __builder.OpenElement(23, "div");
-                __builder.AddAttribute(24, "id", filterListID);
-                __builder.CloseElement();
+                builder.AddMarkupContent(22, "<div id=\"installation_timeline_chart_dataviz\" width=\"100%\" style=\"height:280px\"></div>         \r\n        ");
+                builder.OpenElement(23, "div");
+                builder.AddAttribute(24, "id", filterListID);
+                builder.CloseElement();
             }
-            __builder.CloseElement();
-            __builder.AddMarkupContent(25, "\r\n<br>\r\n<br>\r\n");
-            __builder.OpenComponent<AntDesign.Row>(26);
-            __builder.AddAttribute(27, "Class", "download-interaction-buttons no-background-download-buttons");
-            __builder.AddAttribute(28, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.CloseElement();
+            builder.AddMarkupContent(25, "\r\n<br>\r\n<br>\r\n");
+            builder.OpenComponent<AntDesign.Row>(26);
+            builder.AddAttribute(27, "Class", "download-interaction-buttons no-background-download-buttons");
+            builder.AddAttribute(28, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Col>(29);
-                __builder2.AddAttribute(30, "Span", (OneOf.OneOf<string, int>)12);
-                __builder2.AddAttribute(31, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.OpenComponent<AntDesign.Col>(29);
+                rowBuilder.AddAttribute(30, "Span", (OneOf.OneOf<string, int>)12);
+                rowBuilder.AddAttribute(31, "ChildContent", (RenderFragment)(colBuilder =>
                 {
-                    __builder3.OpenElement(32, "div");
-                    __builder3.AddAttribute(33, "class", "popover-dark popover-information-dark");
-                    __builder3.OpenComponent<AntDesign.Button>(34);
-                    __builder3.AddAttribute(35, "Class", "information-button-dark");
-                    __builder3.AddAttribute(36, "ChildContent", (RenderFragment)(__builder4 =>
+                    colBuilder.OpenElement(32, "div");
+                    colBuilder.AddAttribute(33, "class", "popover-dark popover-information-dark");
+                    colBuilder.OpenComponent<AntDesign.Button>(34);
+                    colBuilder.AddAttribute(35, "Class", "information-button-dark");
+                    colBuilder.AddAttribute(36, "ChildContent", (RenderFragment)(buttonBuilder =>
                     {
-                        __builder4.AddMarkupContent(37, "<h1>i</h1>");
+                        buttonBuilder.AddMarkupContent(37, "<h1>i</h1>");
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(38, "\r\n            ");
-                    __builder3.AddMarkupContent(39, "<ul><li>\r\n                Hover over the installation timeline to view BRANELOR certified installations by month and year.\r\n            </li></ul>");
-                    __builder3.CloseElement();
+                    colBuilder.CloseComponent();
+                    colBuilder.AddMarkupContent(38, "\r\n            ");
+                    colBuilder.AddMarkupContent(39, "<ul><li>\r\n                Hover over the installation timeline to view BRANELOR certified installations by month and year.\r\n            </li></ul>");
+                    colBuilder.CloseElement();
                 }
                 ));
-                __builder2.CloseComponent();
-                __builder2.AddMarkupContent(40, "\r\n    ");
-                __builder2.OpenComponent<AntDesign.Col>(41);
-                __builder2.AddAttribute(42, "Span", (OneOf.OneOf<string, int>)12);
-                __builder2.AddAttribute(43, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.CloseComponent();
+                rowBuilder.AddMarkupContent(40, "\r\n    ");
+                rowBuilder.OpenComponent<AntDesign.Col>(41);
+                rowBuilder.AddAttribute(42, "Span", (OneOf.OneOf<string, int>)12);
+                rowBuilder.AddAttribute(43, "ChildContent", (RenderFragment)(colBuilder =>
                 {
-                    __builder3.OpenElement(44, "div");
-                    __builder3.AddAttribute(45, "class", "popover-dark popover-download-dark");
-                    __builder3.OpenComponent<AntDesign.Button>(46);
-                    __builder3.AddAttribute(47, "Class", "download-button-dark");
-                    __builder3.AddAttribute(48, "ChildContent", (RenderFragment)(__builder4 =>
+                    colBuilder.OpenElement(44, "div");
+                    colBuilder.AddAttribute(45, "class", "popover-dark popover-download-dark");
+                    colBuilder.OpenComponent<AntDesign.Button>(46);
+                    colBuilder.AddAttribute(47, "Class", "download-button-dark");
+                    colBuilder.AddAttribute(48, "ChildContent", (RenderFragment)(buttonBuilder =>
                     {
-                        __builder4.AddMarkupContent(49, "<img width=\"30\" src=\"images/download-icon.png\">");
+                        buttonBuilder.AddMarkupContent(49, "<img width=\"30\" src=\"images/download-icon.png\">");
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(50, "\r\n            ");
-                    __builder3.OpenElement(51, "ul");
-                    __builder3.OpenElement(52, "li");
-                    __builder3.OpenElement(53, "a");
-                    __builder3.AddAttribute(54, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, installationTimelineChartDownloadImageButtonOnClick));
-                    __builder3.AddContent(55, "Download Image");
-                    __builder3.CloseElement();
-                    __builder3.CloseElement();
-                    __builder3.AddMarkupContent(56, "\r\n                ");
-                    __builder3.OpenElement(57, "li");
-                    __builder3.OpenElement(58, "a");
-                    __builder3.AddAttribute(59, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, installationTimelineChartDownloadCSVButtonOnClick));
-                    __builder3.AddContent(60, "Download Data");
-                    __builder3.CloseElement();
-                    __builder3.CloseElement();
-                    __builder3.CloseElement();
-                    __builder3.CloseElement();
+                    colBuilder.CloseComponent();
+                    colBuilder.AddMarkupContent(50, "\r\n            ");
+                    colBuilder.OpenElement(51, "ul");
+                    colBuilder.OpenElement(52, "li");
+                    colBuilder.OpenElement(53, "a");
+                    colBuilder.AddAttribute(54, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, installationTimelineChartDownloadImageButtonOnClick));
+                    colBuilder.AddContent(55, "Download Image");
+                    colBuilder.CloseElement();
+                    colBuilder.CloseElement();
+                    colBuilder.AddMarkupContent(56, "\r\n                ");
+                    colBuilder.OpenElement(57, "li");
+                    colBuilder.OpenElement(58, "a");
+                    colBuilder.AddAttribute(59, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<MouseEventArgs>(this, installationTimelineChartDownloadCSVButtonOnClick));
+                    colBuilder.AddContent(60, "Download Data");
+                    colBuilder.CloseElement();
+                    colBuilder.CloseElement();
+                    colBuilder.CloseElement();
+                    colBuilder.CloseElement();
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         private bool renderChart { get; set; } = false;
