@@ -21,53 +21,53 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         [Inject]
         private IInstallationStatisticsService InstallationStatisticsService { get; set; } = default!;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<AntDesign.Row>(0);
-            __builder.AddAttribute(1, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.OpenComponent<AntDesign.Row>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Card>(2);
-                __builder2.AddAttribute(3, "Bordered", false);
-                __builder2.AddAttribute(4, "Class", "installation-statistics-card-clear counter-card");
-                __builder2.AddAttribute(5, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.OpenComponent<AntDesign.Card>(2);
+                rowBuilder.AddAttribute(3, "Bordered", false);
+                rowBuilder.AddAttribute(4, "Class", "installation-statistics-card-clear counter-card");
+                rowBuilder.AddAttribute(5, "ChildContent", (RenderFragment)(cardBuilder =>
                 {
                     // The flag is only true after a fetch has finished, which protects the
                     // null-forgiving dereference below.
                     if (renderCountFigure)
                     {
-                        __builder3.OpenElement(6, "div");
-                        __builder3.AddAttribute(7, "class", "total-installations-counter-v2");
+                        cardBuilder.OpenElement(6, "div");
+                        cardBuilder.AddAttribute(7, "class", "total-installations-counter-v2");
                         // This formats the count with group separators and no decimals, so 1234567
                         // shows as "1,234,567".
-                        __builder3.AddContent(8, totalInstallations!.Count.ToString("N0"));
-                        __builder3.CloseElement();
+                        cardBuilder.AddContent(8, totalInstallations!.Count.ToString("N0"));
+                        cardBuilder.CloseElement();
                     }
                     else
                     {
-                        __builder3.AddMarkupContent(9, "<div class=\"total-installations-counter-v2\">-</div>");
+                        cardBuilder.AddMarkupContent(9, "<div class=\"total-installations-counter-v2\">-</div>");
                     }
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(10, "\r\n");
-            __builder.OpenComponent<AntDesign.Row>(11);
-            __builder.AddAttribute(12, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.CloseComponent();
+            builder.AddMarkupContent(10, "\r\n");
+            builder.OpenComponent<AntDesign.Row>(11);
+            builder.AddAttribute(12, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Card>(13);
-                __builder2.AddAttribute(14, "Bordered", false);
-                __builder2.AddAttribute(15, "Class", "installation-statistics-card-clear counter-card");
-                __builder2.AddAttribute(16, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.OpenComponent<AntDesign.Card>(13);
+                rowBuilder.AddAttribute(14, "Bordered", false);
+                rowBuilder.AddAttribute(15, "Class", "installation-statistics-card-clear counter-card");
+                rowBuilder.AddAttribute(16, "ChildContent", (RenderFragment)(cardBuilder =>
                 {
-                    __builder3.AddMarkupContent(17, "<div class=\"total-installations-counter-title-v2\">BRANELOR Certified Installations Total</div>");
+                    cardBuilder.AddMarkupContent(17, "<div class=\"total-installations-counter-title-v2\">BRANELOR Certified Installations Total</div>");
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         private bool renderCountFigure { get; set; } = false;
