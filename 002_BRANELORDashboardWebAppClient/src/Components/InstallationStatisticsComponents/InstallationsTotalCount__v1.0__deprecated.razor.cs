@@ -21,55 +21,55 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         [Inject]
         private IInstallationStatisticsService InstallationStatisticsService { get; set; } = default!;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<AntDesign.Row>(0);
-            __builder.AddAttribute(1, "ChildContent", (RenderFragment)(__builder2 =>
+            builder.OpenComponent<AntDesign.Row>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)(rowBuilder =>
             {
-                __builder2.OpenComponent<AntDesign.Card>(2);
-                __builder2.AddAttribute(3, "Bordered", false);
-                __builder2.AddAttribute(4, "Class", "installation-statistics-card-clear counter-card");
-                __builder2.AddAttribute(5, "ChildContent", (RenderFragment)(__builder3 =>
+                rowBuilder.OpenComponent<AntDesign.Card>(2);
+                rowBuilder.AddAttribute(3, "Bordered", false);
+                rowBuilder.AddAttribute(4, "Class", "installation-statistics-card-clear counter-card");
+                rowBuilder.AddAttribute(5, "ChildContent", (RenderFragment)(cardBuilder =>
                 {
-                    __builder3.OpenComponent<AntDesign.CardGrid>(6);
-                    __builder3.AddAttribute(7, "Style", "text-align:left");
-                    __builder3.AddAttribute(8, "Class", "total-installations-counter");
-                    __builder3.AddAttribute(9, "Hoverable", false);
-                    __builder3.AddAttribute(10, "ChildContent", (RenderFragment)(__builder4 =>
+                    cardBuilder.OpenComponent<AntDesign.CardGrid>(6);
+                    cardBuilder.AddAttribute(7, "Style", "text-align:left");
+                    cardBuilder.AddAttribute(8, "Class", "total-installations-counter");
+                    cardBuilder.AddAttribute(9, "Hoverable", false);
+                    cardBuilder.AddAttribute(10, "ChildContent", (RenderFragment)(gridBuilder =>
                     {
                         // The flag is set only after a completed fetch, so the null-forgiving
                         // access below assumes totalInstallations was loaded.
                         if (renderCountFigure)
                         {
-                            __builder4.OpenElement(11, "div");
+                            gridBuilder.OpenElement(11, "div");
                             // "N0" gives culture-grouped whole numbers, so 5000 shows as "5,000".
-                            __builder4.AddContent(12, totalInstallations!.Count.ToString("N0"));
-                            __builder4.CloseElement();
+                            gridBuilder.AddContent(12, totalInstallations!.Count.ToString("N0"));
+                            gridBuilder.CloseElement();
                         }
                         else
                         {
-                            __builder4.AddMarkupContent(13, "<div>-</div>");
+                            gridBuilder.AddMarkupContent(13, "<div>-</div>");
                         }
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(14, "\r\n        ");
-                    __builder3.OpenComponent<AntDesign.CardGrid>(15);
-                    __builder3.AddAttribute(16, "Style", "text-align:left");
-                    __builder3.AddAttribute(17, "Class", "total-installations-counter-title");
-                    __builder3.AddAttribute(18, "Hoverable", false);
-                    __builder3.AddAttribute(19, "ChildContent", (RenderFragment)(__builder4 =>
+                    cardBuilder.CloseComponent();
+                    cardBuilder.AddMarkupContent(14, "\r\n        ");
+                    cardBuilder.OpenComponent<AntDesign.CardGrid>(15);
+                    cardBuilder.AddAttribute(16, "Style", "text-align:left");
+                    cardBuilder.AddAttribute(17, "Class", "total-installations-counter-title");
+                    cardBuilder.AddAttribute(18, "Hoverable", false);
+                    cardBuilder.AddAttribute(19, "ChildContent", (RenderFragment)(gridBuilder =>
                     {
-                        __builder4.AddMarkupContent(20, "<div>BRANELOR Certified Installations Total</div>");
+                        gridBuilder.AddMarkupContent(20, "<div>BRANELOR Certified Installations Total</div>");
                     }
                     ));
-                    __builder3.CloseComponent();
+                    cardBuilder.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
+                rowBuilder.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         private bool renderCountFigure { get; set; } = false;
