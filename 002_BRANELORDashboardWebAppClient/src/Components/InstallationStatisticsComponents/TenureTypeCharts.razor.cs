@@ -26,40 +26,40 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         private IJSRuntime iJSRuntime { get; set; } = default!;
         [Inject]
         private AppState AppState { get; set; } = default!;
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.AddMarkupContent(0, "<br>\r\n<br>");
+            builder.AddMarkupContent(0, "<br>\r\n<br>");
 
 // While renderChart is false, the spinner card and the loading note are shown.
 if (!renderChart)
     {
-        __builder.OpenComponent<global::AntDesign.Row>(1);
-        __builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<global::AntDesign.Card>(3);
-            __builder2.AddAttribute(4, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-            __builder2.AddAttribute(5, "Class", (object)"installation-statistics-card-clear data-load");
-            __builder2.AddAttribute(6, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(7, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
+        builder.OpenComponent<global::AntDesign.Row>(1);
+        builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+            rowBuilder.OpenComponent<global::AntDesign.Card>(3);
+            rowBuilder.AddAttribute(4, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+            rowBuilder.AddAttribute(5, "Class", (object)"installation-statistics-card-clear data-load");
+            rowBuilder.AddAttribute(6, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                cardBuilder.AddMarkupContent(7, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
             }
             ));
-            __builder2.CloseComponent();
+            rowBuilder.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
-        __builder.AddMarkupContent(8, "\r\n    ");
-        __builder.OpenComponent<global::AntDesign.Row>(9);
-        __builder.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<global::AntDesign.Card>(11);
-            __builder2.AddAttribute(12, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-            __builder2.AddAttribute(13, "Class", (object)"installation-statistics-card-clear data-load");
-            __builder2.AddAttribute(14, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(15, "<p>Loading Data...</p>");
+        builder.CloseComponent();
+        builder.AddMarkupContent(8, "\r\n    ");
+        builder.OpenComponent<global::AntDesign.Row>(9);
+        builder.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+            rowBuilder.OpenComponent<global::AntDesign.Card>(11);
+            rowBuilder.AddAttribute(12, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+            rowBuilder.AddAttribute(13, "Class", (object)"installation-statistics-card-clear data-load");
+            rowBuilder.AddAttribute(14, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                cardBuilder.AddMarkupContent(15, "<p>Loading Data...</p>");
             }
             ));
-            __builder2.CloseComponent();
+            rowBuilder.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
     else
     {
@@ -70,23 +70,23 @@ if (!renderChart)
 
             // The chart script draws into the element with this id, so the id must match what the
             // script looks up.
-            __builder.AddMarkupContent(16, "<div id=\"installation_tenure_type_chart_dataviz\" width=\"100%\"></div>");
+            builder.AddMarkupContent(16, "<div id=\"installation_tenure_type_chart_dataviz\" width=\"100%\"></div>");
         }
             else
             {
-        __builder.OpenComponent<global::AntDesign.Row>(17);
-        __builder.AddAttribute(18, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<global::AntDesign.Card>(19);
-            __builder2.AddAttribute(20, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-            __builder2.AddAttribute(21, "Class", (object)"installation-statistics-card-clear data-load");
-            __builder2.AddAttribute(22, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(23, "<p style=\"font-size: 22px; font-weight:900;\">There are no records to show for the filters selected.</p>");
+        builder.OpenComponent<global::AntDesign.Row>(17);
+        builder.AddAttribute(18, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
+            rowBuilder.OpenComponent<global::AntDesign.Card>(19);
+            rowBuilder.AddAttribute(20, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
+            rowBuilder.AddAttribute(21, "Class", (object)"installation-statistics-card-clear data-load");
+            rowBuilder.AddAttribute(22, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+                cardBuilder.AddMarkupContent(23, "<p style=\"font-size: 22px; font-weight:900;\">There are no records to show for the filters selected.</p>");
             }
             ));
-            __builder2.CloseComponent();
+            rowBuilder.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
         }
     }
     }
