@@ -26,19 +26,19 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         private IJSRuntime iJSRuntime { get; set; } = default!;
         [Inject]
         private AppState AppState { get; set; } = default!;
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.AddMarkupContent(0, "<br>\r\n<br>");
 
 // While renderChart is false, the spinner card and the loading note are shown.
 if (!renderChart)
     {
-        builder.OpenComponent<global::AntDesign.Row>(1);
-        builder.AddAttribute(2, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-            rowBuilder.OpenComponent<global::AntDesign.Card>(3);
-            rowBuilder.AddAttribute(4, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-            rowBuilder.AddAttribute(5, "Class", (object)"installation-statistics-card-clear data-load");
-            rowBuilder.AddAttribute(6, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+        builder.OpenComponent<Row>(1);
+        builder.AddAttribute(2, "ChildContent", (RenderFragment)((rowBuilder) => {
+            rowBuilder.OpenComponent<Card>(3);
+            rowBuilder.AddAttribute(4, "Bordered", false);
+            rowBuilder.AddAttribute(5, "Class", "installation-statistics-card-clear data-load");
+            rowBuilder.AddAttribute(6, "ChildContent", (RenderFragment)((cardBuilder) => {
                 cardBuilder.AddMarkupContent(7, "<div class=\"lds-roller lds-roller-light\"><div></div><div></div><div></div><div></div><div></div><div></div><div></div><div></div></div>");
             }
             ));
@@ -47,12 +47,12 @@ if (!renderChart)
         ));
         builder.CloseComponent();
         builder.AddMarkupContent(8, "\r\n    ");
-        builder.OpenComponent<global::AntDesign.Row>(9);
-        builder.AddAttribute(10, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-            rowBuilder.OpenComponent<global::AntDesign.Card>(11);
-            rowBuilder.AddAttribute(12, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-            rowBuilder.AddAttribute(13, "Class", (object)"installation-statistics-card-clear data-load");
-            rowBuilder.AddAttribute(14, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+        builder.OpenComponent<Row>(9);
+        builder.AddAttribute(10, "ChildContent", (RenderFragment)((rowBuilder) => {
+            rowBuilder.OpenComponent<Card>(11);
+            rowBuilder.AddAttribute(12, "Bordered", false);
+            rowBuilder.AddAttribute(13, "Class", "installation-statistics-card-clear data-load");
+            rowBuilder.AddAttribute(14, "ChildContent", (RenderFragment)((cardBuilder) => {
                 cardBuilder.AddMarkupContent(15, "<p>Loading Data...</p>");
             }
             ));
@@ -74,12 +74,12 @@ if (!renderChart)
         }
             else
             {
-        builder.OpenComponent<global::AntDesign.Row>(17);
-        builder.AddAttribute(18, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((rowBuilder) => {
-            rowBuilder.OpenComponent<global::AntDesign.Card>(19);
-            rowBuilder.AddAttribute(20, "Bordered", (object)global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck(false));
-            rowBuilder.AddAttribute(21, "Class", (object)"installation-statistics-card-clear data-load");
-            rowBuilder.AddAttribute(22, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((cardBuilder) => {
+        builder.OpenComponent<Row>(17);
+        builder.AddAttribute(18, "ChildContent", (RenderFragment)((rowBuilder) => {
+            rowBuilder.OpenComponent<Card>(19);
+            rowBuilder.AddAttribute(20, "Bordered", false);
+            rowBuilder.AddAttribute(21, "Class", "installation-statistics-card-clear data-load");
+            rowBuilder.AddAttribute(22, "ChildContent", (RenderFragment)((cardBuilder) => {
                 cardBuilder.AddMarkupContent(23, "<p style=\"font-size: 22px; font-weight:900;\">There are no records to show for the filters selected.</p>");
             }
             ));
