@@ -55,7 +55,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         /// <summary>
         /// Fragment for installation % column titles
         /// </summary>
-        private RenderFragment instalaltionColumnTitle = builder =>
+        private RenderFragment installationColumnTitle = builder =>
             {
                 // Column headers are supplied as templates rather than plain strings, so their
                 // markup is rendered as is.
@@ -218,7 +218,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     columnsBuilder.OpenComponent<Column<double>>(37);
                     columnsBuilder.AddAttribute(38, "Width", "85");
                     columnsBuilder.AddAttribute(39, "Align", ColumnAlign.Left);
-                    columnsBuilder.AddAttribute(40, "TitleTemplate", instalaltionColumnTitle);
+                    columnsBuilder.AddAttribute(40, "TitleTemplate", installationColumnTitle);
                     // Values are passed through as doubles without rounding, so any formatting
                     // comes from the column itself.
                     columnsBuilder.AddAttribute(41, "Field", record.InstallationPercentage);
