@@ -45,30 +45,30 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         /// <summary>
         /// Fragment for local authority column titles
         /// </summary>
-        private RenderFragment localAuthorityColumnTitle = builder =>
+        private RenderFragment localAuthorityColumnTitle = titleBuilder =>
         {
             // The title fragments use sequence numbers 88–90, past those in BuildRenderTree. This
             // keeps every call-site number distinct within the class.
-            builder.AddMarkupContent(88, "<span><span></span></span>");
+            titleBuilder.AddMarkupContent(88, "<span><span></span></span>");
         };
 
         /// <summary>
         /// Fragment for installation % column titles
         /// </summary>
-        private RenderFragment installationColumnTitle = builder =>
+        private RenderFragment installationColumnTitle = titleBuilder =>
             {
                 // Column headers are supplied as templates rather than plain strings, so their
                 // markup is rendered as is.
-                builder.AddMarkupContent(89, "<span><span>% of Households</span></span>");
+                titleBuilder.AddMarkupContent(89, "<span><span>% of Households</span></span>");
             };
         
         /// <summary>
         /// Fragment for percentage increase column titles
         /// </summary>
-        private RenderFragment increaseColumnTitle = builder =>
+        private RenderFragment increaseColumnTitle = titleBuilder =>
         {
             // The trailing line break is part of the header markup and gets rendered with it.
-            builder.AddMarkupContent(90, "<span><span>% of increase</span></span>\r\n");
+            titleBuilder.AddMarkupContent(90, "<span><span>% of increase</span></span>\r\n");
         };
 
         /// <summary>
