@@ -306,9 +306,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         /// </summary>
         private async Task installationPropertyTypeChartDownloadCSVButtonOnClick(MouseEventArgs args)
         {
-            var CSVFile = await InstallationStatisticsService.GetInstallationPropertyTypeCountCSVs(AppState.GetFilterSettings());
+            var csvFiles = await InstallationStatisticsService.GetInstallationPropertyTypeCountCSVs(AppState.GetFilterSettings());
             var contentType = "application/zip";
-            await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(CSVFile));
+            await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(csvFiles));
         }
 
         /// <summary>
@@ -326,9 +326,9 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
 
         private async Task installationTenureTypeChartDownloadCSVButtonOnClick(MouseEventArgs args)
         {
-            var CSVFile = await InstallationStatisticsService.GetInstallationTenureTypeCountCSVs(AppState.GetFilterSettings());
+            var csvFiles = await InstallationStatisticsService.GetInstallationTenureTypeCountCSVs(AppState.GetFilterSettings());
             var contentType = "application/zip";
-            await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(CSVFile));
+            await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", contentType, DataExportService.SaveZip(csvFiles));
         }
 
         private async Task installationTenureTypeChartDownloadImageButtonOnClick(MouseEventArgs args)
