@@ -77,12 +77,12 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         async Task installationGrowthTableDownloadCSVButtonOnClick(MouseEventArgs args)
         {
             var csvFiles = await InstallationStatisticsService.GetMonthlyLocalAuthorityClimbersCSVFiles(AppState.GetFilterSettings());
-            string applicaitonType = "application/zip;charset=utf-8;";
+            string applicationType = "application/zip;charset=utf-8;";
 
             await iJSRuntime.InvokeVoidAsync(
                 "DownloadCSVFile",
                 fileName + "_data.zip",
-                applicaitonType,
+                applicationType,
                 DataExportService.SaveZip(csvFiles)
                );
         }
