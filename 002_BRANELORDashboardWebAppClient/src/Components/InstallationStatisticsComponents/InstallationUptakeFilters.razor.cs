@@ -193,8 +193,8 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         {
             List<CSVFile> csvFiles = await InstallationStatisticsService.GetInstallationTimelineCSVFiles(AppState.GetFilterSettings());
 
-            string uriData = "application/zip;charset=utf-8;";
-            await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", uriData, DataExportService.SaveZip(csvFiles));
+            string mimeType = "application/zip;charset=utf-8;";
+            await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", mimeType, DataExportService.SaveZip(csvFiles));
         }
 
         /// <summary>
