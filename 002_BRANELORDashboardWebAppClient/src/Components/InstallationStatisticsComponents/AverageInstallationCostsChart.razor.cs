@@ -165,11 +165,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                     // Snapshot the filter change counter before waiting; if another filter change
                     // arrives during the throttle delay the counter moves on and this invocation
                     // does nothing, so only the last change in a burst triggers a reload.
-                    int FilterChangeCount = AppState.FilterChangeCount;
+                    int filterChangeCount = AppState.FilterChangeCount;
 
                     await Task.Delay(AppState.FilterThrottleTime);
 
-                    if (FilterChangeCount == AppState.FilterChangeCount)
+                    if (filterChangeCount == AppState.FilterChangeCount)
                     {
                         await CheckValidDateFilter();
                         if (validFilterDate is true)
@@ -186,7 +186,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
                             var response = await InstallationStatisticsService.GetInstallationAverageCostPerKwAverageInstallationCostTimelineRecords(AppState.GetFilterSettings());
                             // A filter change made during the request has its own fetch, so this older
                             // answer is dropped rather than shown over the newer one.
-                            if (FilterChangeCount != AppState.FilterChangeCount)
+                            if (filterChangeCount != AppState.FilterChangeCount)
                                 return;
                             averageCostTimelines = response;
                         }
