@@ -9,6 +9,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
     using Microsoft.AspNetCore.Components.Rendering;
     using System;
     using System.Collections.Generic;
+    using System.Linq.Expressions;
     using System.Threading.Tasks;
 
 
@@ -232,14 +233,14 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         // ValueExpression tells the input which model field it
                                         // edits. Validation messages and field state are matched
                                         // to the field through this expression.
-                                        formBuilder.AddAttribute(80, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
+                                        formBuilder.AddAttribute(80, "ValueExpression", (Expression<Func<string>>)(() => changeEmailRequestModel.NewEmail));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(81, "\r\n                                            ");
                                         formBuilder.OpenComponent<ValidationMessage<string>>(82);
                                         // The For expression must point at the same field as the
                                         // input's ValueExpression, or the field's message will not
                                         // appear here.
-                                        formBuilder.AddAttribute(83, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.NewEmail));
+                                        formBuilder.AddAttribute(83, "For", (Expression<Func<string>>)(() => changeEmailRequestModel.NewEmail));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
                                         formBuilder.AddMarkupContent(84, "\r\n                                        <br>\r\n                                        ");
@@ -252,11 +253,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(91, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(92, "Value", changeEmailRequestModel.Password);
                                         formBuilder.AddAttribute(93, "ValueChanged", EventCallback.Factory.Create<string>(this, value => changeEmailRequestModel.Password = value));
-                                        formBuilder.AddAttribute(94, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
+                                        formBuilder.AddAttribute(94, "ValueExpression", (Expression<Func<string>>)(() => changeEmailRequestModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(95, "\r\n                                            ");
                                         formBuilder.OpenComponent<ValidationMessage<string>>(96);
-                                        formBuilder.AddAttribute(97, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => changeEmailRequestModel.Password));
+                                        formBuilder.AddAttribute(97, "For", (Expression<Func<string>>)(() => changeEmailRequestModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
                                         formBuilder.AddMarkupContent(98, "\r\n                                        <br>\r\n                                        ");
@@ -337,11 +338,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(132, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(133, "Value", updatePasswordModel.NewPassword);
                                         formBuilder.AddAttribute(134, "ValueChanged", EventCallback.Factory.Create<string>(this, value => updatePasswordModel.NewPassword = value));
-                                        formBuilder.AddAttribute(135, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
+                                        formBuilder.AddAttribute(135, "ValueExpression", (Expression<Func<string>>)(() => updatePasswordModel.NewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(136, "\r\n                                    ");
                                         formBuilder.OpenComponent<ValidationMessage<string>>(137);
-                                        formBuilder.AddAttribute(138, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.NewPassword));
+                                        formBuilder.AddAttribute(138, "For", (Expression<Func<string>>)(() => updatePasswordModel.NewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
                                         formBuilder.AddMarkupContent(139, "\r\n                                <br>                      \r\n                                ");
@@ -357,11 +358,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         // annotations, not from this page.
                                         formBuilder.AddAttribute(147, "Value", updatePasswordModel.ConfirmNewPassword);
                                         formBuilder.AddAttribute(148, "ValueChanged", EventCallback.Factory.Create<string>(this, value => updatePasswordModel.ConfirmNewPassword = value));
-                                        formBuilder.AddAttribute(149, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
+                                        formBuilder.AddAttribute(149, "ValueExpression", (Expression<Func<string>>)(() => updatePasswordModel.ConfirmNewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(150, "\r\n                                    ");
                                         formBuilder.OpenComponent<ValidationMessage<string>>(151);
-                                        formBuilder.AddAttribute(152, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.ConfirmNewPassword));
+                                        formBuilder.AddAttribute(152, "For", (Expression<Func<string>>)(() => updatePasswordModel.ConfirmNewPassword));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
                                         formBuilder.AddMarkupContent(153, "\r\n                                <br>                       \r\n                                ");
@@ -374,11 +375,11 @@ namespace BRANELOR.Dashboard.WebApp.Client.Pages
                                         formBuilder.AddAttribute(160, "class", "form-control login-input-box");
                                         formBuilder.AddAttribute(161, "Value", updatePasswordModel.Password);
                                         formBuilder.AddAttribute(162, "ValueChanged", EventCallback.Factory.Create<string>(this, value => updatePasswordModel.Password = value));
-                                        formBuilder.AddAttribute(163, "ValueExpression", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
+                                        formBuilder.AddAttribute(163, "ValueExpression", (Expression<Func<string>>)(() => updatePasswordModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.AddMarkupContent(164, "\r\n                                    ");
                                         formBuilder.OpenComponent<ValidationMessage<string>>(165);
-                                        formBuilder.AddAttribute(166, "For", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::System.Linq.Expressions.Expression<global::System.Func<string>>>(() => updatePasswordModel.Password));
+                                        formBuilder.AddAttribute(166, "For", (Expression<Func<string>>)(() => updatePasswordModel.Password));
                                         formBuilder.CloseComponent();
                                         formBuilder.CloseElement();
                                         formBuilder.AddMarkupContent(167, "\r\n                                <br>\r\n                                ");
