@@ -8,31 +8,31 @@ namespace BRANELOR.Dashboard.Tests
     public class AppStateTests
     {
         [Fact]
-        public void UpdateBrowserDimentions_SetsTheLayoutFlagsOfEachWidthBand()
+        public void UpdateBrowserDimensions_SetsTheLayoutFlagsOfEachWidthBand()
         {
             var appState = new AppState();
 
-            appState.UpdateBrowserDimentions(null, 840, 600);
+            appState.UpdateBrowserDimensions(null, 840, 600);
             Assert.True(appState.ShouldFilterBarShow);
             Assert.True(appState.ShowNonExpandedStackedTotalCountsComponent);
             Assert.True(appState.ShowCondensedFooterComponent);
 
-            appState.UpdateBrowserDimentions(null, 700, 600);
+            appState.UpdateBrowserDimensions(null, 700, 600);
             Assert.False(appState.ShouldFilterBarShow);
             Assert.False(appState.ShouldFullDateSliderShow);
             Assert.False(appState.ShowNonExpandedStackedTotalCountsComponent);
             Assert.True(appState.ShowNavBurgerMenuIcon);
 
-            appState.UpdateBrowserDimentions(null, 500, 600);
+            appState.UpdateBrowserDimensions(null, 500, 600);
             Assert.True(appState.ShowNonExpandedStackedTotalCountsComponent);
 
-            appState.UpdateBrowserDimentions(null, 1250, 600);
+            appState.UpdateBrowserDimensions(null, 1250, 600);
             Assert.True(appState.ShowMidFooterComponent);
             Assert.False(appState.ShowExpandedFooterComponent);
             Assert.False(appState.ShowThreeInstallationRankingTablesOnSingleRow);
             Assert.True(appState.ShowHomeGrownEnergyAreaRankingTablesOnSingleRow);
 
-            appState.UpdateBrowserDimentions(null, 1400, 600);
+            appState.UpdateBrowserDimensions(null, 1400, 600);
             Assert.True(appState.ShowExpandedFooterComponent);
             Assert.False(appState.ShowNavBurgerMenuIcon);
             Assert.False(appState.ShowStackedLoginButtons);

@@ -33,7 +33,7 @@ namespace BRANELOR.Dashboard.Tests
         public void NavMenu_ShowsTheCloseIconOnceTheMenuPageIsOpened()
         {
             var appState = new AppState();
-            appState.UpdateBrowserDimentions(null, 700, 800);
+            appState.UpdateBrowserDimensions(null, 700, 800);
             Services.AddSingleton(appState);
             var navigationManager = Services.GetRequiredService<NavigationManager>();
 
@@ -49,13 +49,13 @@ namespace BRANELOR.Dashboard.Tests
         public void DateSelector_SwitchesToItsCompactLayoutUnderItsWidthBound()
         {
             var appState = new AppState();
-            appState.UpdateBrowserDimentions(null, 700, 800);
+            appState.UpdateBrowserDimensions(null, 700, 800);
             Services.AddSingleton(appState);
 
             var selector = Render<DateSelector>();
             Assert.Equal("Filters", selector.Find("a[href=mcsfilters]").TextContent);
 
-            appState.UpdateBrowserDimentions(null, 1300, 800);
+            appState.UpdateBrowserDimensions(null, 1300, 800);
             selector.WaitForAssertion(() => Assert.Empty(selector.FindAll("a[href=mcsfilters]")));
         }
     }

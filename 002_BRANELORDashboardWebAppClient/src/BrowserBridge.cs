@@ -12,7 +12,7 @@ namespace BRANELOR.Dashboard.WebApp.Client
         [JSInvokable]
         public static void UpdateBrowserDimensions(int width, int height)
         {
-            AppState?.UpdateBrowserDimentions(null, width, height);
+            AppState?.UpdateBrowserDimensions(null, width, height);
         }
     }
 }

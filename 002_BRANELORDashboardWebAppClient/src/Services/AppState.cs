@@ -26,7 +26,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
         /// the end, so listeners never see some flags updated and others not. Height is stored but
         /// no flag depends on it.
         /// </summary>
-        public void UpdateBrowserDimentions(ComponentBase Source, int Width, int Height) {
+        public void UpdateBrowserDimensions(ComponentBase Source, int Width, int Height) {
             BrowserDimension = new BrowserDimension { Width = Width, Height = Height };
 
             #region Window size and shrinking width dependant screen options
@@ -465,7 +465,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             FilterChangeCount++;
             NotifyStateChanged(Source, "FilterDateStartYear");
         }
-        public void UpdateEndMonth(ComponentBase Source, int endYear) {
+        public void UpdateEndYear(ComponentBase Source, int endYear) {
             EndYear = endYear;
             FilterChangeCount++;
             NotifyStateChanged(Source, "FilterDateEndYear");
@@ -559,7 +559,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
         public BrowserDimension BrowserDimension { get; private set; } = new BrowserDimension() { Height = 800, Width = 1300 };
         /// <summary>
         /// Each threshold is in CSS pixels and is compared with the width in
-        /// UpdateBrowserDimentions. Whether a bound is inclusive depends on the operator used
+        /// UpdateBrowserDimensions. Whether a bound is inclusive depends on the operator used
         /// there, not on the Min or Max in its name.
         /// </summary>
         private int MaxWidthForStackedLoginButtonsToShow { get; set; } = 1000;
