@@ -144,7 +144,7 @@ namespace BRANELOR.Dashboard.Tests
             var hartlepool = appState.PossibleLocalAuthorities.First();
 
             menu.InvokeAsync(() => regionMenu.OnSelectedRegionListChanged.InvokeAsync(new RegionListFilterChangedInstruction { Region = northEast, AddRegion = true }));
-            menu.InvokeAsync(() => regionMenu.OnSelectedRegionListChanged.InvokeAsync(new RegionListFilterChangedInstruction { AddAlllRegions = true }));
+            menu.InvokeAsync(() => regionMenu.OnSelectedRegionListChanged.InvokeAsync(new RegionListFilterChangedInstruction { AddAllRegions = true }));
             menu.InvokeAsync(() => regionMenu.OnSelectedRegionListChanged.InvokeAsync(new RegionListFilterChangedInstruction { Region = northEast, RemoveRegion = true }));
             Assert.Equal(new[] { 2 }, appState.FilteredRegions.Select(r => r.ID));
 

@@ -15,6 +15,6 @@ namespace BRANELOR.Dashboard.WebApp.Client.Models
         public bool AddRegion { get; set; } = false;
         public bool RemoveRegion { get; set; } = false;
         public bool ClearAllRegions { get; set; } = false;
-        public bool AddAlllRegions { get; set; } = false;
+        public bool AddAllRegions { get; set; } = false;
     }
 }

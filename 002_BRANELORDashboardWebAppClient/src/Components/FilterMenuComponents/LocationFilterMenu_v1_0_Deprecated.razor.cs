@@ -308,7 +308,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 await ClearRegionSelectionFromFilterMenu();
             }
 
-            else if(instruction.AddAlllRegions)
+            else if(instruction.AddAllRegions)
             {
                 await AddAllRegionSelectionToFilterMenu();
             }

@@ -150,7 +150,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 AddRegion = false,
                 RemoveRegion = false,
                 ClearAllRegions = true,
-                AddAlllRegions = false
+                AddAllRegions = false
             };
             await OnSelectedRegionListChanged.InvokeAsync(regionListFilterChangedInstruction);
 
@@ -170,7 +170,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 AddRegion = false,
                 RemoveRegion = true,
                 ClearAllRegions = false,
-                AddAlllRegions = false
+                AddAllRegions = false
             };
             await OnSelectedRegionListChanged.InvokeAsync(regionListFilterChangedInstruction);
 
@@ -191,7 +191,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 AddRegion = true,
                 RemoveRegion = false,
                 ClearAllRegions = false,
-                AddAlllRegions = false
+                AddAllRegions = false
             };
             await OnSelectedRegionListChanged.InvokeAsync(regionListFilterChangedInstruction);
 
@@ -204,7 +204,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
         /// </summary>
         private async Task AddAllRegionSelectionToFilterHandler()
         {
-            // Only AddAlllRegions is set, and Region stays null because the instruction covers
+            // Only AddAllRegions is set, and Region stays null because the instruction covers
             // every region.
             RegionListFilterChangedInstruction regionListFilterChangedInstruction = new()
             {
@@ -212,7 +212,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.FilterMenuComponents
                 AddRegion = false,
                 RemoveRegion = false,
                 ClearAllRegions = false,
-                AddAlllRegions = true
+                AddAllRegions = true
             };
             await OnSelectedRegionListChanged.InvokeAsync(regionListFilterChangedInstruction);
 
