@@ -57,7 +57,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
         /// </summary>
         public Task<Dictionary<string, InstallationUptakeRecord>?> GetInstallationUptakeDataDictionary(FilterSettings filterSettings);
 
-        public Task<List<CSVFile>?> GetInstallationTimelineCSVFiles(FilterSettings filterSettings);
+        public Task<List<CSVFile>?> GetInstallationUptakeCSVFiles(FilterSettings filterSettings);
 
         /// <summary>
         /// Top and bottom rankings share a signature, so swapping them is a silent error.

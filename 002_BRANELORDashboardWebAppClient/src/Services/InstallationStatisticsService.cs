@@ -342,11 +342,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Services
             return null;
         }
 
-        /// <summary>
-        /// Despite its name, this method fetches the uptake CSVs from api/InstallationUptake/CSV,
-        /// not the timeline ones.
-        /// </summary>
-        public async Task<List<CSVFile>?> GetInstallationTimelineCSVFiles(FilterSettings filterSettings)
+        public async Task<List<CSVFile>?> GetInstallationUptakeCSVFiles(FilterSettings filterSettings)
         {
             if (await ValidFilterCheck(filterSettings))
             {

@@ -191,7 +191,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.InstallationStatisticsComp
         /// </summary>
         private async Task installationUptakeMapDownloadCSVButtonOnClick(MouseEventArgs args)
         {
-            List<CSVFile> csvFiles = await InstallationStatisticsService.GetInstallationTimelineCSVFiles(AppState.GetFilterSettings());
+            List<CSVFile> csvFiles = await InstallationStatisticsService.GetInstallationUptakeCSVFiles(AppState.GetFilterSettings());
 
             string mimeType = "application/zip;charset=utf-8;";
             await iJSRuntime.InvokeVoidAsync("DownloadCSVFile", fileName + "_data.zip", mimeType, DataExportService.SaveZip(csvFiles));
