@@ -58,7 +58,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
         /// Starts active because the location map is shown first.
         /// </summary>
         public string DistributionOfBRANELORCertifiedContractorsButtonStyle { get; set; } = InstallersLocationMapsButtonActiveStyle;
-        public string BRANELORCertifiedContractorsInstallationAreasButton { get; set; } = InstallersLocationMapsButtonStandardStyle;
+        public string BRANELORCertifiedContractorsInstallationAreasButtonStyle { get; set; } = InstallersLocationMapsButtonStandardStyle;
 
         private Action<ComponentBase, string> appStateChangedHandler;
 
@@ -112,7 +112,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
             // Button order in the group is fixed: Location first, then Installation Areas.
             builder.AddContent(17, MapSwitchButton(DistributionOfBRANELORCertifiedContractorsButtonStyle, OnDistributionOfBRANELORCertifiedContractorsButtonClicked, "Location"));
             builder.AddMarkupContent(18, "\r\n");
-            builder.AddContent(19, MapSwitchButton(BRANELORCertifiedContractorsInstallationAreasButton, OnBRANELORCertifiedContractorsInstallationAreasButtonClicked, "Installation Areas"));
+            builder.AddContent(19, MapSwitchButton(BRANELORCertifiedContractorsInstallationAreasButtonStyle, OnBRANELORCertifiedContractorsInstallationAreasButtonClicked, "Installation Areas"));
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
@@ -258,7 +258,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
         public async Task OnDistributionOfBRANELORCertifiedContractorsButtonClicked()
         {
             IsDistributionOfBRANELORCertifiedContractorsMapHidden = false;
-            BRANELORCertifiedContractorsInstallationAreasButton = InstallersLocationMapsButtonStandardStyle;
+            BRANELORCertifiedContractorsInstallationAreasButtonStyle = InstallersLocationMapsButtonStandardStyle;
             DistributionOfBRANELORCertifiedContractorsButtonStyle = InstallersLocationMapsButtonActiveStyle;
 
             mapTitle = "Location";
@@ -282,7 +282,7 @@ namespace BRANELOR.Dashboard.WebApp.Client.Components.BRANELORMetricsComponents
         {
             IsDistributionOfBRANELORCertifiedContractorsMapHidden = true;
             DistributionOfBRANELORCertifiedContractorsButtonStyle = InstallersLocationMapsButtonStandardStyle;
-            BRANELORCertifiedContractorsInstallationAreasButton = InstallersLocationMapsButtonActiveStyle;
+            BRANELORCertifiedContractorsInstallationAreasButtonStyle = InstallersLocationMapsButtonActiveStyle;
 
             mapTitle = "Installation Areas";
             fileName = "BRANELOR_installers_installation_areas_map";
